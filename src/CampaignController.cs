@@ -1,7 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using CustomBattleData;
+using static CustomBattleData;
 
 /// <summary>
 /// Sets up a campaign level (terrain, loadout, red units, key holder) and ends it on player death

@@ -18,6 +18,7 @@ public class EndGamePanel : MonoBehaviour
 
     [HideInInspector]
     public int gameModeIndex = -1; // 0 - versus match, 1 - collect cube, 2 - kill king, 3 - two Kings
+    public static class GAMEMODE { public const int SURVIVAL = 0, KILLTARGET = 1, KILLKING = 2, KILLBOTH = 3; }
 
     [Header("Scene Objects")]
     public UnitManager unitManager;

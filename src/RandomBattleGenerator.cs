@@ -1,5 +1,4 @@
 using UnityEngine;
-using SimpleFileBrowser;
 using UnityEngine.UI;
 using System;
 using System.Xml.Serialization;

@@ -53,7 +53,7 @@ public class Tower : MonoBehaviour
 				if(r.gameObject.layer!=LayerMask.NameToLayer("BuildingCollider"))
 				parts.Add(r.gameObject);
 			}
-			combinedMeshes = DynamicMeshCombiner.combineObjects(parts.ToArray(), gameObject, false, false, true);
+			combinedMeshes = DynamicMeshCombiner.combineObjects(parts.ToArray(), gameObject, false, false, true, false, false);
 		}
 
 		//we calculagte the distance
