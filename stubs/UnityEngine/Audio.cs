@@ -10,7 +10,18 @@ namespace UnityEngine
         public int frequency = 44100;
         public int channels = 2;
 
-        public AudioClip() { }
+        internal AudioClip() { }
+
+        /// <summary>A new blank clip of lengthSamples / frequency seconds.</summary>
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            AudioClip c = new AudioClip();
+            c.name = name;
+            c.channels = channels;
+            c.frequency = frequency > 0 ? frequency : 44100;
+            c.length = (float)lengthSamples / c.frequency;
+            return c;
+        }
 
         public int samples { get { return (int)(length * frequency); } }
     }

@@ -24,18 +24,36 @@ namespace UnityEngine
             get { return Screen.height <= 0 ? 1f : (float)Screen.width / Screen.height; }
         }
 
-        /// <summary>The first enabled camera on an active object tagged "MainCamera", or null.</summary>
+        private static Camera s_Main;
+        private static int s_MainFrame = -1;
+
+        /// <summary>
+        /// The first enabled camera on an active object tagged "MainCamera", or null. Looked up
+        /// once a frame, and again whenever the one found stops qualifying.
+        /// </summary>
         public static Camera main
         {
             get
             {
+                if (s_MainFrame == Time.frameCount && IsMain(s_Main))
+                    return s_Main;
+                s_Main = null;
                 foreach (Camera c in Hosting.Engine.FindAll<Camera>(false))
                 {
-                    if (c != null && c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera")
-                        return c;
+                    if (IsMain(c))
+                    {
+                        s_Main = c;
+                        break;
+                    }
                 }
-                return null;
+                s_MainFrame = Time.frameCount;
+                return s_Main;
             }
+        }
+
+        private static bool IsMain(Camera c)
+        {
+            return c != null && c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera";
         }
 
         // Half extents of the view at distance 1 (perspective) or absolute (orthographic).

@@ -95,7 +95,7 @@ namespace UnityEngine.EventSystems
 
         /// <summary>
         /// Fills raycastResults (cleared first) with the UI objects under the pointer: the object the
-        /// pointer is over, then each ancestor that draws a Graphic, nearest first.
+        /// pointer is over, then each ancestor that is UI too (a Graphic or a Selectable), nearest first.
         /// </summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
@@ -106,7 +106,7 @@ namespace UnityEngine.EventSystems
             raycastResults.Add(new RaycastResult { gameObject = over });
             for (Transform t = over.transform.parent; t != null; t = t.parent)
             {
-                if (t.GetComponent<Graphic>() != null)
+                if (t.GetComponent<Graphic>() != null || t.GetComponent<Selectable>() != null)
                     raycastResults.Add(new RaycastResult { gameObject = t.gameObject });
             }
         }

@@ -165,7 +165,8 @@ namespace UnityEngine
     /// <summary>Cloth settings; nothing is simulated.</summary>
     public class Cloth : Component
     {
-        public bool enabled = true;
+        [SerializeField] bool m_Enabled = true;
+        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public Vector3 randomAcceleration;
         public Vector3 externalAcceleration;
         public float damping;

@@ -277,6 +277,10 @@ namespace UnityEngine
             aabbMax = boxCenter + e;
         }
 
+        // Registered when made (prefab templates too: queries skip them), so colliders built
+        // before their Awake (during a scene build) are already found by raycasts.
+        public Collider() { Physics.Register(this); }
+
         void Awake() { Physics.Register(this); }
 
         void OnDestroy() { Physics.Unregister(this); }
@@ -373,8 +377,8 @@ namespace UnityEngine
     /// <summary>
     /// A character controller: a capsule collider (upright) moved by Move. Move shifts the
     /// object by the motion, then keeps it standing on the ground below: a downward ray from the
-    /// capsule's top against the static colliders (no Rigidbody, not triggers, not other
-    /// controllers, not its own children) finds the ground; when the capsule's bottom is below it
+    /// capsule's top against the solid colliders that are not part of a character (terrain,
+    /// walls, buildings; see Physics.GroundRay) finds the ground; when the capsule's bottom is below it
     /// or less than skinWidth above it, the object is lifted or lowered onto it and isGrounded is
     /// set. It does not slide along walls.
     /// </summary>
@@ -560,6 +564,8 @@ namespace UnityEngine
         public void Sleep() { m_Velocity = Vector3.zero; }
         public void WakeUp() { }
         public bool IsSleeping() { return false; }
+
+        public Rigidbody() { Physics.Register(this); }
 
         void Awake() { Physics.Register(this); }
 
@@ -811,7 +817,7 @@ namespace UnityEngine
             for (int i = 0; i < list.Count; i++)
             {
                 Collider c = list[i];
-                if (!Object.Alive(c) || !c.enabled || c.m_GameObject == null) continue;
+                if (!Object.Alive(c) || !c.enabled || c.m_GameObject == null || c.m_GameObject.IsTemplate) continue;
                 if (!InMask(c, layerMask)) continue;
                 if (c.isTrigger && !queriesHitTriggers) continue;
                 if (!s_InStep) c.UpdateShape();
@@ -842,8 +848,10 @@ namespace UnityEngine
         static int s_GroundFrame = -1, s_GroundRegistry = -1, s_RegistryVersion;
 
         /// <summary>
-        /// The colliders a character controller can stand on: usable, solid, no Rigidbody, not a
-        /// controller. Gathered once per frame (and again when colliders come or go).
+        /// The colliders a character controller can stand on: usable, solid, not a controller, not
+        /// part of a character (an object whose root has a CharacterController: units, animals,
+        /// siege engines and what they hold), and without a non-kinematic Rigidbody. Gathered
+        /// once per frame (and again when colliders come or go).
         /// </summary>
         static List<Collider> GroundColliders()
         {
@@ -855,7 +863,10 @@ namespace UnityEngine
             {
                 if (!Usable(c) || c.isTrigger || c is CharacterController) continue;
                 if (!InMask(c, DefaultRaycastLayers)) continue;
-                if (FindBody(c) != null) continue;
+                Rigidbody body = FindBody(c);
+                if (body != null && !body.isKinematic) continue;
+                Transform root = c.transform.root;
+                if (root != null && root.m_GameObject.GetComponent<CharacterController>() != null) continue;
                 s_Ground.Add(c);
             }
             return s_Ground;
@@ -954,7 +965,7 @@ namespace UnityEngine
             for (int i = 0; i < list.Count; i++)
             {
                 Collider c = list[i];
-                if (!Object.Alive(c) || !c.enabled || c.m_GameObject == null) continue;
+                if (!Object.Alive(c) || !c.enabled || c.m_GameObject == null || c.m_GameObject.IsTemplate) continue;
                 if (!InMask(c, layerMask)) continue;
                 if (c.isTrigger && !queriesHitTriggers) continue;
                 if (!s_InStep) c.UpdateShape();
@@ -1045,16 +1056,17 @@ namespace UnityEngine
             foreach (Rigidbody b in s_Bodies)
             {
                 if (!Object.Alive(b) || b.m_GameObject == null || b.m_GameObject.IsTemplate || !b.m_GameObject.activeInHierarchy) continue;
+                b.jointPartner = null;
+                foreach (Component comp in b.m_GameObject.components)
+                {
+                    Joint j = comp as Joint;
+                    if (j != null && !j.destroyed && !j.enableCollision && j.connectedBody != null) { b.jointPartner = j.connectedBody; break; }
+                }
                 if (b.isKinematic)
                 {
                     b.pendingAccel = Vector3.zero;
                     b.pendingDeltaV = Vector3.zero;
                     continue;
-                }
-                b.jointPartner = null;
-                foreach (Joint j in b.m_GameObject.GetComponents<Joint>())
-                {
-                    if (j != null && !j.enableCollision && j.connectedBody != null) { b.jointPartner = j.connectedBody; break; }
                 }
                 int depth = 0;
                 for (Transform t = b.transform.parent; t != null; t = t.parent) depth++;

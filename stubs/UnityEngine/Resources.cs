@@ -314,7 +314,9 @@ namespace UnityEngine.Hosting
             Type type = FindType(typeName, typeof(Object), path, "type");
             if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) || type.IsAbstract)
                 throw Error(path, "type", typeName + " cannot be an asset of its own");
-            Object asset = (Object)Activator.CreateInstance(type, true);
+            Object asset = typeof(ScriptableObject).IsAssignableFrom(type)
+                ? ScriptableObject.CreateInstance(type)
+                : (Object)Activator.CreateInstance(type, true);
             JsonElement name;
             asset.name = root.TryGetProperty("name", out name) && name.ValueKind == JsonValueKind.String ? name.GetString() : LastSegment(path);
             s_Assets[path] = asset;

@@ -1,0 +1,43 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    /// <summary>The first scene: a SceneLoadButton per scene, the music and the helpers kept across scenes.</summary>
+    static void MainMenu()
+    {
+        Ui.MainCamera(new Vector3(0, 2, -10), Vector3.zero);
+        Ui.DirectionalLight();
+        Ui.EventSystem();
+        Common();
+        if (Object.FindObjectOfType<AmbientMusic>() == null)
+        {
+            AmbientMusic music = Ui.Obj<AmbientMusic>("AmbientMusic");
+            music.audioClips = new[] { Resources.Load<AudioClip>("Music/Ambient_1"), Resources.Load<AudioClip>("Music/Ambient_2") };
+            music.fixedSceneMusic = new[] { new AmbientMusic.FixedSceneMusic { sceneName = "GladiatorArena", clip = Resources.Load<AudioClip>("Music/Arena") } };
+        }
+        Transform canvas = Ui.Canvas();
+        Ui.Text("Title", canvas, "Main Menu");
+        LoadButton(canvas, "CustomBattleButton", "Custom Battle", "CustomBattleEditor");
+        LoadButton(canvas, "CampaignButton", "Campaign", "CampaignLevelSelection");
+        LoadButton(canvas, "GladiatorArenaButton", "Gladiator Arena", "GladiatorArena");
+        LoadButton(canvas, "KeySettingsButton", "Key Settings", "KeySettings");
+        LoadButton(canvas, "CameraSettingsButton", "Camera Settings", "CameraSettings");
+    }
+
+    static SceneLoadButton LoadButton(Transform parent, string name, string label, string scene)
+    {
+        SceneLoadButton b = Ui.Button(name, parent, label).gameObject.AddComponent<SceneLoadButton>();
+        b.sceneName = scene;
+        return b;
+    }
+
+    /// <summary>The objects every scene brings: the time fix, the screenshot taker, the sound effects
+    /// (the first copies are kept across scenes, later ones drop themselves).</summary>
+    static void Common()
+    {
+        Ui.Obj<SceneTimeFix>("SceneTimeFix");
+        Ui.Obj<ScreenshotController>("ScreenshotController");
+        Ui.Obj<SoundEffectController>("SoundEffectController");
+    }
+}
