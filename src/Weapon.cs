@@ -172,12 +172,17 @@ public class Weapon : MonoBehaviour
     /// </summary>
     public virtual void resetWeapon()
     {
-        if (gameObject.GetComponent<Collider>() == null)
+        // A convex MeshCollider from the object's own mesh, as a non-kinematic Rigidbody can't use a
+        // concave one.
+        if (gameObject.GetComponent<Collider>() == null && gameObject.GetComponent<MeshFilter>() != null)
         {
             gameObject.AddComponent<MeshCollider>().sharedMesh = gameObject.GetComponent<MeshFilter>().sharedMesh;
             gameObject.GetComponent<MeshCollider>().convex = true;
         }
-        gameObject.GetComponent<Collider>().enabled = true;
+        if (gameObject.GetComponent<Collider>() != null)
+        {
+            gameObject.GetComponent<Collider>().enabled = true;
+        }
         if (gameObject.GetComponent<Rigidbody>() == null)
         {
             gameObject.AddComponent<Rigidbody>();
