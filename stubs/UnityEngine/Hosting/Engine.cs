@@ -379,6 +379,7 @@ namespace UnityEngine.Hosting
             pendingOps.Clear();
             activeScene = new Scene("", -1);
             Scheduler.Clear();
+            Physics.ResetState();
             InputHost.Clear();
             Time.Reset();
         }
