@@ -18,8 +18,8 @@ namespace UnityEngine
 
     /// <summary>
     /// One animation event of an Animator, stated as data (the clips themselves are blank art):
-    /// when the parameter named <see cref="parameter"/> is set to a value matching
-    /// <see cref="value"/> (coming from a value that did not match), <see cref="eventName"/> is sent
+    /// when the parameter named <see cref="parameter"/> is set to a new value matching
+    /// <see cref="value"/>, <see cref="eventName"/> is sent
     /// to the object's scripts after <see cref="delay"/> seconds of the animator's scaled time.
     /// With <see cref="repeat"/> it is sent again every <see cref="delay"/> seconds while the
     /// parameter keeps a matching value. A pending event is dropped when the parameter stops
@@ -27,6 +27,9 @@ namespace UnityEngine
     /// Value forms: "true" / "false" (bools and triggers), a number ("1", "0.5"; compared as numbers),
     /// "!x" = any value but x, "&gt;x" / "&lt;x" = numerically greater / less than x.
     /// Example: parameter "IsShooting", value "true", eventName "OnShoot", delay 0.8, repeat false.
+    /// A rule with a <see cref="path"/> also moves that child: its local rotation turns by
+    /// <see cref="rotation"/> (Euler degrees) for <see cref="duration"/> seconds, then goes back —
+    /// the motion a clip would give the bones, so that a swung weapon touches what it hits anew.
     /// </summary>
     [Serializable]
     public class AnimatorEventRule
@@ -36,6 +39,9 @@ namespace UnityEngine
         public string eventName = "";
         public float delay;
         public bool repeat;
+        public string path = "";
+        public Vector3 rotation;
+        public float duration;
 
         public AnimatorEventRule() { }
 
@@ -104,6 +110,14 @@ namespace UnityEngine
         [NonSerialized] List<Pending> m_Pending = new List<Pending>();
         [NonSerialized] List<Pending> m_Due = new List<Pending>();
         [NonSerialized] HashSet<int> m_Triggers;
+        [NonSerialized] List<Pose> m_Poses = new List<Pose>();
+
+        sealed class Pose
+        {
+            public Transform bone;
+            public Quaternion rest;
+            public float remaining;
+        }
 
         static readonly Dictionary<string, int> s_Hashes = new Dictionary<string, int>();
 
@@ -191,9 +205,10 @@ namespace UnityEngine
             // Rules that newly match schedule their event.
             foreach (AnimatorEventRule rule in eventRules)
             {
-                if (rule == null || string.IsNullOrEmpty(rule.eventName) || string.IsNullOrEmpty(rule.parameter)) continue;
+                if (rule == null || (string.IsNullOrEmpty(rule.eventName) && string.IsNullOrEmpty(rule.path)) || string.IsNullOrEmpty(rule.parameter)) continue;
                 if (StringToHash(rule.parameter) != id) continue;
-                if (!rule.Matches(value) || rule.Matches(old)) continue;
+                // A new matching value is a new state (e.g. another attack), whose event comes again.
+                if (!rule.Matches(value) || value == old || (rule.repeat && rule.Matches(old))) continue;
                 pending.Add(new Pending { rule = rule, hash = id, remaining = Math.Max(0f, rule.delay) });
             }
         }
@@ -236,6 +251,15 @@ namespace UnityEngine
 
         void Update()
         {
+            if (m_Poses != null)
+                for (int i = m_Poses.Count - 1; i >= 0; i--)
+                {
+                    Pose pose = m_Poses[i];
+                    pose.remaining -= Time.deltaTime * m_Speed;
+                    if (pose.remaining > 0f && Alive(pose.bone)) continue;
+                    if (Alive(pose.bone)) pose.bone.localRotation = pose.rest;
+                    m_Poses.RemoveAt(i);
+                }
             List<Pending> pending = m_Pending;
             if (pending == null || pending.Count == 0) return;
             float dt = Time.deltaTime * m_Speed;
@@ -274,15 +298,31 @@ namespace UnityEngine
                 }
                 // A trigger is used up by the event it starts.
                 if (m_Triggers != null && m_Triggers.Contains(p.hash)) Set(p.hash, 0f);
-                if (!m_FireEvents) continue;
+                if (!string.IsNullOrEmpty(p.rule.path)) StartPose(p.rule);
+                if (!m_FireEvents || string.IsNullOrEmpty(p.rule.eventName)) continue;
                 Engine.SendMessage(m_GameObject, p.rule.eventName, null, true);
             }
         }
 
-        /// <summary>Pending events are cleared when the animator is disabled (its states restart).</summary>
+        void StartPose(AnimatorEventRule rule)
+        {
+            Transform bone = transform.Find(rule.path);
+            if (bone == null) return;
+            if (m_Poses == null) m_Poses = new List<Pose>();
+            Pose pose = m_Poses.Find(x => x.bone == bone);
+            if (pose == null) m_Poses.Add(pose = new Pose { bone = bone, rest = bone.localRotation });
+            pose.remaining = rule.duration;
+            bone.localRotation = pose.rest * Quaternion.Euler(rule.rotation);
+        }
+
+        /// <summary>Pending events are cleared when the animator is disabled (its states restart); moved bones go back.</summary>
         void OnDisable()
         {
             if (m_Pending != null) m_Pending.Clear();
+            if (m_Poses == null) return;
+            foreach (Pose pose in m_Poses)
+                if (Alive(pose.bone)) pose.bone.localRotation = pose.rest;
+            m_Poses.Clear();
         }
     }
 
