@@ -126,13 +126,12 @@ public class CampaignController : MonoBehaviour
             {
                 if (units[i].GetComponent<AI>().GetComponent<AI>().correctAngle)
                 {
-                    // This sets the controller's own rotation, not the unit's, so only the last
-                    // unit's direction remains.
-                    gameObject.transform.rotation = Quaternion.Euler(0, Quaternion.LookRotation(playerController.transform.position - units[i].transform.position).eulerAngles.y + 90, 0);
+                    // Each unit turns to face the player; correctAngle models get 90 degrees more.
+                    units[i].transform.rotation = Quaternion.Euler(0, Quaternion.LookRotation(playerController.transform.position - units[i].transform.position).eulerAngles.y + 90, 0);
                 }
                 else
                 {
-                    gameObject.transform.rotation = Quaternion.Euler(0, Quaternion.LookRotation(playerController.transform.position - units[i].transform.position).eulerAngles.y, 0);
+                    units[i].transform.rotation = Quaternion.Euler(0, Quaternion.LookRotation(playerController.transform.position - units[i].transform.position).eulerAngles.y, 0);
                 }
             }
         }

@@ -3775,7 +3775,7 @@ public class CustomBattleEditor : MonoBehaviour
             tempObjects.Add(tempObj);
         }
 
-        foreach (var a in FindObjectsOfType<CustomBattleCustomObject>())
+        foreach (var a in FindObjectsOfType<CustomBattleCustomObject>().Where(n => n.gameObject != targetMarker))
         {
             tempObjects.Add(new CustomBattleData.CustomBattleObject(a.id, (SerializableVector3)a.transform.position, (SerializableVector3)a.transform.rotation.eulerAngles, (SerializableVector3)a.transform.localScale));
         }

@@ -190,7 +190,7 @@ public class EndGamePanel : MonoBehaviour
         // Replaces the editor listener added in Start, so this button starts a new random battle
         // instead.
         customBattleEditorButton.onClick.RemoveAllListeners();
-        customBattleEditorButton.GetComponentInChildren<Text>().text = "Next Random Battle";
+        customBattleEditorButton.GetComponentInChildren<Text>(true).text = "Next Random Battle";
         customBattleEditorButton.onClick.AddListener(() =>
         {
             // -1 clears the stored seed so the next runtime battle does not repeat the last one.

@@ -10,12 +10,7 @@ public static partial class Scenes
         Ui.DirectionalLight();
         Ui.EventSystem();
         Common();
-        if (Object.FindObjectOfType<AmbientMusic>() == null)
-        {
-            AmbientMusic music = Ui.Obj<AmbientMusic>("AmbientMusic");
-            music.audioClips = new[] { Resources.Load<AudioClip>("Music/Ambient_1"), Resources.Load<AudioClip>("Music/Ambient_2") };
-            music.fixedSceneMusic = new[] { new AmbientMusic.FixedSceneMusic { sceneName = "GladiatorArena", clip = Resources.Load<AudioClip>("Music/Arena") } };
-        }
+        Music();
         Transform canvas = Ui.Canvas();
         Ui.Text("Title", canvas, "Main Menu");
         LoadButton(canvas, "CustomBattleButton", "Custom Battle", "CustomBattleEditor");
@@ -30,6 +25,15 @@ public static partial class Scenes
         SceneLoadButton b = Ui.Button(name, parent, label).gameObject.AddComponent<SceneLoadButton>();
         b.sceneName = scene;
         return b;
+    }
+
+    /// <summary>The music player, kept across scenes; made by the first scene that finds none.</summary>
+    static void Music()
+    {
+        if (Object.FindObjectOfType<AmbientMusic>() != null) return;
+        AmbientMusic music = Ui.Obj<AmbientMusic>("AmbientMusic");
+        music.audioClips = new[] { Resources.Load<AudioClip>("Music/Ambient_1"), Resources.Load<AudioClip>("Music/Ambient_2") };
+        music.fixedSceneMusic = new[] { new AmbientMusic.FixedSceneMusic { sceneName = "GladiatorArena", clip = Resources.Load<AudioClip>("Music/Arena") } };
     }
 
     /// <summary>The objects every scene brings: the time fix, the screenshot taker, the sound effects

@@ -30,6 +30,8 @@ namespace UnityEngine
     /// A rule with a <see cref="path"/> also moves that child: its local rotation turns by
     /// <see cref="rotation"/> (Euler degrees) for <see cref="duration"/> seconds, then goes back —
     /// the motion a clip would give the bones, so that a swung weapon touches what it hits anew.
+    /// A rule with a <see cref="layer"/> belongs to a clip of that layer: it holds only while the
+    /// layer's weight is above 0 (e.g. the reload of the weapon the character holds).
     /// </summary>
     [Serializable]
     public class AnimatorEventRule
@@ -42,6 +44,7 @@ namespace UnityEngine
         public string path = "";
         public Vector3 rotation;
         public float duration;
+        public string layer = "";
 
         public AnimatorEventRule() { }
 
@@ -209,6 +212,7 @@ namespace UnityEngine
                 if (StringToHash(rule.parameter) != id) continue;
                 // A new matching value is a new state (e.g. another attack), whose event comes again.
                 if (!rule.Matches(value) || value == old || (rule.repeat && rule.Matches(old))) continue;
+                if (!string.IsNullOrEmpty(rule.layer) && GetLayerWeight(GetLayerIndex(rule.layer)) <= 0f) continue;
                 pending.Add(new Pending { rule = rule, hash = id, remaining = Math.Max(0f, rule.delay) });
             }
         }

@@ -28,7 +28,7 @@ namespace UnityEngine
         private static int s_MainFrame = -1;
 
         /// <summary>
-        /// The first enabled camera on an active object tagged "MainCamera", or null. Looked up
+        /// The newest enabled camera on an active object tagged "MainCamera", or null. Looked up
         /// once a frame, and again whenever the one found stops qualifying.
         /// </summary>
         public static Camera main
@@ -38,13 +38,11 @@ namespace UnityEngine
                 if (s_MainFrame == Time.frameCount && IsMain(s_Main))
                     return s_Main;
                 s_Main = null;
+                // The newest one wins: a camera brought in later (the player's own) takes over.
                 foreach (Camera c in Hosting.Engine.FindAll<Camera>(false))
                 {
                     if (IsMain(c))
-                    {
                         s_Main = c;
-                        break;
-                    }
                 }
                 s_MainFrame = Time.frameCount;
                 return s_Main;

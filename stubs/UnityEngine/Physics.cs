@@ -417,7 +417,12 @@ namespace UnityEngine
                 return CollisionFlags.None;
             Vector3 before = t.position;
             if (motion.sqrMagnitude > 0f)
+            {
+                UpdateShape();
+                Vector3 from = (p0 + p1) * 0.5f;
                 t.position = before + motion;
+                Physics.StopAtCharacters(this, from);
+            }
 
             m_Grounded = false;
             m_Flags = CollisionFlags.None;
@@ -873,6 +878,33 @@ namespace UnityEngine
         }
 
         /// <summary>The downward ground ray of a character controller.</summary>
+        /// <summary>
+        /// Characters stand in each other's way: a controller that has moved into another enabled
+        /// controller it did not touch before (from = its capsule centre before the move) is put
+        /// back on the other's rim, on the ground plane, so it slides round it. Controllers that
+        /// already overlapped (a rider kept on its mount's seat) are left alone.
+        /// </summary>
+        internal static void StopAtCharacters(CharacterController cc, Vector3 from)
+        {
+            cc.UpdateShape();
+            for (int i = 0; i < s_Colliders.Count; i++)
+            {
+                CharacterController o = s_Colliders[i] as CharacterController;
+                if (o == null || ReferenceEquals(o, cc) || !Usable(o) || !o.detectCollisions || Ignored(cc, o)) continue;
+                o.UpdateShape();
+                if (cc.aabbMin.y > o.aabbMax.y || cc.aabbMax.y < o.aabbMin.y) continue;
+                Vector3 centre = (o.p0 + o.p1) * 0.5f;
+                Vector3 before = from - centre, after = (cc.p0 + cc.p1) * 0.5f - centre;
+                before.y = 0f;
+                after.y = 0f;
+                float rim = cc.radius0 + o.radius0;
+                if (before.magnitude < rim - SweepSkin || after.magnitude >= rim) continue;
+                Vector3 away = after.sqrMagnitude > Eps ? after.normalized : before.normalized;
+                cc.transform.position = cc.transform.position + away * (rim - after.magnitude);
+                cc.UpdateShape();
+            }
+        }
+
         internal static bool GroundRay(CharacterController cc, Vector3 top, float length, out RaycastHit hit)
         {
             hit = new RaycastHit();

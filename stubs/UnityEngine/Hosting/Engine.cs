@@ -292,12 +292,22 @@ namespace UnityEngine.Hosting
             return !b.destroyed && b.m_Enabled && b.started && b.m_GameObject.activeInHierarchy;
         }
 
+        /// <summary>A behaviour Destroy was called on (itself or its object or a parent) never gets Start, as in the engine.</summary>
+        static bool DestroyPending(Behaviour b)
+        {
+            if (pendingDestroy.Count == 0) return false;
+            if (pendingDestroy.Contains(b)) return true;
+            for (Transform t = b.m_GameObject.m_Transform; t != null; t = t.m_Parent)
+                if (pendingDestroy.Contains(t.m_GameObject)) return true;
+            return false;
+        }
+
         static void RunStarts()
         {
             for (int i = 0; i < behaviours.Count; i++)
             {
                 Behaviour b = behaviours[i];
-                if (b.destroyed || b.started || !b.awoken || !b.m_Enabled || !b.m_GameObject.activeInHierarchy) continue;
+                if (b.destroyed || b.started || !b.awoken || !b.m_Enabled || !b.m_GameObject.activeInHierarchy || DestroyPending(b)) continue;
                 b.started = true;
                 object r = Messages.SendResult(b, "Start");
                 if (r is System.Collections.IEnumerator e && b is MonoBehaviour mb) mb.StartCoroutine(e);
