@@ -245,7 +245,7 @@ public class Weapon : MonoBehaviour
             {
                 endThrow();
             }
-            else if (shieldHit || !ignoreOtherWeaponHit)
+            else if ((shieldHit || !ignoreOtherWeaponHit) && swingInProgress(gameObject.transform.root.gameObject))
             {
                 addDamageCooldown(swingCooldown);
             }

@@ -32,6 +32,7 @@ public static class Program
     {
         string[] w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         string rest = w.Length > 1 ? line.Substring(line.IndexOf(w[1], w[0].Length, StringComparison.Ordinal)) : "";
+        Engine.RunPendingStarts();
         switch (w[0])
         {
             case "frames":

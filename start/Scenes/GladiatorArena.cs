@@ -4,9 +4,10 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    /// <summary>The arena: the player with a sword in the middle, the Arena spawning red units at its spawn
-    /// points (no fans, flags or confetti: their point meshes are empty), the unit manager, the
-    /// crowd ambience, the HUD with its pause menu and the arena screen (kills, score, highscore).</summary>
+    /// <summary>The arena: the player with a sword in the middle, the Arena spawning red units at
+    /// its spawn points (no fans, flags or confetti: their point meshes are empty), the unit
+    /// manager, the crowd ambience, the HUD with its pause menu and the arena screen (kills,
+    /// score, highscore).</summary>
     static void GladiatorArena()
     {
         Ui.DirectionalLight();

@@ -88,10 +88,11 @@ public class CampaignTests
         carrier.GetComponent<HealthComponent>().addDamage(1000);
         Play.Do("frames 30");
         Key key = Object.FindObjectOfType<Key>();
-        Assert.True(Vector3.Distance(carrier.transform.position, key.transform.position) < 1.1f);
+        Vector3 offset = key.transform.position - carrier.transform.position;
+        Assert.True(new Vector2(offset.x, offset.z).magnitude < 0.5f && offset.y > 0, offset.ToString());
         Assert.Null(carrier.GetComponent<KeyOwner>());
 
-        Walk(player, key.transform.position.z - 1.5f);
+        Walk(player, key.transform.position.z);
         Play.Do("frames 1");
         Assert.NotNull(player.GetComponent<KeyOwner>());
         Assert.Equal("text KeyNotice: Key", Text("KeyNotice"));
@@ -105,6 +106,7 @@ public class CampaignTests
     public void AWinInLevelOneUnlocksLevelTwoInTheSelection()
     {
         GameObject player = EnterLevelOne();
+        Object.FindObjectOfType<KeyOwner>().GetComponent<HealthComponent>().addDamage(1000);
         Walk(player, 14);
         Play.Do("frames 5");
         Assert.Equal("text ResultText: You won", Text("ResultText"));

@@ -79,6 +79,8 @@ public class SettingsTests
     [Fact]
     public void BackButtonsReturnToTheMainMenu()
     {
+        // No level was just played, so the selection opens with its preview closed.
+        CampaignEndGamePanel.lastPlayedLevelIndex = -1;
         foreach (string scene in new[] { "CameraSettings", "CampaignLevelSelection", "GladiatorArena" })
         {
             Play.Scene(scene);

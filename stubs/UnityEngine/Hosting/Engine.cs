@@ -302,6 +302,10 @@ namespace UnityEngine.Hosting
             return false;
         }
 
+        /// <summary>Runs the Start of behaviours that have not had it: the host calls it before it hands
+        /// over input between frames, as the engine starts new scripts before the frame's input.</summary>
+        public static void RunPendingStarts() { RunStarts(); }
+
         static void RunStarts()
         {
             for (int i = 0; i < behaviours.Count; i++)
