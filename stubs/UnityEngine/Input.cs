@@ -54,6 +54,7 @@ namespace UnityEngine
                 if (held.Contains(KeyCode.W) || held.Contains(KeyCode.UpArrow)) v += 1;
                 if (held.Contains(KeyCode.S) || held.Contains(KeyCode.DownArrow)) v -= 1;
             }
+            else return v; // mouse movement is not clamped
             return Mathf.Clamp(v, -1f, 1f);
         }
 
