@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 public static partial class Scenes
 {
@@ -42,6 +45,10 @@ public static partial class Scenes
     {
         Ui.Obj<SceneTimeFix>("SceneTimeFix");
         Ui.Obj<ScreenshotController>("ScreenshotController");
-        Ui.Obj<SoundEffectController>("SoundEffectController");
+        SoundEffectController effects = Ui.Obj<SoundEffectController>("SoundEffectController");
+        List<SoundEffectController.SoundEffect> clips = new List<SoundEffectController.SoundEffect>();
+        foreach (SoundEffectController.EffectType t in Enum.GetValues(typeof(SoundEffectController.EffectType)))
+            clips.Add(new SoundEffectController.SoundEffect { type = t, clip = Resources.Load<AudioClip>("Sounds/Effects/" + t) });
+        effects.soundEffects = clips.ToArray();
     }
 }
