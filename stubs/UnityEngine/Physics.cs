@@ -380,7 +380,9 @@ namespace UnityEngine
     /// capsule's top against the solid colliders that are not part of a character (terrain,
     /// walls, buildings; see Physics.GroundRay) finds the ground; when the capsule's bottom is below it
     /// or less than skinWidth above it, the object is lifted or lowered onto it and isGrounded is
-    /// set. It does not slide along walls.
+    /// set. Then the solid colliders it has run into push it back out sideways, so it stops at
+    /// walls and other characters and slides along them (see Physics.PushOutSideways); it is then
+    /// flagged Sides.
     /// </summary>
     public class CharacterController : Collider
     {
@@ -416,12 +418,13 @@ namespace UnityEngine
             if (t == null || !enabled || m_GameObject == null || !m_GameObject.activeInHierarchy)
                 return CollisionFlags.None;
             Vector3 before = t.position;
+            bool blocked = false;
             if (motion.sqrMagnitude > 0f)
             {
                 UpdateShape();
                 Vector3 from = (p0 + p1) * 0.5f;
                 t.position = before + motion;
-                Physics.StopAtCharacters(this, from);
+                blocked = Physics.StopAtCharacters(this, from);
             }
 
             m_Grounded = false;
@@ -449,6 +452,7 @@ namespace UnityEngine
                     m_Flags = CollisionFlags.Below;
                 }
             }
+            if (Physics.PushOutSideways(this, before) || blocked) m_Flags |= CollisionFlags.Sides;
             float dt = Time.deltaTime;
             m_Velocity = dt > 0f ? (t.position - before) / dt : Vector3.zero;
             return m_Flags;
@@ -882,15 +886,22 @@ namespace UnityEngine
         /// Characters stand in each other's way: a controller that has moved into another enabled
         /// controller it did not touch before (from = its capsule centre before the move) is put
         /// back on the other's rim, on the ground plane, so it slides round it. Controllers that
-        /// already overlapped (a rider kept on its mount's seat) are left alone.
+        /// already overlapped (a rider kept on its mount's seat) are left alone. Broad phase: the
+        /// others' boxes as last worked out, grown by <see cref="BlockerMargin"/>. Returns whether
+        /// it was stopped.
         /// </summary>
-        internal static void StopAtCharacters(CharacterController cc, Vector3 from)
+        internal static bool StopAtCharacters(CharacterController cc, Vector3 from)
         {
             cc.UpdateShape();
-            for (int i = 0; i < s_Colliders.Count; i++)
+            bool stopped = false;
+            List<Collider> list = Blockers();
+            for (int i = 0; i < list.Count; i++)
             {
-                CharacterController o = s_Colliders[i] as CharacterController;
-                if (o == null || ReferenceEquals(o, cc) || !Usable(o) || !o.detectCollisions || Ignored(cc, o)) continue;
+                CharacterController o = list[i] as CharacterController;
+                if (o == null) continue;
+                if (o.aabbMin.x > cc.aabbMax.x + BlockerMargin || o.aabbMax.x < cc.aabbMin.x - BlockerMargin
+                    || o.aabbMin.z > cc.aabbMax.z + BlockerMargin || o.aabbMax.z < cc.aabbMin.z - BlockerMargin) continue;
+                if (ReferenceEquals(o, cc) || !Usable(o) || !o.detectCollisions || Ignored(cc, o)) continue;
                 o.UpdateShape();
                 if (cc.aabbMin.y > o.aabbMax.y || cc.aabbMax.y < o.aabbMin.y) continue;
                 Vector3 centre = (o.p0 + o.p1) * 0.5f;
@@ -902,7 +913,148 @@ namespace UnityEngine
                 Vector3 away = after.sqrMagnitude > Eps ? after.normalized : before.normalized;
                 cc.transform.position = cc.transform.position + away * (rim - after.magnitude);
                 cc.UpdateShape();
+                stopped = true;
             }
+            return stopped;
+        }
+
+        static readonly List<Collider> s_Blockers = new List<Collider>();
+        static readonly List<Collider> s_Near = new List<Collider>();
+        static readonly List<float> s_NearHad = new List<float>();
+        static int s_BlockerFrame = -1, s_BlockerRegistry = -1;
+        /// <summary>How far a collider may have moved since its box was last worked out (each fixed step, and when the blocker list is gathered) and still be found by PushOutSideways' first cut.</summary>
+        const float BlockerMargin = 0.75f;
+        /// <summary>A contact whose normal, laid flat, is shorter than this comes from above or below (a rider on its mount) and does not push sideways.</summary>
+        const float MinSideNormal = 0.5f;
+
+        /// <summary>
+        /// The colliders of scene objects that may stand in a character controller's way, with their
+        /// shapes worked out: gathered once per frame (and again when colliders come or go). Whether
+        /// one is enabled, solid, active and not a moving body is checked at each move.
+        /// </summary>
+        static List<Collider> Blockers()
+        {
+            if (s_BlockerFrame == Time.frameCount && s_BlockerRegistry == s_RegistryVersion) return s_Blockers;
+            s_BlockerFrame = Time.frameCount;
+            s_BlockerRegistry = s_RegistryVersion;
+            s_Blockers.Clear();
+            foreach (Collider c in s_Colliders)
+            {
+                if (!Object.Alive(c) || c.m_GameObject == null || c.m_GameObject.IsTemplate) continue;
+                c.UpdateShape();
+                s_Blockers.Add(c);
+            }
+            return s_Blockers;
+        }
+
+        /// <summary>
+        /// A character controller's sideways push-out, after its move and ground snap: the enabled,
+        /// solid colliders of active scene objects that its capsule overlaps push it back out along
+        /// the contact normal laid flat (horizontally only), by the overlap's depth, so it stops at a
+        /// wall or another character and slides along it. Left out: its own object tree (colliders
+        /// under the same root), pairs and layers ignored by IgnoreCollision/IgnoreLayerCollision,
+        /// controllers with detectCollisions off, colliders of non-kinematic Rigidbodies (falling or
+        /// thrown things, ragdolls), colliders whose top is below stepOffset above its feet (ground and
+        /// steps) and colliders wholly above its middle (a rider on its mount, whom the mount carries
+        /// and who is put on its seat, or an overhang). The capsule tested starts stepOffset above the
+        /// feet, so the ground under it does not push; nor does a contact mostly from above or below
+        /// (a rider on its mount). Against another character (an object whose root has a
+        /// CharacterController) it is pushed only by what the move added to their overlap: a move
+        /// may not deepen it, but an overlap it had before (a player just off his horse, units that
+        /// started in a heap) is left as it is, as StopAtCharacters does. The push is at most the
+        /// move's sideways length (before = the position before the move) plus a quarter of the
+        /// radius. Broad phase: the colliders' boxes as last worked out, grown by
+        /// <see cref="BlockerMargin"/>. Returns whether it was pushed.
+        /// </summary>
+        internal static bool PushOutSideways(CharacterController cc, Vector3 before)
+        {
+            cc.UpdateShape();
+            if (cc.kind != Collider.KindCapsule) return false;
+            Transform own = cc.transform;
+            Transform ownRoot = own.root;
+            float r = cc.radius0;
+            float lowY = Math.Min(cc.p0.y, cc.p1.y), topY = Math.Max(cc.p0.y, cc.p1.y);
+            float stepTop = lowY - r + Math.Max(0f, cc.stepOffset);
+            float bottomY = Math.Min(stepTop + r, topY);
+            float midY = (lowY + topY) * 0.5f;
+            float x0 = (cc.p0.x + cc.p1.x) * 0.5f, z0 = (cc.p0.z + cc.p1.z) * 0.5f;
+            Vector3 now = own.position;
+            float moveX = now.x - before.x, moveZ = now.z - before.z;
+            Vector3 b0 = new Vector3(x0 - moveX, bottomY, z0 - moveZ), b1 = new Vector3(x0 - moveX, topY, z0 - moveZ);
+
+            // First cut: boxes (as last worked out) near the capsule's.
+            float g = BlockerMargin + r;
+            Vector3 qMin = new Vector3(x0 - g, stepTop - BlockerMargin, z0 - g), qMax = new Vector3(x0 + g, topY + r + BlockerMargin, z0 + g);
+            List<Collider> list = Blockers();
+            s_Near.Clear();
+            s_NearHad.Clear();
+            for (int i = 0; i < list.Count; i++)
+            {
+                Collider o = list[i];
+                if (o.aabbMin.x > qMax.x || o.aabbMax.x < qMin.x || o.aabbMin.z > qMax.z || o.aabbMax.z < qMin.z || o.aabbMin.y > qMax.y || o.aabbMax.y < qMin.y) continue;
+                if (ReferenceEquals(o, cc) || !Object.Alive(o) || !o.enabled || o.isTrigger) continue;
+                GameObject go = o.m_GameObject;
+                if (go == null || go.IsTemplate || !go.activeInHierarchy) continue;
+                CharacterController other = o as CharacterController;
+                if (other != null && !other.detectCollisions) continue;
+                o.UpdateShape();
+                if (o.kind == Collider.KindNone || o.aabbMax.y < stepTop || o.aabbMin.y > midY) continue;
+                if (ReferenceEquals(o.transform.root, ownRoot) || Ignored(cc, o)) continue;
+                Rigidbody body = FindBody(o);
+                if (body != null && !body.isKinematic) continue;
+                // Another character's part: the overlap it had before the move is its own to keep.
+                float had = 0f;
+                Contact was;
+                Transform root = o.transform.root;
+                if (root.m_GameObject.GetComponent<CharacterController>() != null && CapsuleVs(b0, b1, r, o, out was)) had = was.depth;
+                s_Near.Add(o);
+                s_NearHad.Add(had);
+            }
+            if (s_Near.Count == 0) return false;
+
+            // A few rounds: each takes every overlap's push (its depth along the flat normal) and
+            // moves by the largest push each way on each axis, so several contacts on one side (a
+            // wall of several boxes) do not add up, and pushes from opposite sides (a character
+            // squeezed in a crowd) balance, leaving the neighbours to make room on their own moves.
+            float x = x0, z = z0;
+            bool pushed = false;
+            for (int round = 0; round < 3; round++)
+            {
+                bool any = false;
+                float posX = 0f, negX = 0f, posZ = 0f, negZ = 0f;
+                for (int i = 0; i < s_Near.Count; i++)
+                {
+                    Collider o = s_Near[i];
+                    if (o.aabbMin.x > x + r || o.aabbMax.x < x - r || o.aabbMin.z > z + r || o.aabbMax.z < z - r) continue;
+                    if (o.aabbMin.y > topY + r || o.aabbMax.y < bottomY - r) continue;
+                    Contact ct;
+                    if (!CapsuleVs(new Vector3(x, bottomY, z), new Vector3(x, topY, z), r, o, out ct)) continue;
+                    float flat = (float)Math.Sqrt(ct.normal.x * ct.normal.x + ct.normal.z * ct.normal.z);
+                    float depth = ct.depth - s_NearHad[i];
+                    if (flat < MinSideNormal || !(depth > 1e-5f)) continue;
+                    float ux = ct.normal.x / flat * depth, uz = ct.normal.z / flat * depth;
+                    if (ux > posX) posX = ux; else if (ux < negX) negX = ux;
+                    if (uz > posZ) posZ = uz; else if (uz < negZ) negZ = uz;
+                    any = true;
+                }
+                if (!any) break;
+                pushed = true;
+                x += posX + negX;
+                z += posZ + negZ;
+            }
+            s_Near.Clear();
+            s_NearHad.Clear();
+            if (!pushed) return false;
+            // At most the move's own sideways length and a quarter of the radius: enough to undo a
+            // step into a wall or a character, while one that was put deep into a wall comes out
+            // over a few frames instead of flying.
+            float dx = x - x0, dz = z - z0;
+            float dist = (float)Math.Sqrt(dx * dx + dz * dz);
+            float most = (float)Math.Sqrt(moveX * moveX + moveZ * moveZ) + 0.25f * r;
+            if (dist > most) { dx *= most / dist; dz *= most / dist; }
+            own.position = own.position + new Vector3(dx, 0f, dz);
+            cc.UpdateShape();
+            return true;
         }
 
         internal static bool GroundRay(CharacterController cc, Vector3 top, float length, out RaycastHit hit)
@@ -1164,8 +1316,19 @@ namespace UnityEngine
                     if (!RayAabb(origin, dir, o.aabbMin - grow, o.aabbMax + grow, reach, out tEnter)) continue;
                     float h;
                     bool grown;
-                    if (!RayGrown(o, origin, dir, s, reach, out h, out grown)) continue;
+                    Vector3 hn;
+                    if (!RayGrown(o, origin, dir, s, reach, out h, out grown, out hn)) continue;
                     float allowed = h - (grown ? e - s : e);
+                    // A mesh (the ground) is met by the collider's side facing it, not by its far end
+                    // along the path: a long box falling slantwise would stop short and hover.
+                    float cos = -Vector3.Dot(dir, hn);
+                    if (!grown && cos > Eps)
+                    {
+                        Vector3 unused;
+                        float en, sn;
+                        SweepParams(c, hn, out unused, out en, out sn);
+                        allowed = h - en / cos;
+                    }
                     float move = Math.Max(0f, Math.Min(travel, allowed + SweepSkin));
                     if (move < travel) travel = move;
                 }
@@ -1202,9 +1365,9 @@ namespace UnityEngine
             }
         }
 
-        static bool RayGrown(Collider o, Vector3 origin, Vector3 dir, float s, float maxT, out float t, out bool grown)
+        static bool RayGrown(Collider o, Vector3 origin, Vector3 dir, float s, float maxT, out float t, out bool grown, out Vector3 n)
         {
-            Vector3 n;
+            n = Vector3.zero;
             int tri;
             switch (o.kind)
             {

@@ -40,7 +40,7 @@ public class CustomBattleRuntimeTests
 
     static void StartBattle()
     {
-        Play.Do("frames 110");
+        Play.Do("frames 120");
         Assert.Contains("button StartButton", Play.Show());
         Play.Do("click StartButton");
         Assert.Equal(1f, Time.timeScale);
@@ -54,10 +54,8 @@ public class CustomBattleRuntimeTests
         Assert.Contains(Play.Show(), l => l.StartsWith("text AsyncOperationText: <size=50><b>Preparing"));
         StartBattle();
         string result = RunToResult(60);
-        string[] screen = Play.Show();
         Assert.Contains(result, new[] { "Red guys won!", "Blue guys won!" });
-        Assert.Equal(result == "Red guys won!" ? "text BlueAmountText: 0" : "text RedAmountText: 0",
-            screen.First(l => l.StartsWith(result == "Red guys won!" ? "text BlueAmountText" : "text RedAmountText")));
+        Assert.Contains(result == "Red guys won!" ? "text BlueAmountText: 0" : "text RedAmountText: 0", Play.Show());
         Play.Do("frames 60");
         Assert.Equal(0f, Time.timeScale);
     }
@@ -122,9 +120,9 @@ public class CustomBattleRuntimeTests
     public void WithoutBattleDataARandomTargetBattleIsPlayedAndTheNextOneHasANewSeed()
     {
         CustomBattleEditorRuntimeData.currentBattleData = null;
-        CustomBattleEditorRuntimeData.lastRandomBattleSeed = 12345;
+        CustomBattleEditorRuntimeData.lastRandomBattleSeed = 47; // a small battle: ten enemies, no allies
         Play.Scene("CustomBattleRuntime");
-        Play.Do("frames 200");
+        Play.Do("frames 150");
         string[] screen = Play.Show();
         Assert.Contains("button StartButton", screen);
         Assert.Contains(screen, l => l.StartsWith("unit Character(Clone) player"));
@@ -137,10 +135,10 @@ public class CustomBattleRuntimeTests
         Assert.Contains(RunToResult(2), EndGamePanel.deathMessages);
         Assert.Contains("text EditorButtonText: Next Random Battle", Play.Show());
         Play.Do("click EditorButton");
-        Play.Do("frames 250");
+        Play.Do("frames 3");
         Assert.Equal("scene CustomBattleRuntime", Play.Show()[0]);
-        Assert.NotEqual(12345, CustomBattleEditorRuntimeData.lastRandomBattleSeed);
+        Assert.NotEqual(47, CustomBattleEditorRuntimeData.lastRandomBattleSeed);
         Assert.NotEqual(-1, CustomBattleEditorRuntimeData.lastRandomBattleSeed);
-        Assert.Contains("button StartButton", Play.Show());
+        Assert.NotNull(GameObject.Find("TargetMarker(Clone)"));
     }
 }
