@@ -96,7 +96,16 @@ public class CustomBattleEditorTests
         float[] hilly = GameObject.Find("Terrain").GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => v.y).ToArray();
         Assert.True(hilly.Distinct().Count() > 100);
         Do("click NewTerrainSeedButton");
-        Assert.NotEqual(hilly, GameObject.Find("Terrain").GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => v.y).ToArray());
+        terrain = GameObject.Find("Terrain");
+        Assert.NotEqual(hilly, terrain.GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => v.y).ToArray());
+
+        // A downward ray meets the hilly terrain at its height, and a unit dropped there stands on it.
+        Vector3 ground = terrain.transform.TransformPoint(terrain.GetComponent<MeshFilter>().sharedMesh.vertices[5050]);
+        Assert.True(Physics.Raycast(new Vector3(ground.x, 100, ground.z), Vector3.down, out RaycastHit hit, 200, LayerMask.GetMask("TerrainPlane")));
+        Assert.Equal(ground.y, hit.point.y, 2);
+        GameObject unit = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[24], new Vector3(ground.x, ground.y + 3, ground.z), Quaternion.identity);
+        Do("frames 50");
+        Assert.Equal(ground.y, unit.transform.position.y, 1);
     }
 
     [Fact]
