@@ -28,7 +28,7 @@ namespace UnityEngine
     /// "!x" = any value but x, "&gt;x" / "&lt;x" = numerically greater / less than x.
     /// Example: parameter "IsShooting", value "true", eventName "OnShoot", delay 0.8, repeat false.
     /// A rule with a <see cref="path"/> also moves that child: its local rotation turns by
-    /// <see cref="rotation"/> (Euler degrees) for <see cref="duration"/> seconds, then goes back —
+    /// <see cref="rotation"/> (Euler degrees) and sweeps back to rest through <see cref="duration"/> seconds —
     /// the motion a clip would give the bones, so that a swung weapon touches what it hits anew.
     /// A rule with a <see cref="layer"/> belongs to a clip of that layer: it holds only while the
     /// layer's weight is above 0 (e.g. the reload of the weapon the character holds).
@@ -119,6 +119,8 @@ namespace UnityEngine
         {
             public Transform bone;
             public Quaternion rest;
+            public Vector3 rotation;
+            public float duration;
             public float remaining;
         }
 
@@ -260,7 +262,12 @@ namespace UnityEngine
                 {
                     Pose pose = m_Poses[i];
                     pose.remaining -= Time.deltaTime * m_Speed;
-                    if (pose.remaining > 0f && Alive(pose.bone)) continue;
+                    if (pose.remaining > 0f && Alive(pose.bone))
+                    {
+                        // The bone sweeps back to its rest pose through the pose's time, as a swing does.
+                        pose.bone.localRotation = pose.rest * Quaternion.Euler(pose.rotation * (pose.remaining / pose.duration));
+                        continue;
+                    }
                     if (Alive(pose.bone)) pose.bone.localRotation = pose.rest;
                     m_Poses.RemoveAt(i);
                 }
@@ -315,7 +322,8 @@ namespace UnityEngine
             if (m_Poses == null) m_Poses = new List<Pose>();
             Pose pose = m_Poses.Find(x => x.bone == bone);
             if (pose == null) m_Poses.Add(pose = new Pose { bone = bone, rest = bone.localRotation });
-            pose.remaining = rule.duration;
+            pose.rotation = rule.rotation;
+            pose.duration = pose.remaining = Math.Max(rule.duration, 1e-3f);
             bone.localRotation = pose.rest * Quaternion.Euler(rule.rotation);
         }
 
