@@ -238,14 +238,16 @@ public class Weapon : MonoBehaviour
 
         // Shields and weapons take the blow: no damage, and the swing or the throw ends there.
         bool shieldHit = hit.GetComponentInParent<Shield>() != null || hit.gameObject.tag == "Shield";
-        bool weaponHit = hit.GetComponentInParent<Weapon>() != null;
+        Weapon otherWeapon = hit.GetComponentInParent<Weapon>();
+        bool weaponHit = otherWeapon != null;
         if (shieldHit || weaponHit)
         {
             if (isThrowing)
             {
                 endThrow();
             }
-            else if ((shieldHit || !ignoreOtherWeaponHit) && swingInProgress(gameObject.transform.root.gameObject))
+            // Only a blade that swings too parries; one merely held in the way is passed by.
+            else if ((shieldHit || (!ignoreOtherWeaponHit && otherWeapon.swingInProgress(otherWeapon.transform.root.gameObject))) && swingInProgress(gameObject.transform.root.gameObject))
             {
                 addDamageCooldown(swingCooldown);
             }
