@@ -100,6 +100,9 @@ public class CustomBattleEditorTests
         Assert.NotEqual(hilly, terrain.GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => v.y).ToArray());
 
         // A downward ray meets the hilly terrain at its height, and a unit dropped there stands on it.
+        Do("set RocksToggle off");
+        Do("set TreesToggle off");
+        terrain = GameObject.Find("Terrain");
         Vector3 ground = terrain.transform.TransformPoint(terrain.GetComponent<MeshFilter>().sharedMesh.vertices[5050]);
         Assert.True(Physics.Raycast(new Vector3(ground.x, 100, ground.z), Vector3.down, out RaycastHit hit, 200, LayerMask.GetMask("TerrainPlane")));
         Assert.Equal(ground.y, hit.point.y, 2);
