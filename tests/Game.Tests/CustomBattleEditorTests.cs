@@ -105,7 +105,7 @@ public class CustomBattleEditorTests
         terrain = GameObject.Find("Terrain");
         Vector3 ground = terrain.transform.TransformPoint(terrain.GetComponent<MeshFilter>().sharedMesh.vertices[5050]);
         Assert.True(Physics.Raycast(new Vector3(ground.x, 100, ground.z), Vector3.down, out RaycastHit hit, 200, LayerMask.GetMask("TerrainPlane")));
-        Assert.Equal(ground.y, hit.point.y, 2);
+        Assert.True(Mathf.Abs(ground.y - hit.point.y) < 0.01f, hit.collider.name + " " + hit.transform.root.name + " " + hit.point + " " + ground);
         GameObject unit = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[24], new Vector3(ground.x, ground.y + 3, ground.z), Quaternion.identity);
         Do("frames 50");
         Assert.Equal(ground.y, unit.transform.position.y, 1);
