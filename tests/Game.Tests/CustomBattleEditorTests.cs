@@ -100,6 +100,7 @@ public class CustomBattleEditorTests
         Assert.NotEqual(hilly, terrain.GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => v.y).ToArray());
 
         // A downward ray meets the hilly terrain at its height, and a unit dropped there stands on it.
+        Do("set GrassToggle off");
         Do("set RocksToggle off");
         Do("set TreesToggle off");
         terrain = GameObject.Find("Terrain");
