@@ -9,6 +9,9 @@ public class MainMenuTests
         Play.Scene("MainMenu");
         Assert.Contains("button CustomBattleButton", Play.Show());
         Play.Do("click CustomBattleButton");
-        Assert.Equal("scene CustomBattleEditor", Play.Show()[0]);
+        string[] editor = Play.Show();
+        Assert.Equal("scene CustomBattleEditor", editor[0]);
+        Assert.Contains("button PlayButton", editor);
+        Assert.Contains(editor, l => l.StartsWith("dropdown TerrainTypeDropdown = 0"));
     }
 }
