@@ -46,14 +46,7 @@ public static partial class Scenes
         GameObject target = Object.Instantiate(Resources.Load<GameObject>("Prefabs/TargetMarker"), new Vector3(0, 0, 15), Quaternion.identity);
         target.name = "TargetMarker";
 
-        Transform end = Ui.Canvas("EndGamePanel");
-        CampaignEndGamePanel panel = end.gameObject.AddComponent<CampaignEndGamePanel>();
-        panel.unitManager = unitManager;
-        panel.timeController = time;
-        panel.pauseMenu = pauseMenu;
-        panel.background = Ui.Image("EndBackground", end);
-        panel.resultText = Ui.Text("ResultText", panel.background.transform);
-        panel.backgroundPauseMenu = Ui.Image("EndMenu", end);
+        CampaignEndGamePanel panel = EndPanel<CampaignEndGamePanel>(unitManager, time, pauseMenu);
         Transform menu = panel.backgroundPauseMenu.transform;
         LoadButton(menu, "EndRetryButton", "Retry", scene);
         panel.nextLevelButton = Ui.Button("NextLevelButton", menu, "Next Level");

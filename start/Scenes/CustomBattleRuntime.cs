@@ -31,14 +31,7 @@ public static partial class Scenes
 
         // Built before the start canvas: its Start adds the editor listener, which a random battle
         // then replaces.
-        Transform end = Ui.Canvas("EndGamePanel");
-        EndGamePanel endGamePanel = end.gameObject.AddComponent<EndGamePanel>();
-        endGamePanel.unitManager = unitManager;
-        endGamePanel.timeController = time;
-        endGamePanel.pauseMenu = pauseMenu;
-        endGamePanel.background = Ui.Image("EndBackground", end);
-        endGamePanel.resultText = Ui.Text("ResultText", endGamePanel.background.transform);
-        endGamePanel.backgroundPauseMenu = Ui.Image("EndMenu", end);
+        EndGamePanel endGamePanel = EndPanel<EndGamePanel>(unitManager, time, pauseMenu);
         Transform endMenu = endGamePanel.backgroundPauseMenu.transform;
         endGamePanel.customBattleEditorButton = Ui.Button("EditorButton", endMenu, "Back to Editor");
         LoadButton(endMenu, "EndRetryButton", "Retry", "CustomBattleRuntime");
@@ -81,5 +74,20 @@ public static partial class Scenes
         hud.animalNoticeText = Ui.Text("AnimalNoticeText", hud.animalNoticeBackground.transform);
         hud.healthProgress = Ui.Image("HealthBar", parent);
         hud.animalHealthProgress = Ui.Image("AnimalHealthBar", Ui.Rect("AnimalHealth", parent).transform);
+    }
+
+    /// <summary>The end panel ("EndGamePanel") with its background, result text and the menu its
+    /// buttons go in (backgroundPauseMenu); the caller adds the buttons in the order it needs.</summary>
+    static T EndPanel<T>(UnitManager unitManager, TimeController time, PauseMenu pauseMenu) where T : EndGamePanel
+    {
+        Transform end = Ui.Canvas("EndGamePanel");
+        T panel = end.gameObject.AddComponent<T>();
+        panel.unitManager = unitManager;
+        panel.timeController = time;
+        panel.pauseMenu = pauseMenu;
+        panel.background = Ui.Image("EndBackground", end);
+        panel.resultText = Ui.Text("ResultText", panel.background.transform);
+        panel.backgroundPauseMenu = Ui.Image("EndMenu", end);
+        return panel;
     }
 }

@@ -786,14 +786,6 @@ namespace UnityEngine
                     go.AddComponent<SphereCollider>().radius = 0.5f;
                     break;
                 case PrimitiveType.Capsule:
-                {
-                    filter.sharedMesh = CapsuleMesh;
-                    CapsuleCollider c = go.AddComponent<CapsuleCollider>();
-                    c.radius = 0.5f;
-                    c.height = 2f;
-                    c.direction = 1;
-                    break;
-                }
                 case PrimitiveType.Cylinder:
                 {
                     filter.sharedMesh = CapsuleMesh;
