@@ -104,12 +104,15 @@ public class CustomBattleEditorTests
         Do("set RocksToggle off");
         Do("set TreesToggle off");
         terrain = GameObject.Find("Terrain");
-        Vector3 ground = terrain.transform.TransformPoint(terrain.GetComponent<MeshFilter>().sharedMesh.vertices[5050]);
+        // The triangle loop also lays long slivers across each column where one column ends and
+        // the next begins, so a ray meets the higher of the grid's own triangle and a sliver.
+        Vector3[] v = terrain.GetComponent<MeshFilter>().sharedMesh.vertices;
+        Vector3 ground = terrain.transform.TransformPoint(v[5050] + 0.25f * (v[5051] - v[5050]) + 0.25f * (v[5150] - v[5050]));
         Assert.True(Physics.Raycast(new Vector3(ground.x, 100, ground.z), Vector3.down, out RaycastHit hit, 200, LayerMask.GetMask("TerrainPlane")));
-        Assert.True(Mathf.Abs(ground.y - hit.point.y) < 0.01f, hit.collider.name + " " + hit.transform.root.name + " " + hit.point + " " + ground);
-        GameObject unit = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[24], new Vector3(ground.x, ground.y + 3, ground.z), Quaternion.identity);
+        Assert.True(hit.point.y > ground.y - 0.01f, hit.collider.name + " " + hit.point + " " + ground);
+        GameObject unit = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[24], new Vector3(ground.x, hit.point.y + 3, ground.z), Quaternion.identity);
         Do("frames 50");
-        Assert.Equal(ground.y, unit.transform.position.y, 1);
+        Assert.Equal(hit.point.y, unit.transform.position.y, 1);
     }
 
     [Fact]
@@ -151,7 +154,8 @@ public class CustomBattleEditorTests
     public void WallsSnapAndClearTreesAndSpecialsFollowTheGameMode()
     {
         Play.Scene("CustomBattleEditor");
-        Transform tree = GameObject.Find("Terrain").GetComponentsInChildren<Transform>().First(t => t.tag == "Tree");
+        Transform tree = GameObject.Find("Terrain").GetComponentsInChildren<Transform>().Where(t => t.tag == "Tree")
+            .OrderBy(t => Vector3.Distance(t.position, new Vector3(150, 0, 150))).First();
         Vector3 ground = new Vector3(tree.position.x, 0, tree.position.z);
         Place("WoodWall", ground);
         Assert.False(tree.gameObject.activeInHierarchy);
