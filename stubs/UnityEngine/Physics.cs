@@ -802,7 +802,17 @@ namespace UnityEngine
         /// </summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
-            return RaycastFiltered(origin, direction, out hitInfo, maxDistance, layerMask, null);
+            hitInfo = new RaycastHit();
+            float dl = direction.magnitude;
+            if (dl < Eps || !(maxDistance >= 0f)) return false;
+            return NearestHit(s_Colliders, origin, direction / dl, maxDistance, c =>
+            {
+                if (!Object.Alive(c) || !c.enabled || c.m_GameObject == null || c.m_GameObject.IsTemplate) return false;
+                if (!InMask(c, layerMask)) return false;
+                if (c.isTrigger && !queriesHitTriggers) return false;
+                if (!s_InStep) c.UpdateShape();
+                return true;
+            }, c => c.m_GameObject.activeInHierarchy, out hitInfo);
         }
 
         public static bool Raycast(Ray ray) { RaycastHit h; return Raycast(ray.origin, ray.direction, out h, float.PositiveInfinity, DefaultRaycastLayers); }
@@ -812,30 +822,26 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, DefaultRaycastLayers); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask); }
 
-        internal static bool RaycastFiltered(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, Func<Collider, bool> accept)
+        /// <summary>
+        /// The nearest hit of a ray (dir of unit length, up to maxT) among the colliders of list:
+        /// usable picks the candidates and brings their shapes up to date; accept is asked only of
+        /// those whose bounds the ray crosses.
+        /// </summary>
+        static bool NearestHit(List<Collider> list, Vector3 origin, Vector3 dir, float maxT, Func<Collider, bool> usable, Func<Collider, bool> accept, out RaycastHit hit)
         {
-            hitInfo = new RaycastHit();
-            float dl = direction.magnitude;
-            if (dl < Eps || !(maxDistance >= 0f)) return false;
-            Vector3 dir = direction / dl;
-            float best = maxDistance;
+            hit = new RaycastHit();
+            float best = maxT;
             Collider bestCol = null;
             Vector3 bestN = Vector3.zero;
             int bestTri = -1;
-            List<Collider> list = s_Colliders;
             for (int i = 0; i < list.Count; i++)
             {
                 Collider c = list[i];
-                if (!Object.Alive(c) || !c.enabled || c.m_GameObject == null || c.m_GameObject.IsTemplate) continue;
-                if (!InMask(c, layerMask)) continue;
-                if (c.isTrigger && !queriesHitTriggers) continue;
-                if (!s_InStep) c.UpdateShape();
+                if (!usable(c)) continue;
                 if (c.kind == Collider.KindNone && c.rayMesh == null) continue;
                 float tEnter;
                 if (!RayAabb(origin, dir, c.aabbMin, c.aabbMax, best, out tEnter)) continue;
-                GameObject go = c.m_GameObject;
-                if (go.IsTemplate || !go.activeInHierarchy) continue;
-                if (accept != null && !accept(c)) continue;
+                if (!accept(c)) continue;
                 float t;
                 Vector3 n;
                 int tri;
@@ -849,7 +855,7 @@ namespace UnityEngine
                 }
             }
             if (bestCol == null) return false;
-            hitInfo = new RaycastHit { m_Collider = bestCol, m_Point = origin + dir * best, m_Normal = bestN, m_Distance = best, m_Triangle = bestTri };
+            hit = new RaycastHit { m_Collider = bestCol, m_Point = origin + dir * best, m_Normal = bestN, m_Distance = best, m_Triangle = bestTri };
             return true;
         }
 
@@ -1059,40 +1065,18 @@ namespace UnityEngine
 
         internal static bool GroundRay(CharacterController cc, Vector3 top, float length, out RaycastHit hit)
         {
-            hit = new RaycastHit();
             Transform own = cc.transform;
-            Vector3 down = new Vector3(0, -1, 0);
-            float best = length;
-            Collider bestCol = null;
-            Vector3 bestN = Vector3.zero;
-            int bestTri = -1;
-            List<Collider> list = GroundColliders();
-            for (int i = 0; i < list.Count; i++)
+            return NearestHit(GroundColliders(), top, new Vector3(0, -1, 0), length, o =>
             {
-                Collider o = list[i];
-                if (!Object.Alive(o) || !o.enabled || o.m_GameObject == null || o.isTrigger) continue;
+                if (!Object.Alive(o) || !o.enabled || o.m_GameObject == null || o.isTrigger) return false;
                 o.UpdateShape();
-                if (o.kind == Collider.KindNone && o.rayMesh == null) continue;
-                if (top.x < o.aabbMin.x || top.x > o.aabbMax.x || top.z < o.aabbMin.z || top.z > o.aabbMax.z || top.y < o.aabbMin.y || top.y - best > o.aabbMax.y) continue;
-                bool mine = false;
+                return true;
+            }, o =>
+            {
                 for (Transform t = o.transform; t != null; t = t.parent)
-                    if (ReferenceEquals(t, own)) { mine = true; break; }
-                if (mine || Ignored(cc, o)) continue;
-                float d;
-                Vector3 n;
-                int tri;
-                if (!RayShape(o, top, down, best, out d, out n, out tri)) continue;
-                if (d <= best)
-                {
-                    best = d;
-                    bestCol = o;
-                    bestN = n;
-                    bestTri = tri;
-                }
-            }
-            if (bestCol == null) return false;
-            hit = new RaycastHit { m_Collider = bestCol, m_Point = top + down * best, m_Normal = bestN, m_Distance = best, m_Triangle = bestTri };
-            return true;
+                    if (ReferenceEquals(t, own)) return false;
+                return !Ignored(cc, o);
+            }, out hit);
         }
 
         /// <summary>Ray against one collider's shape (triangles for a mesh collider); false when it starts inside a solid.</summary>
