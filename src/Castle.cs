@@ -143,9 +143,9 @@ public class Castle : MonoBehaviour {
 				for(int ii=0; ii<chunks[i].unitPlacementAreas.Length; ii++){
 					if(units[j]!=null){
                         // A unit counts as on the platform when it is within 1 unit of the area's
-                        // height and inside its x/z bounds. Position objects must not be null
-                        // here, even though Start skips null ones when sizing.
-                        if (Mathf.Abs(units[j].transform.position.y - chunks[i].unitPlacementAreas[ii].positionObject.transform.TransformPoint(Vector3.zero).y) <= 1 && chunks[i].unitPlacementAreas[ii].flatRegionCheck(units[j].transform.position) && units[j].GetComponent<AI>() != null)
+                        // height and inside its x/z bounds. Areas without a position object are
+                        // skipped, as when sizing.
+                        if (chunks[i].unitPlacementAreas[ii].positionObject != null && Mathf.Abs(units[j].transform.position.y - chunks[i].unitPlacementAreas[ii].positionObject.transform.TransformPoint(Vector3.zero).y) <= 1 && chunks[i].unitPlacementAreas[ii].flatRegionCheck(units[j].transform.position) && units[j].GetComponent<AI>() != null)
                         {
                             units[j].GetComponent<AI>().isOnPlatform = true;
                             units[j].GetComponent<AI>().moveSlowlyTowardsFarTargets = false;
@@ -183,12 +183,12 @@ public class Castle : MonoBehaviour {
     }
 	
     /// <summary>
-    /// A hit on an object that belongs to no chunk is ignored.
+    /// A hit on an object that belongs to no chunk, or to a chunk already brought down, is ignored.
     /// </summary>
     public void addDamage(GameObject hitGameObject, float damage){
 		CastleChunk ch = chunks.FirstOrDefault (n => Array.IndexOf (n.parts, hitGameObject) != -1);
 
-		if (ch == null)
+		if (ch == null || ch.health <= 0)
 			return;
 
 		ch.health -= damage;
@@ -199,13 +199,15 @@ public class Castle : MonoBehaviour {
 	}
     
     public void destroyChunk(CastleChunk chunk){
+		// A chunk brought down has no health left, so it is not brought down again.
+		chunk.health = 0;
 		for (int i = 0; i < chunks.Length; i++) {
 			if (chunks [i] == chunk) {
 				int chunkIndex = i;
 
-                // Destroying chunk 0 or 3 also brings down the last chunk. If chunk 0 or 3 is
-                // itself the last chunk, this recursion never ends.
-                if (chunkIndex == 0 || chunkIndex == 3)
+                // Destroying chunk 0 or 3 also brings down the last chunk, unless that one is
+                // already down (as it is when chunk 0 or 3 is itself the last chunk).
+                if ((chunkIndex == 0 || chunkIndex == 3) && chunks[chunks.Length - 1].health > 0)
                 {
 					destroyChunk (chunks[chunks.Length-1]);
 				}
@@ -248,7 +250,7 @@ public class Castle : MonoBehaviour {
                     // Units standing on the collapsing section are knocked down: characters become
                     // ragdolls, and siege engines fall with physics and their operators become
                     // ragdolls.
-                    if (Mathf.Abs(units[j].transform.position.y - chunk.unitPlacementAreas[i].positionObject.transform.TransformPoint(Vector3.zero).y) <= 1 && chunk.unitPlacementAreas[i].flatRegionCheck(units[j].transform.position))
+                    if (chunk.unitPlacementAreas[i].positionObject != null && Mathf.Abs(units[j].transform.position.y - chunk.unitPlacementAreas[i].positionObject.transform.TransformPoint(Vector3.zero).y) <= 1 && chunk.unitPlacementAreas[i].flatRegionCheck(units[j].transform.position))
                     {
                         if (units[j].GetComponent<CharacterBodyParts>() != null)
                         {

@@ -19,6 +19,8 @@ public class CastleChunk : MonoBehaviour {
 	private float distanceX=3;
 	private float distanceZ=3;
 
+	private bool destroyed;
+
 	void Start () {
 		combinedMeshes=DynamicMeshCombiner.combineObjects (parts,gameObject,false,false,true,false,false);
 
@@ -85,6 +87,10 @@ public class CastleChunk : MonoBehaviour {
 	}
 
 	public void DestroyChunk(){
+		// A chunk collapses once; later hits find it already down.
+		if (destroyed)
+			return;
+		destroyed = true;
 		for (int i = 0; i < parts.Length; i++) {
 
 			if (parts [i] != null) {
@@ -128,7 +134,7 @@ public class CastleChunk : MonoBehaviour {
 	public void addDamage(float value){
 		health -= value;
 
-		// Every hit after health reaches zero runs DestroyChunk again.
+		// Hits after health reaches zero find the chunk already down.
 		if (health <= 0) {
 			DestroyChunk();
 		}

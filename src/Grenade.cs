@@ -30,7 +30,9 @@ public class Grenade : MonoBehaviour
 
 			// This is a layer index, not a mask. It is compared directly with
 			// col2.gameObject.layer.
-			int armatureColliderMask = LayerMask.NameToLayer("CharacterArmature_Collider");
+			int armatureColliderMask = LayerMask.NameToLayer("Character_ArmatureCollider");
+			// A siege weapon's control unit takes the blast once, however many of its colliders lie in it.
+			System.Collections.Generic.HashSet<Transform> siegeRoots = new System.Collections.Generic.HashSet<Transform>();
 
 			foreach(Collider col2 in Physics.OverlapSphere(gameObject.transform.position, impactDamageRange))
 			{
@@ -38,9 +40,9 @@ public class Grenade : MonoBehaviour
 
 				if(col2.GetComponent<HealthComponent>() != null)
 				{
-					// Damage is impactDamage * (range - distance / range). With range 4 and
-					// distance 2, that is impactDamage * 3.5.
-					col2.GetComponent<HealthComponent>().addDamage(impactDamage * (impactDamageRange - Vector3.Distance(gameObject.transform.position, col2.transform.position) / impactDamageRange));
+					// Damage is impactDamage * (range - distance) / range. With range 4 and
+					// distance 2, that is impactDamage * 0.5; beyond the range it is 0.
+					col2.GetComponent<HealthComponent>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, col2.transform.position)) / impactDamageRange);
 					rbs = col2.GetComponentsInChildren<Rigidbody>();
 					foreach(Rigidbody r in rbs)
 					{
@@ -49,14 +51,14 @@ public class Grenade : MonoBehaviour
 				}
 				else
 				{
-					if(col2.transform.root != null && col2.transform.root.GetComponent<ISiegeWeapon>() != null)
+					if(col2.transform.root != null && col2.transform.root.GetComponent<ISiegeWeapon>() != null && siegeRoots.Add(col2.transform.root))
 					{
 						// Siege weapons pass the damage to their control unit and are pushed with
 						// twice the force. Without a control unit they take no damage.
 						GameObject controlUnit = col2.transform.root.GetComponent<ISiegeWeapon>().getControlUnit();
 						if(controlUnit != null)
 						{
-							controlUnit.GetComponent<HealthComponent>().addDamage(impactDamage * (impactDamageRange - Vector3.Distance(gameObject.transform.position, col2.transform.position) / impactDamageRange));
+							controlUnit.GetComponent<HealthComponent>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, col2.transform.position)) / impactDamageRange);
 							rbs = col2.GetComponentsInChildren<Rigidbody>();
 							foreach(Rigidbody r in rbs)
 							{

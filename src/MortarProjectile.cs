@@ -67,17 +67,19 @@ public class MortarProjectile : MonoBehaviour
             }
 
             //give all objects nearby damage
-            int layer = LayerMask.NameToLayer("CharacterArmature_Collider");
+            int layer = LayerMask.NameToLayer("Character_ArmatureCollider");
             // The sphere is centred on the projectile's own position, not on the contact point.
             Collider[] cols = Physics.OverlapSphere(gameObject.transform.position, impactDamageRange);
+            // Siege weapons, towers and castles take the splash once each, however many of their
+            // colliders lie in the sphere.
+            System.Collections.Generic.HashSet<Transform> splashedRoots = new System.Collections.Generic.HashSet<Transform>();
             foreach (Collider c in cols)
             {
                 if (c.GetComponent<HealthComponent>() != null)
                 {
-                    // Operator precedence makes this impactDamage * (range - distance / range),
-                    // not a linear falloff to zero; with range 10 and distance 5 the factor is
-                    // 9.5, and at distance 0 it is the full range.
-                    c.GetComponent<HealthComponent>().addDamage(impactDamage * (impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position) / impactDamageRange));
+                    // A linear falloff: with range 10 and distance 5 the factor is 0.5, at
+                    // distance 0 it is 1, and it is 0 for a collider whose centre lies beyond the range.
+                    c.GetComponent<HealthComponent>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position)) / impactDamageRange);
                         Rigidbody[] rigidbodys = c.GetComponentsInChildren<Rigidbody>();
                         foreach (Rigidbody rigid in rigidbodys)
                         {
@@ -89,14 +91,14 @@ public class MortarProjectile : MonoBehaviour
 
                 // Hitting any part of a siege weapon damages its controlling unit instead, and
                 // only when one is currently assigned.
-                if(c.transform.root != null && c.transform.root.GetComponent<ISiegeWeapon>() != null)
+                if(c.transform.root != null && c.transform.root.GetComponent<ISiegeWeapon>() != null && splashedRoots.Add(c.transform.root))
                 {
                     GameObject controler = c.transform.root.GetComponent<ISiegeWeapon>().getControlUnit();
                     if (controler != null)
                     {
                         // Assumes the control unit carries a HealthComponent; without one this
                         // line throws.
-                        controler.GetComponent<HealthComponent>().addDamage(impactDamage * (impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position) / impactDamageRange));
+                        controler.GetComponent<HealthComponent>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position)) / impactDamageRange);
                         Rigidbody[] rigidbodys = c.GetComponentsInChildren<Rigidbody>();
                         foreach (Rigidbody rigid in rigidbodys)
                         {
@@ -110,21 +112,22 @@ public class MortarProjectile : MonoBehaviour
 
                 // Towers take a tenth of the area damage and castle chunks a hundredth, so area
                 // splash barely affects structures compared with direct hits.
-                if(c.transform.root.GetComponent<Tower>() != null)
+                if(c.transform.root.GetComponent<Tower>() != null && splashedRoots.Add(c.transform.root))
                 {
-                    c.transform.root.GetComponent<Tower>().addDamage(impactDamage * (impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position) / impactDamageRange) * 0.1f);
+                    c.transform.root.GetComponent<Tower>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position)) / impactDamageRange * 0.1f);
                 }
 
-                if (c.transform.root.GetComponent<CastleChunk>() != null)
+                if (c.transform.root.GetComponent<CastleChunk>() != null && splashedRoots.Add(c.transform.root))
                 {
-                    c.transform.root.GetComponent<CastleChunk>().addDamage(impactDamage * (impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position) / impactDamageRange) * 0.01f);
+                    c.transform.root.GetComponent<CastleChunk>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position)) / impactDamageRange * 0.01f);
                 }
                 
                 if (c.transform.root.GetComponent<Castle>() != null)
                 {
                     // The castle is credited with the directly struck object, not the collider
                     // found in the sphere.
-                    c.transform.root.GetComponent<Castle>().addDamage(col.transform.gameObject, impactDamage * (impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position) / impactDamageRange) * 0.01f);
+                    if (splashedRoots.Add(c.transform.root))
+                        c.transform.root.GetComponent<Castle>().addDamage(col.transform.gameObject, impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, c.transform.position)) / impactDamageRange * 0.01f);
                 }
                 else if (c.gameObject.layer != layer && c.GetComponent<Rigidbody>() != null)
                 {

@@ -36,6 +36,8 @@ public class Tower : MonoBehaviour
 
 	public bool wood = true;
 
+	private bool destroyed;
+
 	// Use this for initialization
 	void Start()
 	{
@@ -147,7 +149,10 @@ public class Tower : MonoBehaviour
 
 	public void DestroyTower()
 	{
-		
+		// A tower falls once; later hits find it already down.
+		if (destroyed)
+			return;
+		destroyed = true;
 		for (int i = 0; i < parts.Length;i++)
 		{
 			if(parts[i].GetComponent<Rigidbody>()==null)
@@ -187,9 +192,9 @@ public class Tower : MonoBehaviour
 		
 		for(int i = 0; i < unitsOnTop.Count;i++)
 		{
-			if (unitsOnTop[i] != null)
+			// A unit without CharacterBodyParts has no ragdoll to fall with.
+			if (unitsOnTop[i] != null && unitsOnTop[i].GetComponent<CharacterBodyParts>() != null)
 			{
-				// Every rider is expected to have CharacterBodyParts.
 				unitsOnTop[i].GetComponent<CharacterBodyParts>().createCompleteRagdoll();
 			}
 		}

@@ -361,8 +361,8 @@ public class CombatTests : IDisposable
         grenade.deactivated = false; // thrown, as GrenadeThrower_AI does
         Play.Do("frames 20");
         Assert.True(grenade == null); // it went off on the ground
-        // impactDamage × (range - distance / range): 10 × (4 - 2 / 4) at 2 m; nothing at 5 m.
-        Assert.Equal(100 - 35, near.Health, 1);
+        // impactDamage × (range - distance) / range: 10 × (4 - 2) / 4 at 2 m; nothing at 5 m.
+        Assert.Equal(100 - 5, near.Health, 1);
         Assert.Equal(100, far.Health);
     }
 }

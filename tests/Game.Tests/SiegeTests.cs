@@ -64,6 +64,32 @@ public class SiegeTests
     }
 
     [Fact]
+    public void AMortarShellsBlastFallsOffWithDistanceAndHitsEachWeaponAndTowerOnce()
+    {
+        // A bare field: the main menu's world with flat ground, no unit manager to give targets.
+        Play.Scene("MainMenu");
+        GameObject ground = new GameObject("Ground");
+        ground.layer = LayerMask.NameToLayer("TerrainPlane");
+        ground.transform.position = new Vector3(150, -0.5f, 150);
+        ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+        HealthComponent near = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[124], new Vector3(152, 0, 150), Quaternion.identity).GetComponent<HealthComponent>();
+        Mortar_AI mortar = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[21], new Vector3(150, 0, 145.5f), Quaternion.identity).GetComponent<Mortar_AI>();
+        Tower tower = Object.Instantiate(Resources.Load<GameObject>("Objects/WoodTower"), new Vector3(150, 0, 150), Quaternion.identity).GetComponent<Tower>();
+        Play.Do("frames 2");
+        HealthComponent crew = mortar.getControlUnit().GetComponent<HealthComponent>();
+        MortarProjectile shell = Object.Instantiate(Resources.Load<GameObject>("Units/Parts/MortarShell"), new Vector3(150, 0.3f, 150), Quaternion.identity).GetComponent<MortarProjectile>();
+        shell.deactivated = false; // fired, as Mortar_AI does
+        Play.Do("frames 20");
+        Assert.True(shell == null); // it went off on the ground under the tower
+        // impactDamage × (range - distance) / range: 12 × (5 - 2) / 5 at 2 m.
+        Assert.Equal(100 - 7.2f, near.Health, 1);
+        // The mortar's two colliders lie 4.5 m off: its crew takes 12 × 0.5 / 5 once.
+        Assert.InRange(crew.Health, 98.7f, 99f);
+        // A tenth of one collider's share, none more than 12 × 1.5 / 5 × 0.1.
+        Assert.InRange(tower.health, 299.6f, 300f);
+    }
+
+    [Fact]
     public void UnitsOnATowerGetPlatformRangesAndFallWithItWhenAMortarShellHitsIt()
     {
         Play.Battle(At(100001, 150, 0, 160), At(106, 150, 8, 160), At(101, 149, 8, 159), At(101, 151, 8, 161), At(21, 150, 0, 97));
@@ -117,6 +143,10 @@ public class SiegeTests
         Play.Do("frames 2");
         Assert.NotNull(tower.parts[0].GetComponent<Rigidbody>());
         Assert.DoesNotContain(Play.Show(), l => l.StartsWith("unit Ally_"));
+        // Later hits find the tower down: it does not break again.
+        tower.addDamage(1);
+        Play.Do("frames 1");
+        Assert.Single(Play.Show(), l => l == "sound tower_break");
 
         // A castle: hits on other objects are ignored; the gate chunk takes the keep (the last chunk) with it.
 
@@ -139,6 +169,13 @@ public class SiegeTests
         Assert.True(gate.combinedObject2 == null && keep.combinedObject2 == null);
         Assert.All(gate.parts.Concat(keep.parts), p => Assert.NotNull(p.GetComponent<Rigidbody>()));
         Assert.False(Shown("Ally_Swordsman"));
+
+        // A castle of one chunk: the gate is its own last chunk and falls once.
+        Play.Battle(At(100004, 150, 0, 160), At(1, 150, 0, 40, true));
+        castle = Object.FindObjectOfType<Castle>();
+        castle.chunks = new[] { castle.chunks[0] };
+        castle.addDamage(castle.chunks[0].parts[0], 500);
+        Assert.NotNull(castle.chunks[0].parts[0].GetComponent<Rigidbody>());
     }
 
     [Fact]
