@@ -13,13 +13,6 @@ public static class BloodManager
 
     public static void registerBloodParticleSystem(GameObject particleSystem)
     {
-        bloodParticleSystems.Add(particleSystem);
-        if (bloodParticleSystems.Count > maxParticleSystemAmount)
-        {
-            // Index 0 may already be destroyed; Destroy on it is harmless and it is still removed.
-            GameObject.Destroy(bloodParticleSystems[0]);
-            bloodParticleSystems.RemoveAt(0);
-        }
         // Prunes entries destroyed elsewhere so they stop counting toward the cap.
         for (int i = bloodParticleSystems.Count - 1; i >= 0; i--)
         {
@@ -27,6 +20,14 @@ public static class BloodManager
             {
                 bloodParticleSystems.RemoveAt(i);
             }
+        }
+        bloodParticleSystems.Add(particleSystem);
+        if (bloodParticleSystems.Count > maxParticleSystemAmount)
+        {
+            // Index 0 may be waiting for its destruction at the end of the frame; Destroy on it is
+            // harmless and it is still removed.
+            GameObject.Destroy(bloodParticleSystems[0]);
+            bloodParticleSystems.RemoveAt(0);
         }
     }
 

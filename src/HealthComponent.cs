@@ -74,13 +74,15 @@ public class HealthComponent : MonoBehaviour {
     public void addPoison(float amount)
     {
         poison += amount;
-        // Each call adds another repeating tick, so poisoning twice deals the summed poison twice
-        // per second.
-        InvokeRepeating("addPoisonDamage", 1, 1);
+        // One repeating tick deals the summed poison each second; poisoning again only adds to it.
+        if (!IsInvoking("addPoisonDamage"))
+            InvokeRepeating("addPoisonDamage", 1, 1);
     }
 
     private void killCharacter()
     {
+        // The dead take no more poison.
+        CancelInvoke("addPoisonDamage");
         if (gameObject.GetComponent<CharacterMovementController>() != null)
         {
             Destroy(gameObject.GetComponent<CharacterMovementController>());

@@ -60,13 +60,13 @@ public class Projectile : MonoBehaviour {
 
    
     /// <summary>
-    /// Centre of mass is set from world-space bounds though Unity reads it in local space, so it
-    /// only lines up when the projectile sits near the origin.
+    /// Centre of mass is set to the collider's bounds centre, turned into the local space Unity
+    /// reads it in.
     /// </summary>
     void Start()
     {
         //set mass center
-        gameObject.GetComponent<Rigidbody>().centerOfMass = gameObject.GetComponent<Collider>().bounds.center;
+        gameObject.GetComponent<Rigidbody>().centerOfMass = gameObject.transform.InverseTransformPoint(gameObject.GetComponent<Collider>().bounds.center);
     }
     /// <summary>
     /// Rotates the projectile to face the direction of its velocity.

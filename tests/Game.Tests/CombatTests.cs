@@ -353,6 +353,33 @@ public class CombatTests : IDisposable
     }
 
     [Fact]
+    public void AnArrowsCentreOfMassLiesInItWhereverItIsShot()
+    {
+        Field();
+        Projectile arrow = Object.Instantiate(Resources.Load<GameObject>("Units/Parts/Arrow"), new Vector3(150, 5, 150), Quaternion.identity).GetComponent<Projectile>();
+        Play.Do("frames 1");
+        Assert.True(arrow.GetComponent<Collider>().bounds.Contains(arrow.GetComponent<Rigidbody>().worldCenterOfMass));
+    }
+
+    [Fact]
+    public void PoisonTwiceTicksOnceASecondWithBothDosesUntilDeath()
+    {
+        Field();
+        // The player's character: its health outlives its death, as no AI goes with it.
+        HealthComponent victim = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Character"), new Vector3(150, 0, 150), Quaternion.identity).GetComponent<HealthComponent>();
+        Play.Do("frames 1");
+        victim.addPoison(4);
+        victim.addPoison(4);
+        Play.Do("frames 55");
+        Assert.Equal(100 - 8, victim.Health);
+        Play.Do("frames 50");
+        Assert.Equal(100 - 16, victim.Health);
+        victim.addDamage(84);
+        Play.Do("frames 100");
+        Assert.Equal(0, victim.Health);
+    }
+
+    [Fact]
     public void GrenadeBlastReachesUnitsWithinItsRangeOnly()
     {
         Field();
