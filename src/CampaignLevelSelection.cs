@@ -52,12 +52,14 @@ public class CampaignLevelSelection : MonoBehaviour {
         }
 
         // The stored index is the one-based number from the scene name, so this previews and
-        // centers the camera on the node after the level just played.
+        // centers the camera on the node after the level just played, or on the last node after
+        // the final level.
         if (CampaignEndGamePanel.lastPlayedLevelIndex != -1)
         {
-            Play(levels[CampaignEndGamePanel.lastPlayedLevelIndex]);
+            int shown = Mathf.Min(CampaignEndGamePanel.lastPlayedLevelIndex, levels.Length - 1);
+            Play(levels[shown]);
             var cpos = Camera.main.transform.position;
-            cpos.x = levels[CampaignEndGamePanel.lastPlayedLevelIndex].transform.position.x;
+            cpos.x = levels[shown].transform.position.x;
             Camera.main.transform.position = cpos;
         }
 	}

@@ -669,12 +669,11 @@ public class CharacterMovementController : MonoBehaviour
 
             if (allSiegeWeapons != null && allSiegeWeapons.Length > 0)
             {
-                // Sorts every cached siege weapon by distance each frame to find the nearest one.
-                // A destroyed entry would throw on its transform before the null check below is
-                // reached.
-                GameObject sSiegeWeapon = allSiegeWeapons.OrderBy(n =>
+                // Sorts every cached siege weapon still there by distance each frame to find the
+                // nearest one; with none left it is null.
+                GameObject sSiegeWeapon = allSiegeWeapons.Where(n => n != null).OrderBy(n =>
                         Vector3.Distance(gameObject.transform.position, n.transform.position))
-                    .ToArray()[0];
+                    .FirstOrDefault();
                 if (sSiegeWeapon != null)
                 {
                     bool alreadyOccupied = false;

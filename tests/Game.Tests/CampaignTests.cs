@@ -122,6 +122,25 @@ public class CampaignTests
     }
 
     [Fact]
+    public void AfterAWinInTheFinalLevelTheSelectionPreviewsThatLevel()
+    {
+        FreshStart("CampaignLevel_2");
+        Play.Do("frames 2");
+        foreach (Unit red in Object.FindObjectsOfType<Unit>().Where(u => u.unitType == Unit.UnitType.Red))
+            red.GetComponent<HealthComponent>().addDamage(1000);
+        Walk(GameObject.Find("Character"), 14);
+        Play.Do("frames 5");
+        Assert.Equal("text ResultText: You won", Text("ResultText"));
+
+        // This scene hides its Next Level button; the panel's listener is what it would run.
+        Object.FindObjectOfType<CampaignEndGamePanel>().nextLevelButton.onClick.Invoke();
+        Play.Do("frames 2");
+        Assert.Equal("scene CampaignLevelSelection", Play.Show()[0]);
+        Assert.Equal("text LevelNameText: THE LAST STAND", Text("LevelNameText"));
+        Assert.Equal(6f, Camera.main.transform.position.x);
+    }
+
+    [Fact]
     public void DeathShowsAMessageDisablesNextLevelAndRetryReloads()
     {
         FreshStart("CampaignLevel_2");

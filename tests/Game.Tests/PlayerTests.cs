@@ -9,7 +9,7 @@ public class PlayerTests
     // Equipment indices of EquipmentPanel's sorted weapon list (None, siege, ranged, melee) and of the shields.
     const int Mortar = 4, Crossbow = 7, HandCannon = 8, Sword = 9, Shield1 = 0;
     // Unit ids of the database.
-    const int Player = -2, Target = -1, RedArcher = 6, RedIdle = 24;
+    const int Player = -2, Target = -1, RedArcher = 6, RedIdle = 24, AllyMortar = 121;
 
     static CharacterMovementController Me { get { return Object.FindObjectOfType<CharacterMovementController>(); } }
 
@@ -187,6 +187,20 @@ public class PlayerTests
         Quaternion before = mortar.transform.rotation;
         Do("key D down", "frames 25", "key D up");
         Assert.Equal(26 * 0.02f * 20, Quaternion.Angle(before, mortar.transform.rotation), 1);
+    }
+
+    [Fact]
+    public void ADestroyedSiegeWeaponNearerThanTheFreeOneLetsThePlayerManTheFreeOne()
+    {
+        Play.PlayerBattle(d => { d.gamemodeIndex = 1; d.weaponPrefabIndex = Mortar; }, (Player, 150, 150, 0), (Target, 150, 250, 0), (AllyMortar, 152.5f, 150, 0));
+        Mortar_AI mine = Me.siegeWeapon.GetComponent<Mortar_AI>();
+        Do("frames 60", "tap " + Controls.siegeWeaponKey);
+        Assert.False(Me.useSiegeWeapon);
+        Object.Destroy(Object.FindObjectsOfType<Mortar_AI>().Single(m => m != mine).gameObject);
+        Do("frames 2");
+        Assert.Contains("text SiegeNoticeText: Press " + Controls.siegeWeaponKey + " to use Mortar", Play.Show());
+        Do("tap " + Controls.siegeWeaponKey);
+        Assert.Same(mine.gameObject, Me.siegeWeapon);
     }
 
     [Fact]
