@@ -83,7 +83,7 @@ public class AmbientMusic : MonoBehaviour
         }catch (Exception)
         {
             Debug.LogWarning("Ambient Music Error occured, try again to set clip in 30 seconds");
-            Invoke("nextAudioClip", 30);
+            timer = 30;
         }
 
     }

@@ -39,4 +39,23 @@ public class MusicTests
         }
         finally { Settings.music = true; }
     }
+
+    [Fact]
+    public void WithNoClipToPlayTheNextTryComesThirtySecondsLater()
+    {
+        Play.Scene("MainMenu");
+        AmbientMusic music = Object.FindObjectOfType<AmbientMusic>();
+        AudioSource source = music.GetComponent<AudioSource>();
+        AudioClip[] clips = music.audioClips;
+        // The clip runs out with no clip to follow it: silence, and one try again 30 s later.
+        music.audioClips = new AudioClip[0];
+        Play.Do("frames " + (int)(source.clip.length / 0.02f + 2));
+        Assert.Null(Playing());
+
+        music.audioClips = clips;
+        Play.Do("frames 1400");
+        Assert.Null(Playing());
+        Play.Do("frames 150");
+        Assert.StartsWith("sound Ambient_", Playing());
+    }
 }
