@@ -31,11 +31,11 @@ public class UI_Switch : MonoBehaviour, IPointerClickHandler
 
 
     /// <summary>
-    /// isLeft and isRight are both true exactly when value is false, so isRight never matches the
-    /// highlighted right side.
+    /// isLeft is true when value is false, isRight when value is true: each matches its
+    /// highlighted side.
     /// </summary>
     public bool isLeft { get { if (value == false) return true; else return false; } }
-    public bool isRight { get { if (value == true) return false; else return true; } }
+    public bool isRight { get { if (value == true) return true; else return false; } }
 
     private void Awake()
     {

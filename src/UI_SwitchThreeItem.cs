@@ -9,11 +9,11 @@ public class UI_SwitchThreeItem : MonoBehaviour, IPointerClickHandler
     public void setInteractable(bool interactable)
     {
         this.interactable = interactable;
-        if (FindObjectOfType<UI_SwitchThree>() != null)
+        if (GetComponentInParent<UI_SwitchThree>() != null)
         {
             // Invoke finds colorize by name, so renaming that method silently stops the
             // recolouring.
-            FindObjectOfType<UI_SwitchThree>().Invoke("colorize", 0);
+            GetComponentInParent<UI_SwitchThree>().Invoke("colorize", 0);
         }
     }
 
@@ -21,10 +21,10 @@ public class UI_SwitchThreeItem : MonoBehaviour, IPointerClickHandler
     {
         if (!interactable)
             return;
-        if (FindObjectOfType<UI_SwitchThree>() != null)
+        if (GetComponentInParent<UI_SwitchThree>() != null)
         {
             // The selector identifies the chosen option by this GameObject's name.
-            FindObjectOfType<UI_SwitchThree>().itemClicked(this.gameObject.name);
+            GetComponentInParent<UI_SwitchThree>().itemClicked(this.gameObject.name);
         }
     }
 }

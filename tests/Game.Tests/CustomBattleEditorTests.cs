@@ -214,6 +214,25 @@ public class CustomBattleEditorTests
     }
 
     [Fact]
+    public void EachSwitchTakesTheClicksOfItsOwnOptionsAndTellsTheSideItShows()
+    {
+        Play.Scene("CustomBattleEditor");
+        Do("click EquipmentButton");
+        UI_SwitchThree weaponType = Object.FindObjectOfType<EquipmentPanel>().uiSwitch;
+        UI_SwitchThree other = Object.Instantiate(weaponType.gameObject).GetComponent<UI_SwitchThree>();
+        Do("click MiddleSideOption");
+        Assert.Equal(new[] { 1, 0 }, new[] { weaponType.Value, other.Value });
+        other.transform.Find("MiddleSideOption").GetComponent<UI_SwitchThreeItem>().OnPointerClick(null);
+        Assert.Equal(new[] { 1, 1 }, new[] { weaponType.Value, other.Value });
+
+        // The two-option switch: a click flips it to its right option (allies), and only isRight says so.
+        UI_Switch unitType = Editor.unitTypeSwitch;
+        Assert.True(unitType.isLeft && !unitType.isRight);
+        Do("click UnitTypeSwitch");
+        Assert.True(unitType.isRight && !unitType.isLeft);
+    }
+
+    [Fact]
     public void SelectionTakesOrdersAndUndoBringsItBack()
     {
         Play.Scene("CustomBattleEditor");
