@@ -26,10 +26,9 @@ public class CameraSettings : MonoBehaviour
 
     void Start()
     {
-        // Without saved keys GetFloat returns 0, so the camera starts at the local origin, not at
-        // the defaults.
-        cameraObject.transform.localPosition = new Vector3(PlayerPrefs.GetFloat("cameraPosX"), PlayerPrefs.GetFloat("cameraPosY"), PlayerPrefs.GetFloat("cameraPosZ"));
-        cameraObject.transform.localRotation = Quaternion.Euler(PlayerPrefs.GetFloat("cameraRotX"), PlayerPrefs.GetFloat("cameraRotY"), PlayerPrefs.GetFloat("cameraRotZ"));
+        // Without saved keys the camera starts at the default pose.
+        cameraObject.transform.localPosition = new Vector3(PlayerPrefs.GetFloat("cameraPosX", defaultCameraPosition.x), PlayerPrefs.GetFloat("cameraPosY", defaultCameraPosition.y), PlayerPrefs.GetFloat("cameraPosZ", defaultCameraPosition.z));
+        cameraObject.transform.localRotation = Quaternion.Euler(PlayerPrefs.GetFloat("cameraRotX", defaultCameraRotation.x), PlayerPrefs.GetFloat("cameraRotY", defaultCameraRotation.y), PlayerPrefs.GetFloat("cameraRotZ", defaultCameraRotation.z));
 
         restoreButton.onClick.AddListener(() =>
         {

@@ -98,18 +98,18 @@ public class CharacterMovementController : MonoBehaviour
     [HideInInspector] public bool isMoving;
 
     /// <summary>
-    /// The camera pose comes from PlayerPrefs. Keys that were never saved read as 0, which places
-    /// the camera at the origin of its parent.
+    /// The camera pose comes from PlayerPrefs. Keys that were never saved read as CameraSettings'
+    /// default pose.
     /// </summary>
     void Start()
     {
         an = gameObject.GetComponent<Animator>();
         characterController = gameObject.GetComponent<CharacterController>();
 
-        Camera.main.transform.localPosition = new Vector3(PlayerPrefs.GetFloat("cameraPosX"),
-            PlayerPrefs.GetFloat("cameraPosY"), PlayerPrefs.GetFloat("cameraPosZ"));
-        Camera.main.transform.localRotation = Quaternion.Euler(PlayerPrefs.GetFloat("cameraRotX"),
-            PlayerPrefs.GetFloat("cameraRotY"), PlayerPrefs.GetFloat("cameraRotZ"));
+        Camera.main.transform.localPosition = new Vector3(PlayerPrefs.GetFloat("cameraPosX", CameraSettings.defaultCameraPosition.x),
+            PlayerPrefs.GetFloat("cameraPosY", CameraSettings.defaultCameraPosition.y), PlayerPrefs.GetFloat("cameraPosZ", CameraSettings.defaultCameraPosition.z));
+        Camera.main.transform.localRotation = Quaternion.Euler(PlayerPrefs.GetFloat("cameraRotX", CameraSettings.defaultCameraRotation.x),
+            PlayerPrefs.GetFloat("cameraRotY", CameraSettings.defaultCameraRotation.y), PlayerPrefs.GetFloat("cameraRotZ", CameraSettings.defaultCameraRotation.z));
 
         defaultCameraRotation = Camera.main.transform.localRotation;
         defaultCameraPosition = Camera.main.transform.localPosition;

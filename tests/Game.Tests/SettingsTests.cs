@@ -50,10 +50,17 @@ public class SettingsTests
     [Fact]
     public void CameraStepsSaveThePoseThePlayersCameraThenTakes()
     {
-        Play.Scene("CameraSettings");
+        // Nothing saved: the player's camera and the settings' camera take the default pose.
+        Play.Scene("GladiatorArena");
+        Play.Do("frames 1");
         Transform camera = Camera.main.transform;
-        // Nothing saved: the pose reads as zeros, held inside the allowed box.
-        Assert.Equal(new Vector3(1, 2, 0), camera.localPosition);
+        Assert.Equal("Character", camera.parent.name);
+        Assert.True(Vector3.Distance(CameraSettings.defaultCameraPosition, camera.localPosition) < 1e-4f);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(CameraSettings.defaultCameraRotation), camera.localRotation) < 0.01f);
+        Play.Scene("CameraSettings");
+        camera = Camera.main.transform;
+        Assert.Equal(CameraSettings.defaultCameraPosition, camera.localPosition);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(CameraSettings.defaultCameraRotation), camera.localRotation) < 0.01f);
 
         Play.Do("click RestoreButton");
         Assert.Equal(CameraSettings.defaultCameraPosition, camera.localPosition);
