@@ -180,9 +180,8 @@ public class Arena : MonoBehaviour
 
         for (int i = 0; i < confettiAmount; i++)
         {
-            // The count check runs against a list that shrinks each pass, so with 20 points only
-            // about 10 confetti spawn, not 20.
-            if (i >= possibleFlagPoints.Count)
+            // Each pass takes its point off the list, so it stops once no point is left.
+            if (possibleFlagPoints.Count == 0)
             {
                 break;
             }

@@ -977,9 +977,8 @@ public class CharacterMovementController : MonoBehaviour
         }
         else if (targetLine != null)
         {
-            // This destroys only the LineRenderer component. The "TargetLine" object it was on
-            // stays in the scene.
-            Destroy(targetLine);
+            // This destroys the "TargetLine" object with its LineRenderer.
+            Destroy(targetLine.gameObject);
         }
 
 

@@ -19,6 +19,11 @@ public class GladiatorArenaAmbience : MonoBehaviour
         KillNotifier.onEnemyKilled += KillNotifier_onEnemyKilled;
     }
 
+    void OnDestroy()
+    {
+        KillNotifier.onEnemyKilled -= KillNotifier_onEnemyKilled;
+    }
+
     private void KillNotifier_onEnemyKilled(object sender, EventArgs e)
     {
         // Each kill adds 0.2, capped at 1. Five kills take the mood from 0 to full.

@@ -42,6 +42,11 @@ public class GladiatorArenaScreen : MonoBehaviour
 		killCountText.text = "Kills: " + kills;
 	}
 
+	void OnDestroy()
+	{
+		KillNotifier.onEnemyKilled -= KillNotifier_onEnemyKilled;
+	}
+
 	void Update()
 	{
 		if(!end)

@@ -200,11 +200,11 @@ public class HUD : MonoBehaviour
         pickUpNotice.gameObject.SetActive(true);
         pickUpText.enabled = true;
         string weaponName = weapon.name;
-        // Instantiated objects carry a "(Clone)" suffix. Cutting at "Clone" leaves the opening
-        // parenthesis, so "Sword(Clone)" shows as "Sword(".
+        // Instantiated objects carry a "(Clone)" suffix, which is cut off, so "Sword(Clone)" shows
+        // as "Sword".
         if (weaponName.Contains("(Clone)"))
         {
-            weaponName = weaponName.Remove(weaponName.IndexOf("Clone"));
+            weaponName = weaponName.Remove(weaponName.IndexOf("(Clone)"));
         }
         pickUpText.text = "Press " + Controls.pickupWeaponKey + " to pick up " + weaponName;
         
@@ -223,7 +223,7 @@ public class HUD : MonoBehaviour
         string shieldName = shield.name;
         if (shieldName.Contains("(Clone)"))
         {
-            shieldName = shieldName.Remove(shieldName.IndexOf("Clone"));
+            shieldName = shieldName.Remove(shieldName.IndexOf("(Clone)"));
         }
         pickUpShieldText.text = "Press " + Controls.pickupShieldKey + " to pick up " + shieldName;
     }

@@ -5,14 +5,15 @@ public class UnscaledUIAnimation : MonoBehaviour {
 
 	
 	private Animation anim;
+	private Coroutine playing;
 	
 	private void OnEnable () {
 		anim = gameObject.GetComponent<Animation>();
 		
-		// Every call to Play makes a new enumerator, so this stop call refers to an instance that
-		// was never started.
-		StopCoroutine(anim.Play(anim.clip.name, false, null));
-		StartCoroutine (anim.Play (anim.clip.name, false, null));
+		// Every call to Play makes a new enumerator, so the one started last time is kept to be
+		// stopped.
+		if (playing != null) StopCoroutine(playing);
+		playing = StartCoroutine (anim.Play (anim.clip.name, false, null));
 	}
 
 }

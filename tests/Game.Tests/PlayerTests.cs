@@ -83,7 +83,7 @@ public class PlayerTests
         Assert.True(sword.transform.position.y < 0.2f && sword.transform.position.z > 152);
         Assert.DoesNotContain(Play.Show(), l => l.StartsWith("text PickUpText"));
         Do("key W down", "frames 40", "key W up", "frames 15");
-        Assert.Contains("text PickUpText: Press " + Controls.pickupWeaponKey + " to pick up Sword(", Play.Show());
+        Assert.Contains("text PickUpText: Press " + Controls.pickupWeaponKey + " to pick up Sword", Play.Show());
         Do("tap " + Controls.pickupWeaponKey);
         Assert.Equal("RightHand_end", sword.transform.parent.name);
         Assert.Same(sword, Me.currentWeapon);
@@ -111,7 +111,7 @@ public class PlayerTests
         Assert.Null(shield.transform.parent);
         Assert.Null(Me.selectedShield);
         Do("frames 60");
-        Assert.Contains("text PickUpText: Press " + Controls.pickupWeaponKey + " to pick up Sword(", Play.Show());
+        Assert.Contains("text PickUpText: Press " + Controls.pickupWeaponKey + " to pick up Sword", Play.Show());
         Assert.DoesNotContain(Play.Show(), l => l.StartsWith("text PickUpShieldText"));
 
         // A step to the right clears the archer's body from the line of fire (the bow is in the right hand).
@@ -125,7 +125,7 @@ public class PlayerTests
         Do("axis Horizontal -1", "frames 21", "axis Horizontal 0");
         Do("frames 80", "tap " + Controls.dropKey, "frames 60");
         Assert.Equal(CharacterMovementController.WeaponBehaviour.Melee, Me.weaponBehaviour);
-        Assert.Contains("text PickUpShieldText: Press " + Controls.pickupShieldKey + " to pick up Shield1(", Play.Show());
+        Assert.Contains("text PickUpShieldText: Press " + Controls.pickupShieldKey + " to pick up Shield1", Play.Show());
         Do("tap " + Controls.pickupShieldKey);
         Assert.Equal("LeftHand_end", shield.transform.parent.name);
         Assert.Same(shield, Me.selectedShield);
