@@ -293,10 +293,8 @@ public class CustomBattleEditor : MonoBehaviour
             showAsyncOperation("Creating battle", "Please wait while the battle is being created");
             // -1 is assigned to lastRandomBattleSeed before a new random battle is generated.
             CustomBattleEditorRuntimeData.lastRandomBattleSeed = -1;
-            battleGenerator.onBattleCreated += () =>
-            {
-                hideAsyncOperation();
-            };
+            battleGenerator.onBattleCreated -= hideAsyncOperation;
+            battleGenerator.onBattleCreated += hideAsyncOperation;
             // The generation area is the terrain collider's x–z footprint, starting at the origin.
             battleGenerator.createRandomBattle(new Rect(0, 0, currentTerrain.GetComponent<Collider>().bounds.size.x, currentTerrain.GetComponent<Collider>().bounds.size.z), LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
         });
@@ -1101,10 +1099,11 @@ public class CustomBattleEditor : MonoBehaviour
                         {
                             if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.LeftControl))
                             {
-                                GameObject[] t = selectedUnits;
+                                GameObject[] t = selectedUnits ?? new GameObject[0];
                                 // A click on a unit or object root adds it to the current
                                 // selection (additive) or makes it the only selection.
-                                // selectedUnits must not be null here for the Concat to work.
+                                // selectedUnits is null before the first selection and after a
+                                // delete, so an empty selection stands in for it.
                                 t = t.Concat(new GameObject[] { positionHit.transform.root.gameObject }).ToArray();
                                 selectUnits(t);
                             }
@@ -1118,7 +1117,7 @@ public class CustomBattleEditor : MonoBehaviour
                         {
                             if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.LeftControl))
                             {
-                                GameObject[] t = selectedUnits;
+                                GameObject[] t = selectedUnits ?? new GameObject[0];
                                 t = t.Concat(new GameObject[] { positionHit.transform.root.gameObject }).ToArray();
                                 selectUnits(t);
                             }
@@ -1347,8 +1346,6 @@ public class CustomBattleEditor : MonoBehaviour
 
                     if (preview.Length == 1)
                     {
-                        preview[0].transform.rotation = Quaternion.Euler(preview[0].transform.rotation.eulerAngles.x, preview[0].transform.rotation.eulerAngles.y + (Time.deltaTime * 30), preview[0].transform.rotation.eulerAngles.z);
-
                         if (preview[0] == player)
                         {
                             if (sWeapon != null)
@@ -1372,8 +1369,6 @@ public class CustomBattleEditor : MonoBehaviour
 
                     if (preview.Length == 1)
                     {
-                        preview[0].transform.rotation = Quaternion.Euler(preview[0].transform.rotation.eulerAngles.x, preview[0].transform.rotation.eulerAngles.y - (Time.deltaTime * 30), preview[0].transform.rotation.eulerAngles.z);
-
                         if (preview[0] == player)
                         {
                             if (sWeapon != null)
@@ -1403,8 +1398,6 @@ public class CustomBattleEditor : MonoBehaviour
 
                         if (preview.Length == 1)
                         {
-                            preview[0].transform.rotation = Quaternion.Euler(preview[0].transform.rotation.eulerAngles.x, preview[0].transform.rotation.eulerAngles.y + ((Time.deltaTime * Input.GetAxis("Mouse ScrollWheel")) * 25) * 30, preview[0].transform.rotation.eulerAngles.z);
-
                             if (preview[0] == player)
                             {
                                 if (sWeapon != null)
@@ -1902,6 +1895,7 @@ public class CustomBattleEditor : MonoBehaviour
                 a.GetComponent<TextTooltip>().text = objects[i].description;
                 a.gameObject.SetActive(true);
 
+                a.onClick.RemoveListener(placeObjectSelectionChanged);
                 a.onClick.AddListener(placeObjectSelectionChanged);
             }
 
@@ -2584,12 +2578,13 @@ public class CustomBattleEditor : MonoBehaviour
                         for (int i = 0; i < originMats.Length; i++)
                         {
                             originMats[i] = selectedUnitsOriginalMaterials[selectedUnitsIndex, materialIndex];
+                            materialIndex++;
                         }
 
                         unit.GetComponent<Renderer>().sharedMaterials = originMats;
                     }
 
-                    foreach (Renderer renderers in unit.GetComponentsInChildren<MeshRenderer>(false))
+                    foreach (Renderer renderers in unit.GetComponentsInChildren<Renderer>(false).Where(r => r.gameObject != unit))
                     {
                         try
                         {
@@ -2763,8 +2758,8 @@ public class CustomBattleEditor : MonoBehaviour
                 List<Material> objectOriginMaterials = new List<Material>();
 
                 // The root renderer is highlighted on every sub-material slot. The child loop that
-                // follows also visits the root, because GetComponentsInChildren includes the
-                // object itself.
+                // follows skips the root, which GetComponentsInChildren includes, so that its
+                // rows hold only the children's materials.
                 if (customObject.GetComponent<Renderer>() != null)
                 {
                     Material[] originMats = new Material[customObject.GetComponent<Renderer>().sharedMaterials.Length];
@@ -2778,7 +2773,7 @@ public class CustomBattleEditor : MonoBehaviour
                     customObject.GetComponent<Renderer>().sharedMaterials = originMats;
                 }
 
-                foreach (Renderer renderers in customObject.GetComponentsInChildren<Renderer>(false))
+                foreach (Renderer renderers in customObject.GetComponentsInChildren<Renderer>(false).Where(r => r.gameObject != customObject.gameObject))
                 {
                     objectOriginMaterials.Add(renderers.sharedMaterial);
                     renderers.sharedMaterial = highlightedObjectMaterial;
@@ -3539,9 +3534,48 @@ public class CustomBattleEditor : MonoBehaviour
 
             if (d.action == TroopPlacementUndoData.TroopPlacementAction.Place)
             {
-                // Undoing a placement destroys the objects that were placed.
+                // Undoing a placement destroys the objects that were placed, with the riders and
+                // control units that belong to them as separate objects.
                 for (int i = 0; i < d.troops.Length; i++)
                 {
+                    if (d.troops[i] != null)
+                    {
+                        if (d.troops[i].GetComponent<Horse_AI>() != null && d.troops[i].GetComponent<Horse_AI>().rider != null)
+                        {
+                            Destroy(d.troops[i].GetComponent<Horse_AI>().rider);
+                        }
+
+                        if (d.troops[i].GetComponent<Elephant_AI>() != null && d.troops[i].GetComponent<Elephant_AI>().rider != null)
+                        {
+                            Destroy(d.troops[i].GetComponent<Elephant_AI>().rider);
+                        }
+
+                        if (d.troops[i].GetComponent<Catapult_AI>() != null && d.troops[i].GetComponent<Catapult_AI>().controlUnit != null)
+                        {
+                            Destroy(d.troops[i].GetComponent<Catapult_AI>().controlUnit.gameObject);
+                        }
+
+                        if (d.troops[i].GetComponent<Ballista_AI>() != null && d.troops[i].GetComponent<Ballista_AI>().controlUnit != null)
+                        {
+                            Destroy(d.troops[i].GetComponent<Ballista_AI>().controlUnit.gameObject);
+                        }
+
+                        if (d.troops[i].GetComponent<Hwacha_AI>() != null && d.troops[i].GetComponent<Hwacha_AI>().controlUnit != null)
+                        {
+                            Destroy(d.troops[i].GetComponent<Hwacha_AI>().controlUnit.gameObject);
+                        }
+
+                        if (d.troops[i].GetComponent<Mortar_AI>() != null && d.troops[i].GetComponent<Mortar_AI>().controlUnit != null)
+                        {
+                            Destroy(d.troops[i].GetComponent<Mortar_AI>().controlUnit.gameObject);
+                        }
+
+                        if (d.troops[i].GetComponent<Cannon_AI>() != null && d.troops[i].GetComponent<Cannon_AI>().controlUnit != null)
+                        {
+                            Destroy(d.troops[i].GetComponent<Cannon_AI>().controlUnit.gameObject);
+                        }
+                    }
+
                     Destroy(d.troops[i]);
                 }
             }

@@ -79,18 +79,19 @@ public sealed class DynamicMeshCombiner
 					// The check runs after the new mesh is counted but before it is added, so the
 					// current batch is closed and this mesh opens the next one. Example: meshes of
 					// 40000 and 30000 vertices give 70000, so the first goes alone and the second
-					// starts a batch counted from zero. A single mesh of 65000 or more still forms
-					// its own batch, and an empty batch is emitted if it comes first.
+					// starts a batch counted from its own 30000. A single mesh of 65000 or more
+					// still forms its own batch, and an empty batch is emitted if it comes first.
 					if (totalVertexCount >= 65000)
 					{
-						totalVertexCount = 0;
+						totalVertexCount = sameMaterialObjects[j][i].GetComponent<MeshFilter>().sharedMesh.vertices.Length;
 						// We have reached the limit. Add what we have so far, then reset counter
 						sameMaterialMeshFilters.Add(sameMaterialMeshFilter.ToArray());
 						
 						// Duplicating the material keeps materials[i] aligned with
 						// sameMaterialMeshFilters[i] when one material is split into several
-						// batches.
-						materials.Insert(j, materials[j]); // add extra slot for the extra mesh about to be added
+						// batches. The batch just closed is the last one added, so the slot is
+						// inserted at its index, after the slots of earlier materials' batches.
+						materials.Insert(sameMaterialMeshFilters.Count - 1, materials[sameMaterialMeshFilters.Count - 1]); // add extra slot for the extra mesh about to be added
 						
 						sameMaterialMeshFilter = new List<MeshFilter>();
 					}
@@ -128,9 +129,8 @@ public sealed class DynamicMeshCombiner
 				ci.transform = (sameMaterialMeshFilters[i][j].transform.root.worldToLocalMatrix * sameMaterialMeshFilters[i][j].transform.localToWorldMatrix);
 				combine[j] = ci;
 
-				// Only the first batch is checked, and hasCollider keeps the value of its last
-				// object, so later batches never get a MeshCollider.
-				if (i == 0)
+				// The first object of each batch decides whether that batch gets a MeshCollider.
+				if (j == 0)
 				{
 					hasCollider = sameMaterialMeshFilters[i][j].GetComponent<MeshCollider>();
 				}
@@ -208,10 +208,10 @@ public sealed class DynamicMeshCombiner
 				totalVertexCount += sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
 
 				// Same order as in combineObjects: the batch is closed before the mesh that
-				// reaches 65000 is added to a new one.
+				// reaches 65000 is added to a new one, which is counted from that mesh.
 				if (totalVertexCount >= 65000) {
 					sourceObjectsCollider.Add(lits.ToArray ());
-					totalVertexCount = 0;
+					totalVertexCount = sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
 					lits = new List<GameObject> ();
 				}
 				lits.Add (sourceObjects[i]);
@@ -272,7 +272,7 @@ public sealed class DynamicMeshCombiner
 
 	/// <summary>
 	/// Returns one object per submesh using the matching material and the source's local transform
-	/// under the same parent, then destroys the source. Returns null when there is no MeshFilter.
+	/// under the same parent, then destroys the source. Returns none when there is no MeshFilter.
 	/// </summary>
 	private static GameObject[] splitSubmeshes(GameObject source) {
 		List<GameObject> sourcelist = new List<GameObject>();
@@ -295,7 +295,7 @@ public sealed class DynamicMeshCombiner
 			}
 			GameObject.Destroy (source.gameObject);
 		} else {
-			return null;
+			return new GameObject[0];
 		}
 		return sourcelist.ToArray ();
 	}
@@ -339,7 +339,9 @@ public sealed class DynamicMeshCombiner
 				if (source.colors != null && source.colors.Length > triIndex) {
 					colors.Add (source.colors [triIndex]);
 				}
-				normals.Add (source.normals [triIndex]);
+				if (source.normals != null && source.normals.Length > triIndex) {
+					normals.Add (source.normals [triIndex]);
+				}
 				if (source.uv != null && source.uv.Length > triIndex) {
 					uv1.Add (source.uv [triIndex]);
 				}

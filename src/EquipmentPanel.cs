@@ -128,8 +128,8 @@ public class EquipmentPanel : MonoBehaviour {
                 OnValueChanged();
         });
 
-        wUpButton.onClick.AddListener(w_Down);
-        wDownButton.onClick.AddListener(w_Up);
+        wUpButton.onClick.AddListener(w_Up);
+        wDownButton.onClick.AddListener(w_Down);
         sUpButton.onClick.AddListener(s_Up);
         sDownButton.onClick.AddListener(s_Down);
 

@@ -31,7 +31,7 @@ public class GrowLerp : MonoBehaviour
 		yield return null;
 
 		// Lerping by deltaTime closes part of the gap each frame and never lands exactly. Growth
-		// ends once every axis is within 1 unit, so a target scale of 1 finishes almost at once.
+		// ends once every axis is within 0.01 of the target.
 		while(true)
         {
 			//Scale the object up till it reaches the saved scale
@@ -43,11 +43,11 @@ public class GrowLerp : MonoBehaviour
 			pos.y = gameObject.GetComponent<MeshRenderer>().bounds.extents.y;
 			gameObject.transform.position = pos;
 
-			if(Mathf.Abs(gameObject.transform.localScale.x - targetScale.x) < 1f)
+			if(Mathf.Abs(gameObject.transform.localScale.x - targetScale.x) < 0.01f)
 			{
-				if(Mathf.Abs(gameObject.transform.localScale.y - targetScale.y) < 1f)
+				if(Mathf.Abs(gameObject.transform.localScale.y - targetScale.y) < 0.01f)
 				{
-					if(Mathf.Abs(gameObject.transform.localScale.z - targetScale.z) < 1f)
+					if(Mathf.Abs(gameObject.transform.localScale.z - targetScale.z) < 0.01f)
 					{
 						if(gameObject.GetComponent<Collider>() != null)
 						{

@@ -84,9 +84,13 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         // Vertices are stored column by column, so vertex (x, z) sits at index x * size + z, and i
         // + size is the same z one column further on. The bound keeps i + 1 + size inside the
         // list: with size 100 there are 10000 vertices, the last i is 9898, and its highest index
-        // is 9999.
+        // is 9999. The last vertex of a column has no i + 1 in the same column, so it starts no
+        // quad.
         for (int i = 0; i < data.vertices.Count - size - 1; i++)
         {
+            if (i % size == size - 1)
+                continue;
+
             data.triangles.Add(i);
             data.triangles.Add(i + 1);
             data.triangles.Add(i + size);
@@ -126,7 +130,10 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         if (otherEnvironments.FirstOrDefault(n => n.type == type) != null)
         {
             EnvironmentSet set = otherEnvironments.FirstOrDefault(n => n.type == type);
-            plane.AddComponent<MeshRenderer>().sharedMaterial = set.terrainMaterial;
+            // A built-in type already gave the plane its renderer, and a second cannot be added.
+            if (plane.GetComponent<MeshRenderer>() == null)
+                plane.AddComponent<MeshRenderer>();
+            plane.GetComponent<MeshRenderer>().sharedMaterial = set.terrainMaterial;
         }
 
         // The collider and the TerrainPlane layer must be in place before grass, stones and trees
@@ -482,7 +489,11 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             }
 
             if (set != null)
-                go.AddComponent<MeshRenderer>().sharedMaterial = set.grassMaterial;
+            {
+                if (go.GetComponent<MeshRenderer>() == null)
+                    go.AddComponent<MeshRenderer>();
+                go.GetComponent<MeshRenderer>().sharedMaterial = set.grassMaterial;
+            }
 
             go.transform.SetParent(plane.transform);
         }
@@ -708,8 +719,8 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             else {
                 for (int i = 0; i < colliderFixedGameObjects.Count; i++)
                 {
-                    // In the editor, only trees that have children take part in this step. The
-                    // combined objects are then parented under that tree.
+                    // In the editor, only trees that have children take part in this step: their
+                    // children are combined, and the combined objects are parented under the tree.
                     if (colliderFixedGameObjects[i].transform.childCount == 0)
                         continue;
                     List<GameObject> gameObjects = new List<GameObject>();
@@ -718,7 +729,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
                         gameObjects.Add(colliderFixedGameObjects[i].transform.GetChild(k).gameObject);
                     }
 
-                    var tmpColliders =  DynamicMeshCombiner.combineObjects(colliderFixedGameObjects.ToArray(), plane, true, false, false, false, false);
+                    var tmpColliders =  DynamicMeshCombiner.combineObjects(gameObjects.ToArray(), plane, true, false, false, false, false);
 
                     for (int k = 0; k < tmpColliders.Length; k++)
                     {

@@ -153,9 +153,9 @@ public class UnitBehaviourPanel : MonoBehaviour
             }
             try
             {
-                // Every unit is compared with units[0]. If units[0] was dropped, the exception is
-                // swallowed and that comparison is skipped.
-                if ((units[i] != null) && (!units[0].equalBehaviourValues(units[i])))
+                // Every unit is compared with the first unit that was kept, since units[0] may
+                // have been dropped above.
+                if ((units[i] != null) && (!units.First(n => n != null).equalBehaviourValues(units[i])))
                 {
                     // Selected units with different settings lock every toggle and show the
                     // warning; units is left from the previous call.

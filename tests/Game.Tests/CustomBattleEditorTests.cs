@@ -99,20 +99,41 @@ public class CustomBattleEditorTests
         terrain = GameObject.Find("Terrain");
         Assert.NotEqual(hilly, terrain.GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => v.y).ToArray());
 
-        // A downward ray meets the hilly terrain at its height, and a unit dropped there stands on it.
+        // A downward ray meets the hilly terrain at the height of the grid's own triangles, and a
+        // unit dropped there stands on it (seed 17 again, so that the hills are the same each run).
+        typeof(CustomBattleEditor).GetField("currentSeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Editor, 17);
         Do("set GrassToggle off");
         Do("set RocksToggle off");
         Do("set TreesToggle off");
         terrain = GameObject.Find("Terrain");
-        // The triangle loop also lays long slivers across each column where one column ends and
-        // the next begins, so a ray meets the higher of the grid's own triangle and a sliver.
         Vector3[] v = terrain.GetComponent<MeshFilter>().sharedMesh.vertices;
-        Vector3 ground = terrain.transform.TransformPoint(v[5050] + 0.25f * (v[5051] - v[5050]) + 0.25f * (v[5150] - v[5050]));
-        Assert.True(Physics.Raycast(new Vector3(ground.x, 100, ground.z), Vector3.down, out RaycastHit hit, 200, LayerMask.GetMask("TerrainPlane")));
-        Assert.True(hit.point.y > ground.y - 0.01f, hit.collider.name + " " + hit.point + " " + ground);
-        GameObject unit = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[24], new Vector3(ground.x, hit.point.y + 3, ground.z), Quaternion.identity);
+        Vector3 ground = Vector3.zero;
+        for (int i = 5000; i < 5099; i += 7)
+        {
+            ground = terrain.transform.TransformPoint(v[i] + 0.25f * (v[i + 1] - v[i]) + 0.25f * (v[i + 100] - v[i]));
+            Assert.True(Physics.Raycast(new Vector3(ground.x, 100, ground.z), Vector3.down, out RaycastHit hit, 200, LayerMask.GetMask("TerrainPlane")));
+            Assert.True(Mathf.Abs(ground.y - hit.point.y) < 0.01f, hit.collider.name + " " + hit.point + " " + ground);
+        }
+        GameObject unit = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[24], new Vector3(ground.x, ground.y + 3, ground.z), Quaternion.identity);
         Do("frames 50");
-        Assert.Equal(hit.point.y, unit.transform.position.y, 1);
+        Assert.Equal(ground.y, unit.transform.position.y, 1);
+    }
+
+    [Fact]
+    public void EnvironmentSetOfABuiltInTypeGivesItsMaterials()
+    {
+        // A set may also be made for a built-in terrain type, whose terrain and grass then take
+        // the set's materials.
+        Play.Scene("CustomBattleEditor");
+        RandomEnvironmentGenerator generator = Object.FindObjectOfType<RandomEnvironmentGenerator>();
+        EnvironmentSet forest = generator.otherEnvironments.First(e => e.type == CustomBattleData.CustomTerrainData.TerrainType.Forest);
+        generator.otherEnvironments = generator.otherEnvironments.Append(new EnvironmentSet { type = CustomBattleData.CustomTerrainData.TerrainType.Snow, terrainMaterial = forest.terrainMaterial, grassMaterial = forest.grassMaterial, objects = forest.objects }).ToArray();
+        Do("set GrassToggle on", "set TerrainTypeDropdown Snow");
+        GameObject terrain = GameObject.Find("Terrain");
+        Assert.Same(forest.terrainMaterial, Assert.Single(terrain.GetComponents<MeshRenderer>()).sharedMaterial);
+        Transform[] grass = terrain.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("CombinedGrassMesh")).ToArray();
+        Assert.NotEmpty(grass);
+        Assert.All(grass, g => Assert.Same(forest.grassMaterial, Assert.Single(g.GetComponents<MeshRenderer>()).sharedMaterial));
     }
 
     [Fact]
@@ -157,8 +178,14 @@ public class CustomBattleEditorTests
         Transform tree = GameObject.Find("Terrain").GetComponentsInChildren<Transform>().Where(t => t.tag == "Tree")
             .OrderBy(t => Vector3.Distance(t.position, new Vector3(150, 0, 150))).First();
         Vector3 ground = new Vector3(tree.position.x, 0, tree.position.z);
+        Vector3 size = tree.localScale;
         Place("WoodWall", ground);
         Assert.False(tree.gameObject.activeInHierarchy);
+        // Undone, the wall gives the tree back, which grows back to its size.
+        Do("click UndoButton", "frames 300");
+        Assert.True(tree.gameObject.activeInHierarchy);
+        Assert.Equal(size.y, tree.localScale.y, 0.02f);
+        Place("WoodWall", ground);
         Place("WoodWall", ground + new Vector3(7, 0, 0));
         BuildingPart[] walls = Object.FindObjectsOfType<BuildingPart>().OrderBy(b => b.transform.position.x).ToArray();
         Assert.Equal(2, walls.Length);
@@ -205,7 +232,7 @@ public class CustomBattleEditorTests
 
         Do("set HorseToggle off", "set ElephantToggle on", "frames 1");
         Assert.Same(player, Editor.pAnimal.GetComponent<Elephant_AI>().rider);
-        Do("set ElephantToggle off", "click RightSideOption", "click WeaponUpButton", "frames 10");
+        Do("set ElephantToggle off", "click RightSideOption", "click WeaponDownButton", "frames 10");
         Assert.Contains("text WeaponText: Weapon\\n(Ballista)", Play.Show());
         Ballista_AI ballista = Editor.sWeapon.GetComponent<Ballista_AI>();
         Assert.True(ballista.dontSpawnUnit);
@@ -240,6 +267,15 @@ public class CustomBattleEditorTests
         Place("Enemy_Swordsman", new Vector3(150, 0, 150));
         Do("click UndoButton", "frames 1");
         Assert.Empty(Units);
+        // A siege weapon's crew and a horse's rider go with it.
+        Do("set TroopAmountSlider 1");
+        Place("Enemy_Ballista", new Vector3(165, 0, 150));
+        Place("Enemy_Horseman", new Vector3(135, 0, 150));
+        GameObject rider = Object.FindObjectOfType<Horse_AI>().rider;
+        Do("click UndoButton", "click UndoButton", "frames 1");
+        Assert.Empty(Object.FindObjectsOfType<Unit>());
+        Assert.True(rider == null);
+        Do("set TroopAmountSlider 4");
         Place("Enemy_Swordsman", new Vector3(150, 0, 150));
         Do("set TroopAmountSlider 1");
         Place("Enemy_Ballista", new Vector3(165, 0, 150));
@@ -273,12 +309,43 @@ public class CustomBattleEditorTests
         Do("click UndoButton", "frames 2");
         Assert.Equal(6, Units.Length);
         Assert.Equal(2, Object.FindObjectsOfType<Unit>().Count(u => u.name == "Enemy_Crew(Clone)"));
+
+        // After a delete nothing is selected, and Shift adds the clicked unit to that.
+        ballistas = Object.FindObjectsOfType<Ballista_AI>();
+        Do(MouseAt(ballistas[0].ballistaMechanics.transform.position), "tap Mouse0", "tap Delete", "frames 10");
+        Do("key LeftShift down", MouseAt(ballistas[1].ballistaMechanics.transform.position), "tap Mouse0", "key LeftShift up");
+        Assert.Equal(new[] { ballistas[1].gameObject }, Editor.selectedUnits);
+    }
+
+    [Fact]
+    public void DeselectedObjectGetsItsMaterialsBack()
+    {
+        Play.Scene("CustomBattleEditor");
+        Place("WoodWall", new Vector3(150, 0, 150));
+        GameObject wall = Object.FindObjectOfType<BuildingPart>().gameObject;
+        Renderer block = wall.transform.Find("Wall").GetComponent<Renderer>();
+        Material blockMaterial = block.sharedMaterial;
+        // A renderer of two materials on the object's root, besides the one on its part.
+        Material[] own = { Resources.Load<Material>("Materials/CastleWood"), Resources.Load<Material>("Materials/CastleStone") };
+        wall.AddComponent<MeshRenderer>().sharedMaterials = own;
+
+        Do(MouseAt(block.transform.position), "tap Mouse0");
+        Assert.Equal(new[] { wall }, Editor.selectedUnits);
+        Assert.DoesNotContain(wall.GetComponent<MeshRenderer>().sharedMaterials, m => own.Contains(m));
+        Assert.NotSame(blockMaterial, block.sharedMaterial);
+        Drag("1 1", "2 2");
+        Assert.Empty(Editor.selectedUnits);
+        Assert.Equal(own, wall.GetComponent<MeshRenderer>().sharedMaterials);
+        Assert.Same(blockMaterial, block.sharedMaterial);
     }
 
     [Fact]
     public void MixedSelectionLocksTheBehaviourPanel()
     {
         Play.Scene("CustomBattleEditor");
+        // The siege weapon, selected first, keeps no settings and is left out of the comparison.
+        Do("set TroopAmountSlider 1");
+        Place("Enemy_Ballista", new Vector3(120, 0, 170));
         Do("set TroopAmountSlider 2");
         Place("Enemy_Swordsman", new Vector3(150, 0, 150));
         Place("Enemy_Swordsman", new Vector3(150, 0, 190));
