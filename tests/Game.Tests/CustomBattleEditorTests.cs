@@ -137,6 +137,30 @@ public class CustomBattleEditorTests
     }
 
     [Fact]
+    public void CombinedMeshesKeepTheVertexLimitAndTheirMaterials()
+    {
+        // Cubes of 24 vertices: 5500 of one material take three batches, 2800 of another two.
+        Play.Scene("CustomBattleEditor");
+        GameObject parent = new GameObject("Combined");
+        Material[] materials = { Resources.Load<Material>("Materials/CastleWood"), Resources.Load<Material>("Materials/CastleStone") };
+        GameObject[] cubes = Enumerable.Range(0, 8300).Select(i =>
+        {
+            GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            cube.GetComponent<MeshRenderer>().sharedMaterial = materials[i < 5500 ? 0 : 1];
+            cube.AddComponent<MeshCollider>().sharedMesh = cube.GetComponent<MeshFilter>().sharedMesh;
+            return cube;
+        }).ToArray();
+
+        GameObject[] combined = DynamicMeshCombiner.combineObjects(cubes, parent, false, false, false, false, true);
+        Assert.Equal(new[] { 0, 0, 0, 1, 1 }.Select(i => materials[i]), combined.Select(g => g.GetComponent<MeshRenderer>().sharedMaterial));
+        Assert.All(combined, g => Assert.InRange(g.GetComponent<MeshFilter>().sharedMesh.vertexCount, 1, 64999));
+        Assert.All(combined, g => Assert.Equal(g.GetComponent<MeshFilter>().sharedMesh.vertexCount, g.GetComponent<MeshCollider>().sharedMesh.vertexCount));
+        GameObject[] colliders = DynamicMeshCombiner.combineMeshCollidersComplex(cubes, parent);
+        Assert.Equal(4, colliders.Length);
+        Assert.All(colliders, g => Assert.InRange(g.GetComponent<MeshCollider>().sharedMesh.vertexCount, 1, 64999));
+    }
+
+    [Fact]
     public void FormationsPlacedByMouseStandThereAndAreCounted()
     {
         Play.Scene("MainMenu");
