@@ -123,7 +123,7 @@ public abstract class AI : MonoBehaviour {
 
     /// <summary>
     /// Leaves moveTarget as is; after moveToTarget it is zero, so the unit stops, but after
-    /// moveToPoint it keeps walking to the point.
+    /// moveToPoint it keeps walking to the point until it gets there.
     /// </summary>
     public void stopMoving () {
         target                  = null;
@@ -213,7 +213,10 @@ public abstract class AI : MonoBehaviour {
             }
 
         } else if (moveTarget != Vector3.zero) {
-            if (moveSlowlyTowardsFarTargets) {
+            // Within half a unit of the point the order is done and the unit stands still.
+            if (flatDistance (currentPos, moveTarget) <= 0.5f) {
+                moveTarget = Vector3.zero;
+            } else if (moveSlowlyTowardsFarTargets) {
                 move = moveTarget - gameObject.transform.position;
                 if (lookAtTarget) {
                     Vector3 look = moveTarget;

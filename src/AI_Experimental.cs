@@ -150,7 +150,8 @@ public abstract class AI_Experimental : MonoBehaviour {
             targetPos = moveTarget;
             hasTarget = false;
         } else {
-            // Ending here because we have no movement commands anyway.
+            // Ending here because we have no movement commands anyway; the walk animation ends too.
+            if (!ignoreAnimations) animator.SetBool (walkAnimationHash, false);
             return;
         }
 
@@ -175,6 +176,10 @@ public abstract class AI_Experimental : MonoBehaviour {
         // Fires for point orders too whenever the point is within attackDistance + 0.5.
         if (distance <= attackDistance + 0.5f) {
                 OnAttackPossible ();
+        }
+        // Inside attackDistance a unit with a target stands still and only attacks.
+        if (hasTarget && distance <= attackDistance) {
+            moveDirection = Vector3.zero;
         }
 
         if (moveDirection.x != 0 && moveDirection.z != 0) {

@@ -273,10 +273,12 @@ public class Catapult_AI : AI, ISiegeWeapon {
     }
 
     /// <summary>
-    /// Runs once per frame until the arm reaches the release angle, then fires once and ends.
+    /// Runs once per frame until the arm reaches the release angle, then fires once and ends; it
+    /// ends at once when no stone is on the arm (not reloaded yet, or another run has fired it).
     /// </summary>
     IEnumerator prepareShoot() {
         while (true) {
+            if (projectile == null) yield break;
 
             Vector3 targetRotV = catapultMechanics.transform.localRotation.eulerAngles;
             targetRotV.x = shootMechanicRotation;

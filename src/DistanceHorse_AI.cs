@@ -43,8 +43,8 @@ public class DistanceHorse_AI : Horse_AI {
 
         if (rider != null) {
 
-            // Moving the rider to the saddle before anything else stops the rider drifting from
-            // its seat.
+            // The rider is put in the saddle before anything else, and again once the horse has
+            // moved, so it does not trail a frame behind.
             rider.transform.position = riderSpawnPos.transform.position;
             rider.transform.rotation = Quaternion.Euler(gameObject.transform.rotation.eulerAngles + riderRotation);
 
@@ -69,6 +69,8 @@ public class DistanceHorse_AI : Horse_AI {
 
 
         super.Update();
+        rider.transform.position = riderSpawnPos.transform.position;
+        rider.transform.rotation = Quaternion.Euler(gameObject.transform.rotation.eulerAngles + riderRotation);
     }
 
     /// <summary>

@@ -51,7 +51,7 @@ public class Distance_AI : AI {
 
         weapon = gameObject.GetComponentInChildren<DistanceWeapon>();
 
-        if (!crossbow) {
+        if (!crossbow && !sling && !handCannon) {
             projectilFlyTime = bowProjectileFlyTime;
         } else if (crossbow) {
             projectilFlyTime = crossbowProjectileFlyTime;

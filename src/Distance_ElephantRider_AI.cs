@@ -75,9 +75,9 @@ public class Distance_ElephantRider_AI : ElephantRider_AI {
 
         targetPos.y += 1.75f;
         calcPrecision(ref targetPos);
-        // Any shooter that is not a crossbow uses the bow curve.
+        // Each weapon flag picks its own curve; with none set, the bow curve is used.
         float flyTime = 0;
-        if (!crossbow)
+        if (!crossbow && !handCannon && !sling)
         {
             flyTime = Distance_AI.bowProjectileFlyTime.Evaluate(Vector3.Distance(projectile.transform.position, targetPos));
         }
@@ -96,7 +96,7 @@ public class Distance_ElephantRider_AI : ElephantRider_AI {
 
         projectile.GetComponent<Rigidbody>().velocity = Math3D.trajectoryVelocity(projectile.transform.position, targetPos, flyTime);
 
-        if (!crossbow)
+        if (!crossbow && !handCannon)
         {
             SoundEffectController.playSoundEffect(SoundEffectController.EffectType.Bow, gameObject.transform.position, 1.0f);
         }

@@ -122,11 +122,12 @@ public class Elephant_AI : AI {
                 //Look at Target
                 if (lookAtTarget) {
                     Quaternion q = Quaternion.LookRotation(forward.normalized);
-                    gameObject.transform.rotation = Quaternion.Lerp(gameObject.transform.rotation, q, Time.deltaTime * 3f);
+                    gameObject.transform.rotation = Quaternion.Lerp(gameObject.transform.rotation * Quaternion.Euler(0, correctAngle ? -90 : 0, 0), q, Time.deltaTime * 3f);
                     // Keeps only the yaw so the body never tilts towards targets above or below.
                     gameObject.transform.rotation = Quaternion.Euler(0, gameObject.transform.rotation.eulerAngles.y, 0);
                     if (correctAngle) {
-                        // correctAngle adds 90 degrees for models whose forward axis is turned.
+                        // correctAngle adds 90 degrees for models whose forward axis is turned;
+                        // the Lerp above starts from the heading without them.
                         gameObject.transform.rotation = Quaternion.Euler(0, gameObject.transform.rotation.eulerAngles.y + 90, 0);
                     } else {
                         gameObject.transform.rotation = Quaternion.Euler(0, gameObject.transform.rotation.eulerAngles.y, 0);
@@ -139,7 +140,7 @@ public class Elephant_AI : AI {
                 //Look at Target
                 if (lookAtTarget) {
                     Quaternion q = Quaternion.LookRotation(forward.normalized);
-                    gameObject.transform.rotation = Quaternion.Lerp(gameObject.transform.rotation, q, Time.deltaTime * 3f);
+                    gameObject.transform.rotation = Quaternion.Lerp(gameObject.transform.rotation * Quaternion.Euler(0, correctAngle ? -90 : 0, 0), q, Time.deltaTime * 3f);
                     gameObject.transform.rotation = Quaternion.Euler(0, gameObject.transform.rotation.eulerAngles.y, 0);
                     if (correctAngle) {
                         gameObject.transform.rotation = Quaternion.Euler(0, gameObject.transform.rotation.eulerAngles.y + 90, 0);

@@ -164,6 +164,8 @@ public sealed class HighPerformanceUnitManager : UnitManager
             for (var i = 0; i < units.Count; i++)
             {
                 units[i].index = i;
+                // An operator reads the distance row of the weapon it stands on.
+                if (units[i].controlUnit != null) units[i].controlUnit.index = i;
             }
 
             // Rebuilt every pass because the unit count can shrink; for 100 units that is 10,000
@@ -234,13 +236,14 @@ public sealed class HighPerformanceUnitManager : UnitManager
                     {
                         // Only enemies beyond the minimum attack distance and within follow
                         // distance can be chosen.
-                        if (units[n].type != units[m].type && distanceMap[n,m] < units[n].followDistance && distanceMap[n, m] > units[n].minAttackDistance)
+                        // A siege weapon without operator is passed over.
+                        if (units[n].type != units[m].type && distanceMap[n,m] < units[n].followDistance && distanceMap[n, m] > units[n].minAttackDistance && !(units[m].siegeWeapon && units[m].controlUnit == null))
                         {
                             if (selectedUnit != null)
                             {
                                 // A unit on a platform gives way to any enemy off a platform, even
-                                // one that is farther away.
-                                if (distanceMap[n, m] < distanceMap[n, selectedUnit.index] || (selectedUnit.isOnPlatform && !units[m].isOnPlatform))        // Choose the closer one or one that is not on platform only if the closer one is on platform
+                                // one that is farther away, and never takes the place of one.
+                                if ((distanceMap[n, m] < distanceMap[n, selectedUnit.index] && (selectedUnit.isOnPlatform || !units[m].isOnPlatform)) || (selectedUnit.isOnPlatform && !units[m].isOnPlatform))        // Choose the closer one or one that is not on platform only if the closer one is on platform
                                 {
                                     selectedUnit = units[m];
                                 }
@@ -250,8 +253,7 @@ public sealed class HighPerformanceUnitManager : UnitManager
                                 selectedUnit = units[m];
                             }
                             // When the chosen enemy is a siege weapon, the choice is swapped for
-                            // its operator; a weapon with no operator gives null, which is then
-                            // compared again on the next enemy.
+                            // its operator.
                             if (selectedUnit.siegeWeapon)
                             {
                                 selectedUnit = selectedUnit.controlUnit;

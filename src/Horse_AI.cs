@@ -65,7 +65,7 @@ public class Horse_AI : AI {
                 //Auto position rider
                 rider.transform.position = riderSpawnPos.transform.position;
                 rider.transform.rotation = Quaternion.Euler(gameObject.transform.rotation.eulerAngles + riderRotation);
-                if (!(characterController.isGrounded)) {
+                if (characterController != null && !(characterController.isGrounded)) {
                     characterController.Move(Vector3.down * 9.81f * Time.deltaTime);
                 }
                 return;

@@ -29,6 +29,7 @@ public class SpearThrower_ElephantRider_AI : ElephantRider_AI
         {
             gameObject.GetComponent<CharacterBodyParts>().createCompleteRagdoll();
             Destroy(this);
+            return;
         }
 
         if (attackTimer > 0)
@@ -63,6 +64,9 @@ public class SpearThrower_ElephantRider_AI : ElephantRider_AI
     private void ThrowSpear()
     {
         an.SetInteger("IsThrowing", 0);
+        // With the target gone before the throw, the spear stays in hand for the next one.
+        if (elephant.GetComponent<AI>().target == null)
+            return;
         loaded = false;
 
         spear.transform.SetParent(null);

@@ -392,4 +392,140 @@ public class CombatTests : IDisposable
         Assert.Equal(100 - 5, near.Health, 1);
         Assert.Equal(100, far.Health);
     }
+
+    // The unit AI's own steps: arriving, turning, aiming and throwing.
+
+    /// <summary>The exceptions the engine logs while run runs (a script's Update that throws).</summary>
+    internal static List<string> Exceptions(Action run)
+    {
+        List<string> logged = new List<string>();
+        Action<string> sink = UnityEngine.Hosting.Engine.LogSink;
+        UnityEngine.Hosting.Engine.LogSink = s => { if (s.StartsWith("Exception")) logged.Add(s); };
+        try { run(); }
+        finally { UnityEngine.Hosting.Engine.LogSink = sink; }
+        return logged;
+    }
+
+    /// <summary>The seconds a projectile just fired takes to cover the ground to the point, at its horizontal speed.</summary>
+    static float FlyTime(Rigidbody projectile, Vector3 to)
+    {
+        Vector3 ground = to - projectile.position, speed = projectile.velocity;
+        return new Vector2(ground.x, ground.z).magnitude / new Vector2(speed.x, speed.z).magnitude;
+    }
+
+    [Fact]
+    public void AUnitOrderedToAPointStopsThereAndEndsItsWalk()
+    {
+        Field();
+        MeleeAI swordsman = Spawn<MeleeAI>(1, 150, 150, 90);
+        Play.Do("frames 1");
+        swordsman.moveToPoint(new Vector3(150, 0, 151));
+        Play.Do("frames 5");
+        Assert.True(swordsman.animator.GetBool("IsWalking"));
+
+        Play.Do("frames 400");
+        Assert.Equal(Vector3.zero, swordsman.moveTarget);
+        Assert.False(swordsman.animator.GetBool("IsWalking"));
+        Assert.InRange(swordsman.transform.position.z, 150.5f, 151f);
+    }
+
+    [Fact]
+    public void SlingsAndHandCannonsAimByTheirOwnFlyTimes()
+    {
+        Field();
+        HealthComponent victim = Spawn<HealthComponent>(124, 150, 170, 90);
+        var shoot = typeof(Distance_AI).GetMethod("Shoot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        foreach (var (id, curve) in new[] { (9, Distance_AI.slingProjectileFlyTime), (10, Distance_AI.handCannonProjectileFlyTime) })
+        {
+            Distance_AI shooter = Spawn<Distance_AI>(id, 150, 150, 90);
+            Play.Do("frames 1");
+            shooter.target = victim.GetComponent<Unit>();
+            shoot.Invoke(shooter, null);
+            Rigidbody shot = Object.FindObjectsOfType<Projectile>().Single(p => p.GetComponent<Rigidbody>().velocity.z > 0).GetComponent<Rigidbody>();
+            Assert.Equal(curve.Evaluate(20), FlyTime(shot, victim.transform.position), 1);
+            Object.Destroy(shooter.gameObject);
+            Object.Destroy(shot.gameObject);
+            Play.Do("frames 1");
+        }
+    }
+
+    [Fact]
+    public void AnElephantRidersHandCannonOrSlingAimsByItsOwnFlyTime()
+    {
+        foreach (bool handCannon in new[] { true, false })
+        {
+            Field();
+            Elephant_AI elephant = Spawn<Elephant_AI>(16, 150, 150, 0);
+            HealthComponent victim = Spawn<HealthComponent>(124, 150, 175, 90);
+            Play.Do("frames 1");
+            Distance_ElephantRider_AI rider = elephant.rider.GetComponent<Distance_ElephantRider_AI>();
+            rider.handCannon = handCannon;
+            rider.sling = !handCannon;
+            elephant.target = victim.GetComponent<Unit>();
+            typeof(Distance_ElephantRider_AI).GetMethod("Shoot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(rider, null);
+            Rigidbody shot = Object.FindObjectOfType<Projectile>().GetComponent<Rigidbody>();
+            float distance = Vector3.Distance(shot.position, victim.transform.position + new Vector3(0, 1.75f, 0));
+            AnimationCurve curve = handCannon ? Distance_AI.handCannonProjectileFlyTime : Distance_AI.slingProjectileFlyTime;
+            Assert.Equal(curve.Evaluate(distance), FlyTime(shot, victim.transform.position), 1);
+        }
+    }
+
+    [Fact]
+    public void AnElephantWithCorrectAngleSettlesOnItsHeading()
+    {
+        Field();
+        Elephant_AI elephant = Spawn<Elephant_AI>(15, 150, 130, 0);
+        HealthComponent victim = Spawn<HealthComponent>(124, 170, 170, 90);
+        elephant.correctAngle = true;
+        Play.Do("frames 1");
+        // Walking at a unit, then at a point: each time it turns to the heading plus 90 degrees and stays there.
+        foreach (Action order in new Action[] { () => elephant.moveToTarget(victim.GetComponent<Unit>()), () => elephant.moveToPoint(new Vector3(120, 0, 170)) })
+        {
+            order();
+            Play.Do("frames 100");
+            for (int frame = 0; frame < 10; frame++)
+            {
+                Play.Do("frames 1");
+                Vector3 to = (elephant.target != null ? elephant.target.transform.position : elephant.moveTarget) - elephant.transform.position;
+                Assert.InRange(Mathf.DeltaAngle(Quaternion.LookRotation(to).eulerAngles.y + 90, elephant.transform.eulerAngles.y), -5f, 5f);
+            }
+        }
+    }
+
+    [Fact]
+    public void AnElephantSpearThrowerKeepsItsSpearWhenTheTargetGoesAndFallsCleanlyWithItsElephant()
+    {
+        Field();
+        Elephant_AI elephant = Spawn<Elephant_AI>(17, 150, 150, 0);
+        Unit victim = Spawn<Unit>(124, 150, 175, 90);
+        Play.Do("frames 1");
+        SpearThrower_ElephantRider_AI rider = elephant.rider.GetComponent<SpearThrower_ElephantRider_AI>();
+        Animator riderAnimator = rider.GetComponent<Animator>();
+        Transform hand = rider.GetComponent<CharacterBodyParts>().rightHand.transform;
+        elephant.moveToTarget(victim);
+        List<string> errors = Exceptions(() =>
+        {
+            // The throw starts; the target is called off before the spear leaves the hand.
+            for (int frame = 0; frame < 200 && riderAnimator.GetInteger("IsThrowing") != 1; frame++) Play.Do("frames 1");
+            elephant.stopMoving();
+            Play.Do("frames 40");
+        });
+        Assert.Empty(errors);
+        Assert.Equal(1, hand.childCount);
+        Assert.Equal(RigidbodyConstraints.FreezeAll, hand.GetChild(0).GetComponent<Rigidbody>().constraints);
+
+        // It throws at the next target; the elephant dies just before the rider would take up the next spear.
+        var timer = typeof(SpearThrower_ElephantRider_AI).GetField("attackTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        elephant.moveToTarget(victim);
+        errors = Exceptions(() =>
+        {
+            for (int frame = 0; frame < 300 && hand.childCount > 0; frame++) Play.Do("frames 1");
+            for (int frame = 0; frame < 300 && (float)timer.GetValue(rider) > 2 + 0.04f; frame++) Play.Do("frames 1");
+            elephant.GetComponent<HealthComponent>().addDamage(10000);
+            Play.Do("frames 3");
+        });
+        Assert.Empty(errors);
+        Assert.Equal(0, hand.childCount);
+        Assert.Null(rider.GetComponent<SpearThrower_ElephantRider_AI>());
+    }
 }

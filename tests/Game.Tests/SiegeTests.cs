@@ -195,4 +195,28 @@ public class SiegeTests
         Assert.All(Object.FindObjectsOfType<MeleeAI>().Where(m => m.GetComponent<Unit>().unitType == Unit.UnitType.Blue),
             m => Assert.Equal(100f, m.GetComponent<HealthComponent>().Health));
     }
+
+    // Targets around siege weapons, and the player's catapult.
+
+    [Fact]
+    public void ArchersKeepToTheCrewsOfTheNearSiegeWeaponsOverFartherEnemies()
+    {
+        // Four groups 60 apart, each a blue archer with a red mortar 10 away and three red archers about 25 away.
+        // The battle shuffles its units, so some other group's unit comes first in the unit manager's list.
+        Play.Battle(new[] { 60f, 120f, 180f, 240f }.SelectMany(x => new[] { At(106, x, 0, 150), At(21, x, 0, 140), At(6, x - 1, 0, 125), At(6, x, 0, 125), At(6, x + 1, 0, 125) }).ToArray());
+        Distance_AI[] archers = Object.FindObjectsOfType<Distance_AI>().Where(a => a.transform.position.z > 145).ToArray();
+        Assert.True(RunUntil(() => archers.All(a => a.target != null), 4));
+        Assert.All(archers, a => Assert.Same(Object.FindObjectsOfType<Mortar_AI>().Single(m => m.transform.position.x == a.transform.position.x).getControlUnit(), a.target.gameObject));
+    }
+
+    [Fact]
+    public void APlayersCatapultThrowsOneStoneForTwoQuickPresses()
+    {
+        Play.PlayerBattle(d => { d.gamemodeIndex = 1; d.weaponPrefabIndex = 2; }, (-2, 150, 150, 0), (-1, 150, 250, 0));
+        Catapult_AI catapult = Object.FindObjectOfType<Catapult_AI>();
+        Assert.True(RunUntil(() => catapult.shootTimer <= 0 && Object.FindObjectOfType<CatapultProjectile>() != null, 12), "not loaded");
+        // The second press comes while the arm still winds up.
+        Assert.Empty(CombatTests.Exceptions(() => { Play.Do("tap " + Controls.attackKey); Play.Do("tap " + Controls.attackKey); Play.Do("frames 50"); }));
+        Assert.Single(Object.FindObjectsOfType<CatapultProjectile>(), p => !p.deactivated);
+    }
 }

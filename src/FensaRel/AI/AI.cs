@@ -68,8 +68,7 @@ public class AI : MonoBehaviour
         Destroy(GetComponent<TakeWeaponController>());
 
         // A fresh controller runs its Start once to equip the unit and is then removed.
-        gameObject.AddComponent<TakeWeaponController>();
-        var script = gameObject.GetComponent<TakeWeaponController>();
+        var script = gameObject.AddComponent<TakeWeaponController>();
         script.defaultScript = true;
         script.hasItem = true;
         script.Start();
@@ -99,10 +98,10 @@ public class AI : MonoBehaviour
         {
             checkMovPossible = false;
             //drawing a ray between the enemy and the target
-            Debug.DrawRay(this.transform.position + new Vector3(0, 1, 0), Vector3.Normalize(this.transform.TransformDirection(target.transform.position - (transform.position + new Vector3(0, 1, 0)))) * attackDistance, Color.yellow);
+            Debug.DrawRay(this.transform.position + new Vector3(0, 1, 0), Vector3.Normalize(target.transform.position - (transform.position + new Vector3(0, 1, 0))) * attackDistance, Color.yellow);
 
             //check if there is no object between the target and the ai
-            if (Physics.Raycast(this.transform.position + new Vector3(0, 1, 0), Vector3.Normalize(this.transform.TransformDirection(target.transform.position - (transform.position + new Vector3(0, 1, 0)))), out hit, attackDistance * 10, value_layermask.value))
+            if (Physics.Raycast(this.transform.position + new Vector3(0, 1, 0), Vector3.Normalize(target.transform.position - (transform.position + new Vector3(0, 1, 0))), out hit, attackDistance * 10, value_layermask.value))
             {
                 if (hit.collider != null)
                 {
@@ -126,8 +125,8 @@ public class AI : MonoBehaviour
             //If the ai comes close to the target, the attack animation has to be played
 
             bool hitmap = false;
-            // Any hit on the mask within attackDistance blocks the attack.
-            if (Physics.Raycast(this.transform.position + new Vector3(0, 1, 0), Vector3.Normalize(this.transform.TransformDirection(target.transform.position - (transform.position + new Vector3(0, 1, 0)))) * attackDistance, attackDistance, value_layermask.value))
+            // Any hit on the mask within attackDistance blocks the attack, except the target itself.
+            if (Physics.Raycast(this.transform.position + new Vector3(0, 1, 0), Vector3.Normalize(target.transform.position - (transform.position + new Vector3(0, 1, 0))) * attackDistance, out hit, attackDistance, value_layermask.value) && !hit.transform.IsChildOf(target.transform))
             {
                 hitmap = true;
             }
@@ -179,6 +178,10 @@ public class AI : MonoBehaviour
                 }
             }
 
+            // No living enemy in the list: no target to look at.
+            if (target == null)
+                return;
+
             if (lookDirectly)
             {
                 this.transform.LookAt(target.transform);
@@ -206,15 +209,18 @@ public class AI : MonoBehaviour
 
     public void findAIEnemies()
     {
-        // This uses Battle.enemies itself, not a copy, so the removals below also change the
-        // shared list.
-        enemies = Battle.enemies;
+        // A copy of Battle.enemies, so the removals below leave the shared list as it is.
+        enemies = new List<GameObject>(Battle.enemies);
 
         while (enemies.Contains(null))
             enemies.Remove(null);
 
         // The loop walks a copy, so removals from enemies do not shift the indexes being read.
         List<GameObject> tmpSource = new List<GameObject>(enemies);
+
+        // A unit group has no Unit to tell its team by, so its list stays as it is.
+        if (gameObject.GetComponent<Unit>() == null)
+            return;
 
         if (gameObject.GetComponent<Unit>().team == UnitTeam.ENEMY)
         {
@@ -248,10 +254,10 @@ public class AI : MonoBehaviour
                     enemy = enemies[num].transform;
                     float lowestHealth = enemies[num].GetComponent<Unit>().hp;
 
-                    // Takes the lowest hp in the whole list, dead units included.
+                    // Takes the lowest hp of the living units in the list.
                     foreach(var e in enemies)
                     {
-                        if(e != null && e.GetComponent<Unit>() != null && e.GetComponent<Unit>().hp < lowestHealth)
+                        if(e != null && e.GetComponent<Unit>() != null && e.GetComponent<Unit>().isDead == false && e.GetComponent<Unit>().hp < lowestHealth)
                         {
                             lowestHealth = e.GetComponent<Unit>().hp;
                             target = e;
@@ -306,13 +312,13 @@ public class AI : MonoBehaviour
     /// </summary>
     public void AICollidingCharacter(ControllerColliderHit actHit)
     {
-        vel = actHit.gameObject.GetComponent<CharacterController>().velocity;
+        vel = actHit.controller.velocity;
 
         vel.Normalize();
         Rigidbody body = actHit.collider.attachedRigidbody;
 
         Vector3 push_dir = new Vector3(actHit.moveDirection.x, 0, actHit.moveDirection.z);
-        float dot = Vector3.Dot(vel, -push_dir);
+        float dot = Vector3.Dot(vel, push_dir);
 
         // Only the part of the velocity that points into the object counts; moving away pushes
         // nothing.
