@@ -125,7 +125,10 @@ public class Horse_AI : AI {
                 }
             }
         } else if (moveTarget != Vector3.zero) {
-            if (moveSlowlyTowardsFarTargets) {
+            // Within half a unit of the point the order is done and the horse stands still.
+            if (Vector3.Distance(gameObject.transform.position, moveTarget) <= 0.5f) {
+                moveTarget = Vector3.zero;
+            } else if (moveSlowlyTowardsFarTargets) {
                 forward = moveTarget - gameObject.transform.position;
                 //Look at Target
                 if (lookAtTarget) {

@@ -416,17 +416,21 @@ public class CombatTests : IDisposable
     [Fact]
     public void AUnitOrderedToAPointStopsThereAndEndsItsWalk()
     {
-        Field();
-        MeleeAI swordsman = Spawn<MeleeAI>(1, 150, 150, 90);
-        Play.Do("frames 1");
-        swordsman.moveToPoint(new Vector3(150, 0, 151));
-        Play.Do("frames 5");
-        Assert.True(swordsman.animator.GetBool("IsWalking"));
+        // A swordsman, a horseman and an elephant, each sent one unit ahead.
+        foreach (int id in new[] { 1, 13, 15 })
+        {
+            Field();
+            AI unit = Spawn<AI>(id, 150, 150, 90);
+            Play.Do("frames 1");
+            unit.moveToPoint(new Vector3(150, 0, 151));
+            Play.Do("frames 5");
+            Assert.True(unit.animator.GetBool("IsWalking"));
 
-        Play.Do("frames 400");
-        Assert.Equal(Vector3.zero, swordsman.moveTarget);
-        Assert.False(swordsman.animator.GetBool("IsWalking"));
-        Assert.InRange(swordsman.transform.position.z, 150.5f, 151f);
+            Play.Do("frames 400");
+            Assert.Equal(Vector3.zero, unit.moveTarget);
+            Assert.False(unit.animator.GetBool("IsWalking"));
+            Assert.InRange(unit.transform.position.z, 150.5f, 151f);
+        }
     }
 
     [Fact]
