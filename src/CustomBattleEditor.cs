@@ -1346,6 +1346,8 @@ public class CustomBattleEditor : MonoBehaviour
 
                     if (preview.Length == 1)
                     {
+                        preview[0].transform.rotation = Quaternion.Euler(preview[0].transform.rotation.eulerAngles.x, preview[0].transform.rotation.eulerAngles.y + (Time.deltaTime * 30), preview[0].transform.rotation.eulerAngles.z);
+
                         if (preview[0] == player)
                         {
                             if (sWeapon != null)
@@ -1369,6 +1371,8 @@ public class CustomBattleEditor : MonoBehaviour
 
                     if (preview.Length == 1)
                     {
+                        preview[0].transform.rotation = Quaternion.Euler(preview[0].transform.rotation.eulerAngles.x, preview[0].transform.rotation.eulerAngles.y - (Time.deltaTime * 30), preview[0].transform.rotation.eulerAngles.z);
+
                         if (preview[0] == player)
                         {
                             if (sWeapon != null)
@@ -1398,6 +1402,8 @@ public class CustomBattleEditor : MonoBehaviour
 
                         if (preview.Length == 1)
                         {
+                            preview[0].transform.rotation = Quaternion.Euler(preview[0].transform.rotation.eulerAngles.x, preview[0].transform.rotation.eulerAngles.y + ((Time.deltaTime * Input.GetAxis("Mouse ScrollWheel")) * 25) * 30, preview[0].transform.rotation.eulerAngles.z);
+
                             if (preview[0] == player)
                             {
                                 if (sWeapon != null)
