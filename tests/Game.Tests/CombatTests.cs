@@ -259,7 +259,7 @@ public class CombatTests : IDisposable
     // The rules the battles rest on, unit by unit.
 
     /// <summary>A bare world: the main menu with flat ground at y = 0 and no unit manager to give targets.</summary>
-    static void Field()
+    internal static void Field()
     {
         Play.Scene("MainMenu");
         GameObject ground = new GameObject("Ground");

@@ -66,12 +66,7 @@ public class SiegeTests
     [Fact]
     public void AMortarShellsBlastFallsOffWithDistanceAndHitsEachWeaponAndTowerOnce()
     {
-        // A bare field: the main menu's world with flat ground, no unit manager to give targets.
-        Play.Scene("MainMenu");
-        GameObject ground = new GameObject("Ground");
-        ground.layer = LayerMask.NameToLayer("TerrainPlane");
-        ground.transform.position = new Vector3(150, -0.5f, 150);
-        ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+        CombatTests.Field();
         HealthComponent near = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[124], new Vector3(152, 0, 150), Quaternion.identity).GetComponent<HealthComponent>();
         Mortar_AI mortar = Object.Instantiate(CustomBattleEditor.getTroopDictionary()[21], new Vector3(150, 0, 145.5f), Quaternion.identity).GetComponent<Mortar_AI>();
         Tower tower = Object.Instantiate(Resources.Load<GameObject>("Objects/WoodTower"), new Vector3(150, 0, 150), Quaternion.identity).GetComponent<Tower>();
