@@ -4,11 +4,14 @@ using UnityEngine;
 public class GrowLerp : MonoBehaviour
 {
 	Vector3 targetScale;
+	float groundY;
 
 	void Awake ()
     {
 		// The scale set in the scene is the target. The object starts at 0.1 and grows to it.
 		targetScale = gameObject.transform.localScale;
+		// The height its base stands at, kept while it grows.
+		groundY = gameObject.transform.position.y - gameObject.GetComponent<MeshRenderer>().bounds.extents.y;
 		StartCoroutine(grow());
 	}
 	
@@ -40,7 +43,7 @@ public class GrowLerp : MonoBehaviour
 			//New position
 			Vector3 pos = gameObject.transform.position;
 			//The y coord now matches the surface (works for pointy objects)
-			pos.y = gameObject.GetComponent<MeshRenderer>().bounds.extents.y;
+			pos.y = groundY + gameObject.GetComponent<MeshRenderer>().bounds.extents.y;
 			gameObject.transform.position = pos;
 
 			if(Mathf.Abs(gameObject.transform.localScale.x - targetScale.x) < 0.01f)

@@ -202,13 +202,14 @@ public class CustomBattleEditorTests
         Transform tree = GameObject.Find("Terrain").GetComponentsInChildren<Transform>().Where(t => t.tag == "Tree")
             .OrderBy(t => Vector3.Distance(t.position, new Vector3(150, 0, 150))).First();
         Vector3 ground = new Vector3(tree.position.x, 0, tree.position.z);
-        Vector3 size = tree.localScale;
+        Vector3 size = tree.localScale, at = tree.position;
         Place("WoodWall", ground);
         Assert.False(tree.gameObject.activeInHierarchy);
         // Undone, the wall gives the tree back, which grows back to its size.
         Do("click UndoButton", "frames 300");
         Assert.True(tree.gameObject.activeInHierarchy);
         Assert.Equal(size.y, tree.localScale.y, 0.02f);
+        Assert.Equal(at.y, tree.position.y, 0.02f);
         Place("WoodWall", ground);
         Place("WoodWall", ground + new Vector3(7, 0, 0));
         BuildingPart[] walls = Object.FindObjectsOfType<BuildingPart>().OrderBy(b => b.transform.position.x).ToArray();
