@@ -276,7 +276,7 @@ public abstract class AI : MonoBehaviour {
 
     }
 
-    private float flatDistance (Vector3 a, Vector3 b) {
+    protected float flatDistance (Vector3 a, Vector3 b) {
         a.y = 0;
         b.y = 0;
         return (b-a).magnitude;

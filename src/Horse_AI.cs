@@ -126,7 +126,7 @@ public class Horse_AI : AI {
             }
         } else if (moveTarget != Vector3.zero) {
             // Within half a unit of the point the order is done and the horse stands still.
-            if (Vector3.Distance(gameObject.transform.position, moveTarget) <= 0.5f) {
+            if (flatDistance (gameObject.transform.position, moveTarget) <= 0.5f) {
                 moveTarget = Vector3.zero;
             } else if (moveSlowlyTowardsFarTargets) {
                 forward = moveTarget - gameObject.transform.position;
