@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class Grenade : MonoBehaviour
@@ -32,7 +33,7 @@ public class Grenade : MonoBehaviour
 			// col2.gameObject.layer.
 			int armatureColliderMask = LayerMask.NameToLayer("Character_ArmatureCollider");
 			// A siege weapon's control unit takes the blast once, however many of its colliders lie in it.
-			System.Collections.Generic.HashSet<Transform> siegeRoots = new System.Collections.Generic.HashSet<Transform>();
+			HashSet<Transform> siegeRoots = new HashSet<Transform>();
 
 			foreach(Collider col2 in Physics.OverlapSphere(gameObject.transform.position, impactDamageRange))
 			{

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -72,7 +73,7 @@ public class MortarProjectile : MonoBehaviour
             Collider[] cols = Physics.OverlapSphere(gameObject.transform.position, impactDamageRange);
             // Siege weapons, towers and castles take the splash once each, however many of their
             // colliders lie in the sphere.
-            System.Collections.Generic.HashSet<Transform> splashedRoots = new System.Collections.Generic.HashSet<Transform>();
+            HashSet<Transform> splashedRoots = new HashSet<Transform>();
             foreach (Collider c in cols)
             {
                 if (c.GetComponent<HealthComponent>() != null)
