@@ -834,13 +834,13 @@ public class CustomBattleEditor : MonoBehaviour
 
             // The counterpart is found by swapping "Enemy" and "Ally" in the prefab name. It is
             // null when there is no match, and such units are left unchanged.
-            Func<int, Unit.UnitType, EnemyDatabase.EnemyDatabaseEnemy> getSwapUnit = (arg1, arg2) =>
+            Func<int, Unit.UnitType, EnemyDatabase.EnemyDatabaseEnemy> getSwapUnit = (unitId, unitType) =>
             {
                 string searchName = string.Empty;
 
-                if (arg2 == Unit.UnitType.Red)
+                if (unitType == Unit.UnitType.Red)
                 {
-                    var t = redUnits.FirstOrDefault(n => n.id == arg1);
+                    var t = redUnits.FirstOrDefault(n => n.id == unitId);
 
                     if (t == null)
                     {
@@ -852,9 +852,9 @@ public class CustomBattleEditor : MonoBehaviour
 
                     return blueUnits.FirstOrDefault(n => n.prefab.name == searchName);
                 }
-                else if (arg2 == Unit.UnitType.Blue)
+                else if (unitType == Unit.UnitType.Blue)
                 {
-                    var t = blueUnits.FirstOrDefault(n => n.id == arg1);
+                    var t = blueUnits.FirstOrDefault(n => n.id == unitId);
 
                     if (t == null)
                     {
@@ -1132,7 +1132,7 @@ public class CustomBattleEditor : MonoBehaviour
         }
 
         LayerMask mask = LayerMask.GetMask("TerrainPlane");
-        bool mode = false;
+        bool placingBuilding = false;
 
         if (preview != null && preview.Length > 0)
         {
@@ -1143,7 +1143,7 @@ public class CustomBattleEditor : MonoBehaviour
                 // The preview's own building colliders are switched off every frame so the raycast
                 // cannot hit the piece being placed.
                 preview[0].GetComponentsInChildren<Collider>().ToList().Where(n => n.gameObject.layer == LayerMask.NameToLayer("BuildingCollider")).ToList().ForEach(n => n.gameObject.SetActive(false));
-                mode = true;
+                placingBuilding = true;
             }
             else
             {
@@ -1263,7 +1263,7 @@ public class CustomBattleEditor : MonoBehaviour
             bool canRotate = false;
 
             //rotation snap
-            if (mode && hit.collider.gameObject.layer == LayerMask.NameToLayer("BuildingCollider"))
+            if (placingBuilding && hit.collider.gameObject.layer == LayerMask.NameToLayer("BuildingCollider"))
             {
                 Vector3 pos = hit.collider.transform.TransformPoint(Vector3.zero);
 
@@ -1531,7 +1531,7 @@ public class CustomBattleEditor : MonoBehaviour
         Invoke("replaceAllTroops", 0.05f);
     }
 
-    private void internal_DestroyUnit(GameObject unit, ref List<int> i, ref List<Vector3> p, ref List<Quaternion> r)
+    private void internal_DestroyUnit(GameObject unit, ref List<int> ids, ref List<Vector3> positions, ref List<Quaternion> rotations)
     {
         if (unit != null)
         {
@@ -1540,15 +1540,15 @@ public class CustomBattleEditor : MonoBehaviour
             // component is missing.
             try
             {
-                i.Add(unit.GetComponent<CustomBattleEditorUnit>().id);
+                ids.Add(unit.GetComponent<CustomBattleEditorUnit>().id);
             }
             catch
             {
-                i.Add(unit.GetComponent<CustomBattleCustomObject>().id);
+                ids.Add(unit.GetComponent<CustomBattleCustomObject>().id);
             }
 
-            p.Add(unit.transform.position);
-            r.Add(unit.transform.rotation);
+            positions.Add(unit.transform.position);
+            rotations.Add(unit.transform.rotation);
 
             // Riders and control units are separate objects that belong to the mount or weapon, so
             // they are destroyed with it.
@@ -1609,41 +1609,41 @@ public class CustomBattleEditor : MonoBehaviour
     {
         // Builds the stat block appended to each unit's tooltip from the prefab's own components.
         // The values are read from the prefab assets, not from units in the scene.
-        Func<GameObject, string> getDescription = (arg0) =>
+        Func<GameObject, string> getDescription = (prefab) =>
         {
             string description = "\n----------------------------------\n";
 
-            if (arg0.GetComponent<HealthComponent>() != null)
+            if (prefab.GetComponent<HealthComponent>() != null)
             {
-                description += "<b>Health: </b>" + arg0.GetComponent<HealthComponent>().maxHealth + "\n";
+                description += "<b>Health: </b>" + prefab.GetComponent<HealthComponent>().maxHealth + "\n";
             }
 
-            if (arg0.GetComponent<AI>() != null)
+            if (prefab.GetComponent<AI>() != null)
             {
-                description += "<b>Follow distance: </b>" + arg0.GetComponent<AI>().followDistance + "\n";
-                description += "<b>Min attack distance: </b>" + arg0.GetComponent<AI>().minAttackDistance + "\n";
-                description += "<b>Attack distance: </b>" + arg0.GetComponent<AI>().attackDistance + "\n";
+                description += "<b>Follow distance: </b>" + prefab.GetComponent<AI>().followDistance + "\n";
+                description += "<b>Min attack distance: </b>" + prefab.GetComponent<AI>().minAttackDistance + "\n";
+                description += "<b>Attack distance: </b>" + prefab.GetComponent<AI>().attackDistance + "\n";
             }
 
-            if (arg0.GetComponent<Horse_AI>() != null)
+            if (prefab.GetComponent<Horse_AI>() != null)
             {
-                if (arg0.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>() != null)
+                if (prefab.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>() != null)
                 {
-                    description += "<b>Damage: </b>" + arg0.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>().damage + "\n";
+                    description += "<b>Damage: </b>" + prefab.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>().damage + "\n";
                 }
             }
 
-            if (arg0.GetComponent<Elephant_AI>() != null)
+            if (prefab.GetComponent<Elephant_AI>() != null)
             {
                 // Elephant damage and spear-thrower rider damage are shown as the fixed value 100.
                 description += "<b>Elephant damage: </b>" + 100 + "\n";
 
-                if (arg0.GetComponent<Elephant_AI>().riderPrefab.GetComponent<Distance_ElephantRider_AI>() != null)
+                if (prefab.GetComponent<Elephant_AI>().riderPrefab.GetComponent<Distance_ElephantRider_AI>() != null)
                 {
                     // Ranged elephant riders show twice their projectile damage.
-                    description += "<b>Rider damage: </b>" + arg0.GetComponent<Elephant_AI>().riderPrefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage * 2 + "\n";
+                    description += "<b>Rider damage: </b>" + prefab.GetComponent<Elephant_AI>().riderPrefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage * 2 + "\n";
                 }
-                else if (arg0.GetComponent<Elephant_AI>().riderPrefab.GetComponent<SpearThrower_ElephantRider_AI>() != null)
+                else if (prefab.GetComponent<Elephant_AI>().riderPrefab.GetComponent<SpearThrower_ElephantRider_AI>() != null)
                 {
                     description += "<b>Rider damage: </b>" + 100 + "\n";
                 }
@@ -1653,68 +1653,68 @@ public class CustomBattleEditor : MonoBehaviour
                 }
             }
 
-            if (arg0.GetComponentInChildren<Weapon>() != null)
+            if (prefab.GetComponentInChildren<Weapon>() != null)
             {
-                if (arg0.GetComponentInChildren<Weapon>().GetType() == typeof(DistanceWeapon))
+                if (prefab.GetComponentInChildren<Weapon>().GetType() == typeof(DistanceWeapon))
                 {
-                    description += "<b>Damage: </b>" + arg0.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage + "\n";
+                    description += "<b>Damage: </b>" + prefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage + "\n";
 
-                    if (arg0.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().poisonDamage != 0)
+                    if (prefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().poisonDamage != 0)
                     {
-                        description += "<b>Poison damage: </b>" + arg0.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().poisonDamage + "/s\n";
+                        description += "<b>Poison damage: </b>" + prefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().poisonDamage + "/s\n";
                     }
                 }
                 else
                 {
-                    description += "<b>Damage: </b>" + arg0.GetComponentInChildren<Weapon>().damage + "\n";
+                    description += "<b>Damage: </b>" + prefab.GetComponentInChildren<Weapon>().damage + "\n";
                 }
             }
 
-            if (arg0.GetComponent<Distance_AI>() != null)
+            if (prefab.GetComponent<Distance_AI>() != null)
             {
-                description += "<b>Fire rate: </b>" + arg0.GetComponent<Distance_AI>().attackInterval + "s\n";
+                description += "<b>Fire rate: </b>" + prefab.GetComponent<Distance_AI>().attackInterval + "s\n";
             }
 
-            if (arg0.GetComponent<Ballista_AI>() != null)
+            if (prefab.GetComponent<Ballista_AI>() != null)
             {
-                description += "<b>Damage: </b>" + arg0.GetComponent<Ballista_AI>().arrowPrefab.GetComponent<CatapultProjectile>().hitDamage + "\n";
-                description += "<b>Fire rate: </b>" + arg0.GetComponent<Ballista_AI>().attackInterval + "s\n";
+                description += "<b>Damage: </b>" + prefab.GetComponent<Ballista_AI>().arrowPrefab.GetComponent<CatapultProjectile>().hitDamage + "\n";
+                description += "<b>Fire rate: </b>" + prefab.GetComponent<Ballista_AI>().attackInterval + "s\n";
             }
 
-            if (arg0.GetComponent<Catapult_AI>() != null)
+            if (prefab.GetComponent<Catapult_AI>() != null)
             {
-                description += "<b>Damage: </b>" + arg0.GetComponent<Catapult_AI>().stonePrefabs[0].GetComponent<CatapultProjectile>().hitDamage + "\n";
-                description += "<b>Fire rate: </b>" + arg0.GetComponent<Catapult_AI>().attackInterval + "s\n";
+                description += "<b>Damage: </b>" + prefab.GetComponent<Catapult_AI>().stonePrefabs[0].GetComponent<CatapultProjectile>().hitDamage + "\n";
+                description += "<b>Fire rate: </b>" + prefab.GetComponent<Catapult_AI>().attackInterval + "s\n";
             }
 
-            if (arg0.GetComponent<Hwacha_AI>() != null)
+            if (prefab.GetComponent<Hwacha_AI>() != null)
             {
                 // Hwacha damage is shown per arrow times the number of spawn points. For example,
                 // 20 per arrow and 10 spawn points gives "20x10".
-                description += "<b>Damage: </b>" + arg0.GetComponent<Hwacha_AI>().arrowPrefab.GetComponent<Projectile>().damage + "x" + arg0.GetComponent<Hwacha_AI>().arrowSpawnPos.Length + "\n";
-                description += "<b>Fire rate: </b>" + arg0.GetComponent<Hwacha_AI>().attackInterval + "s\n";
+                description += "<b>Damage: </b>" + prefab.GetComponent<Hwacha_AI>().arrowPrefab.GetComponent<Projectile>().damage + "x" + prefab.GetComponent<Hwacha_AI>().arrowSpawnPos.Length + "\n";
+                description += "<b>Fire rate: </b>" + prefab.GetComponent<Hwacha_AI>().attackInterval + "s\n";
             }
 
-            if (arg0.GetComponent<Mortar_AI>() != null)
+            if (prefab.GetComponent<Mortar_AI>() != null)
             {
-                description += "<b>Damage: </b>" + arg0.GetComponent<Mortar_AI>().projectilePrefab.GetComponent<MortarProjectile>().hitDamage + "\n";
-                description += "<b>Damage Range: </b>" + arg0.GetComponent<Mortar_AI>().projectilePrefab.GetComponent<MortarProjectile>().impactDamageRange + "\n";
-                description += "<b>Fire rate: </b>" + arg0.GetComponent<Mortar_AI>().attackInterval + "s\n";
+                description += "<b>Damage: </b>" + prefab.GetComponent<Mortar_AI>().projectilePrefab.GetComponent<MortarProjectile>().hitDamage + "\n";
+                description += "<b>Damage Range: </b>" + prefab.GetComponent<Mortar_AI>().projectilePrefab.GetComponent<MortarProjectile>().impactDamageRange + "\n";
+                description += "<b>Fire rate: </b>" + prefab.GetComponent<Mortar_AI>().attackInterval + "s\n";
             }
 
-            if (arg0.GetComponent<Cannon_AI>() != null)
+            if (prefab.GetComponent<Cannon_AI>() != null)
             {
-                description += "<b>Damage: </b>" + arg0.GetComponent<Cannon_AI>().projectilePrefab.GetComponent<CatapultProjectile>().hitDamage + "\n";
-                description += "<b>Fire rate: </b>" + arg0.GetComponent<Cannon_AI>().attackInterval + "s\n";
+                description += "<b>Damage: </b>" + prefab.GetComponent<Cannon_AI>().projectilePrefab.GetComponent<CatapultProjectile>().hitDamage + "\n";
+                description += "<b>Fire rate: </b>" + prefab.GetComponent<Cannon_AI>().attackInterval + "s\n";
             }
 
             // TrimEnd drops the trailing newline of the last stat line.
             return description.TrimEnd();
         };
 
-        Func<string, string> formatDescription = (arg0) =>
+        Func<string, string> formatDescription = (description) =>
         {
-            string[] parts = arg0.Split('\n');
+            string[] parts = description.Split('\n');
             // Only the first line, the database description, is set in italics.
             parts[0] = "<i>" + parts[0] + "</i>";
             StringBuilder descriptionToReturn = new StringBuilder();
@@ -1789,18 +1789,18 @@ public class CustomBattleEditor : MonoBehaviour
         }
 
         //search input
-        Func<EnemyData, bool> searchAllows = (arg) =>
+        Func<EnemyData, bool> searchAllows = (entry) =>
         {
             // The search is a case-insensitive substring match on the prefab name or the database
             // description. Surrounding whitespace in the query is ignored.
-            string helperString = unitSearchInputField.text.ToLower().Trim();
+            string searchText = unitSearchInputField.text.ToLower().Trim();
 
-            if (arg.source.prefab.name.ToLower().Contains(helperString))
+            if (entry.source.prefab.name.ToLower().Contains(searchText))
             {
                 return true;
             }
 
-            if (arg.source.description.ToLower().Contains(helperString))
+            if (entry.source.description.ToLower().Contains(searchText))
             {
                 return true;
             }
@@ -2926,7 +2926,7 @@ public class CustomBattleEditor : MonoBehaviour
         Castle[] castles = FindObjectsOfType<Castle>();
         BuildingPart[] buildingParts = FindObjectsOfType<BuildingPart>();
 
-        bool pre = false;
+        bool nearBuilding = false;
 
         bool lerpTrees = true;
         bool hideLoadedTrees = false;
@@ -2952,7 +2952,7 @@ public class CustomBattleEditor : MonoBehaviour
         {
             if (trees[i] != null)
             {
-                pre = false;
+                nearBuilding = false;
 
                 foreach (Castle a in castles)
                 {
@@ -2960,7 +2960,7 @@ public class CustomBattleEditor : MonoBehaviour
                     // are hidden.
                     if (Vector3.Distance(a.transform.position, trees[i].transform.position) < 75)
                     {
-                        pre = true;
+                        nearBuilding = true;
                         break;
                     }
                 }
@@ -2969,7 +2969,7 @@ public class CustomBattleEditor : MonoBehaviour
                 {
                     if (Vector3.Distance(a.transform.position, trees[i].transform.position) < 20)
                     {
-                        pre = true;
+                        nearBuilding = true;
                         break;
                     }
                 }
@@ -2977,9 +2977,9 @@ public class CustomBattleEditor : MonoBehaviour
                 // A tree is toggled only when its active state does not match the rule, so trees
                 // already in the right state are left as they are, and GrowLerp is added only to
                 // trees that just reappeared.
-                if (trees[i].activeInHierarchy == pre)
+                if (trees[i].activeInHierarchy == nearBuilding)
                 {
-                    trees[i].SetActive(!pre);
+                    trees[i].SetActive(!nearBuilding);
 
                     if (trees[i].activeInHierarchy)
                     {
@@ -3828,9 +3828,9 @@ public class CustomBattleEditor : MonoBehaviour
 
         CustomBattleData.CustomTerrainData.TerrainType tType = (CustomBattleData.CustomTerrainData.TerrainType)terrainTypeDropdown.value;
         CustomBattleData.CustomTerrainData.CloudAmount cType = cloudsAmountDropdown.GetComponent<EnumDropdown>().getEnumValue<CustomBattleData.CustomTerrainData.CloudAmount>();
-        CustomBattleData.CustomTerrainData t = new CustomBattleData.CustomTerrainData(flatTerrainToggle.isOn, grassToggle.isOn, rocksToggle.isOn, treesToggle.isOn, currentSeed, tType, weatherToggle.isOn, nightToggle.isOn, cType);
+        CustomBattleData.CustomTerrainData terrainData = new CustomBattleData.CustomTerrainData(flatTerrainToggle.isOn, grassToggle.isOn, rocksToggle.isOn, treesToggle.isOn, currentSeed, tType, weatherToggle.isOn, nightToggle.isOn, cType);
 
-        return new CustomBattleData(name, path, dateCreated, spectateOnly, teamkillEnabled, gamemodeIndex, tempObjects.ToArray(), t)
+        return new CustomBattleData(name, path, dateCreated, spectateOnly, teamkillEnabled, gamemodeIndex, tempObjects.ToArray(), terrainData)
         {
             //equipment
             weaponPrefabIndex = equipmentPanel.w_Index,
