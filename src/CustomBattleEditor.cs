@@ -1064,8 +1064,7 @@ public class CustomBattleEditor : MonoBehaviour
                             // With Shift or Ctrl held, the current selection is passed as the keep
                             // list, so the rectangle adds to the selection instead of replacing
                             // it.
-                            GameObject[] t = selectedUnits;
-                            selectUnits(t);
+                            selectUnits(selectedUnits);
                         }
                         else
                         {
@@ -1273,7 +1272,7 @@ public class CustomBattleEditor : MonoBehaviour
                 if (preview[0].GetComponent<BuildingPart>().widePart)
                 {
                     Vector3 dir = (hit.collider.transform.TransformPoint(Vector3.zero) - hit.collider.transform.root.position);
-                    if (!((BuildingPart)hit.collider.transform.root.GetComponent<BuildingPart>()).widePart)
+                    if (!hit.collider.transform.root.GetComponent<BuildingPart>().widePart)
                     {
                         dir *= 0.5f;
                     }
@@ -2080,8 +2079,7 @@ public class CustomBattleEditor : MonoBehaviour
                         // height.
                         newPos.y = preview[0].transform.position.y + 2;
                         Ray ray = new Ray(newPos, Vector3.down);
-                        bool res = Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
-                        if (res)
+                        if (Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
                         {
                             pos.y = posHit.point.y;
                         }
@@ -2121,8 +2119,7 @@ public class CustomBattleEditor : MonoBehaviour
                         Vector3 newPos = pos;
                         newPos.y = preview[0].transform.position.y + 2;
                         Ray ray = new Ray(newPos, Vector3.down);
-                        bool res = Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
-                        if (res)
+                        if (Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
                         {
                             pos.y = posHit.point.y;
                         }
@@ -2166,8 +2163,7 @@ public class CustomBattleEditor : MonoBehaviour
                             Vector3 newPos = pos;
                             newPos.y = preview[0].transform.position.y + 2;
                             Ray ray = new Ray(newPos, Vector3.down);
-                            bool res = Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
-                            if (res)
+                            if (Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
                             {
                                 pos.y = posHit.point.y;
                             }
@@ -2214,8 +2210,7 @@ public class CustomBattleEditor : MonoBehaviour
                             Vector3 newPos = pos;
                             newPos.y = preview[0].transform.position.y + 2;
                             Ray ray = new Ray(newPos, Vector3.down);
-                            bool res = Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
-                            if (res)
+                            if (Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
                             {
                                 pos.y = posHit.point.y;
                             }
@@ -2282,8 +2277,7 @@ public class CustomBattleEditor : MonoBehaviour
                             Vector3 newPos = pos;
                             newPos.y = preview[0].transform.position.y + 2;
                             Ray ray = new Ray(newPos, Vector3.down);
-                            bool res = Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
-                            if (res)
+                            if (Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
                             {
                                 pos.y = posHit.point.y;
                             }
@@ -2337,8 +2331,7 @@ public class CustomBattleEditor : MonoBehaviour
                             Vector3 newPos = pos;
                             newPos.y = preview[0].transform.position.y + 2;
                             Ray ray = new Ray(newPos, Vector3.down);
-                            bool res = Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
-                            if (res)
+                            if (Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
                             {
                                 pos.y = posHit.point.y;
                             }
@@ -2368,8 +2361,7 @@ public class CustomBattleEditor : MonoBehaviour
                         Vector3 newPos = pos;
                         newPos.y = preview[0].transform.position.y + 2;
                         Ray ray = new Ray(newPos, Vector3.down);
-                        bool res = Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
-                        if (res)
+                        if (Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
                         {
                             pos.y = posHit.point.y;
                         }
@@ -3037,8 +3029,7 @@ public class CustomBattleEditor : MonoBehaviour
         // raised only if the ray still finds something lower.
         newPos.y += 1;
         Ray ray = new Ray(newPos, Vector3.down);
-        bool res = Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
-        if (res)
+        if (Physics.Raycast(ray, out posHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
         {
             pos.y = posHit.point.y;
         }
@@ -3595,9 +3586,7 @@ public class CustomBattleEditor : MonoBehaviour
                 for (int i = 0; i < d.ids.Length; i++)
                 {
                     GameObject currentPrefab = null;
-                    bool found = dic.TryGetValue(d.ids[i], out currentPrefab);
-
-                    if (found)
+                    if (dic.TryGetValue(d.ids[i], out currentPrefab))
                     {
                         GameObject spawnedUnit = Instantiate(currentPrefab, d.positions[i], d.rotations[i]);
                         preparePreviewObject(spawnedUnit, d.ids[i]);
@@ -3811,8 +3800,7 @@ public class CustomBattleEditor : MonoBehaviour
                 posToUse = pAnimal.transform.position;
             }
 
-            CustomBattleData.CustomBattleObject tempObj = new CustomBattleData.CustomBattleObject(a.id, new SerializableVector3(posToUse), new SerializableVector3(a.transform.rotation.eulerAngles), a.guardMode, a.doubleRange, a.halfRange, a.quaterRange);
-            tempObjects.Add(tempObj);
+            tempObjects.Add(new CustomBattleData.CustomBattleObject(a.id, new SerializableVector3(posToUse), new SerializableVector3(a.transform.rotation.eulerAngles), a.guardMode, a.doubleRange, a.halfRange, a.quaterRange));
         }
 
         foreach (var a in FindObjectsOfType<CustomBattleCustomObject>().Where(n => n.gameObject != targetMarker))
@@ -3822,8 +3810,7 @@ public class CustomBattleEditor : MonoBehaviour
 
         if (targetMarker != null)
         {
-            CustomBattleData.CustomBattleObject tempObj = new CustomBattleData.CustomBattleObject(-1, new SerializableVector3(targetMarker.transform.position), new SerializableVector3(targetMarker.transform.rotation.eulerAngles));
-            tempObjects.Add(tempObj);
+            tempObjects.Add(new CustomBattleData.CustomBattleObject(-1, new SerializableVector3(targetMarker.transform.position), new SerializableVector3(targetMarker.transform.rotation.eulerAngles)));
         }
 
         CustomBattleData.CustomTerrainData.TerrainType tType = (CustomBattleData.CustomTerrainData.TerrainType)terrainTypeDropdown.value;
@@ -3966,9 +3953,7 @@ public class CustomBattleEditor : MonoBehaviour
             else
             {
                 GameObject currentPrefab = null;
-                bool found = unitDictionary.TryGetValue(data.objects[i].id, out currentPrefab);
-
-                if (found)
+                if (unitDictionary.TryGetValue(data.objects[i].id, out currentPrefab))
                 {
                     GameObject spawnedUnit = Instantiate(currentPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
 
