@@ -89,10 +89,10 @@ public class CustomBattleStartCanvas : MonoBehaviour {
             }
             //Character
             else if (data.objects[i].id == -2) {
-                GameObject obj = Instantiate(CustomBattleEditorRuntimeData.characterPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
+                GameObject character = Instantiate(CustomBattleEditorRuntimeData.characterPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
 
                 playerPlaced = true;
-                CharacterBodyParts parts = obj.GetComponent<CharacterBodyParts>();
+                CharacterBodyParts parts = character.GetComponent<CharacterBodyParts>();
 
                 //Disable default weapon in hand
                 if (parts.rightHand.transform.childCount > 0 && weaponPrefab != null && parts.rightHand.transform.GetChild(0).gameObject.GetComponent<Weapon>() != null) {
@@ -122,35 +122,35 @@ public class CustomBattleStartCanvas : MonoBehaviour {
                         if(weaponObj.GetComponent<Ballista_AI>() != null) {
                             weaponObj.GetComponent<Ballista_AI>().dontSpawnUnit = true;
 
-                            weaponObj.transform.position = obj.transform.position;
-                            weaponObj.transform.rotation = Quaternion.Euler(0, obj.transform.rotation.eulerAngles.y + 90, 0);
-                            obj.transform.SetParent(weaponObj.GetComponent<Ballista_AI>().unitTargetPos.transform);
-                            obj.transform.localPosition = Vector3.zero;
-                            obj.transform.localRotation = weaponObj.GetComponent<Ballista_AI>().unitTargetPos.transform.rotation;
-                            obj.transform.Rotate(0, 90, 0);
-                            obj.transform.SetParent(null);
+                            weaponObj.transform.position = character.transform.position;
+                            weaponObj.transform.rotation = Quaternion.Euler(0, character.transform.rotation.eulerAngles.y + 90, 0);
+                            character.transform.SetParent(weaponObj.GetComponent<Ballista_AI>().unitTargetPos.transform);
+                            character.transform.localPosition = Vector3.zero;
+                            character.transform.localRotation = weaponObj.GetComponent<Ballista_AI>().unitTargetPos.transform.rotation;
+                            character.transform.Rotate(0, 90, 0);
+                            character.transform.SetParent(null);
                             Destroy(weaponObj.GetComponent<Unit>());
 
-                            weaponObj.GetComponent<Ballista_AI>().controlUnit = obj.GetComponent<Unit>();
+                            weaponObj.GetComponent<Ballista_AI>().controlUnit = character.GetComponent<Unit>();
                             weaponObj.GetComponent<Ballista_AI>().deactivated = true;
                         }
                         //Set Catapult Target
                         if (weaponObj.GetComponent<Catapult_AI>() != null) {
                             weaponObj.GetComponent<Catapult_AI>().dontSpawnUnit = true;
 
-                            weaponObj.transform.position = obj.transform.position;
+                            weaponObj.transform.position = character.transform.position;
                             // The catapult uses -105.64 on the weapon and -210 on the character.
                             // Its unitTargetPos is also rotated by -25 after it has been used, and
                             // it copies localRotation instead of the world rotation.
-                            weaponObj.transform.rotation = Quaternion.Euler(0, obj.transform.rotation.eulerAngles.y - 105.64f, 0);
-                            obj.transform.SetParent(weaponObj.GetComponent<Catapult_AI>().unitTargetPos.transform);
-                            obj.transform.localPosition = Vector3.zero;
-                            obj.transform.localRotation = weaponObj.GetComponent<Catapult_AI>().unitTargetPos.transform.localRotation;
-                            obj.transform.Rotate(0, -210, 0);
-                            obj.transform.SetParent(null);
+                            weaponObj.transform.rotation = Quaternion.Euler(0, character.transform.rotation.eulerAngles.y - 105.64f, 0);
+                            character.transform.SetParent(weaponObj.GetComponent<Catapult_AI>().unitTargetPos.transform);
+                            character.transform.localPosition = Vector3.zero;
+                            character.transform.localRotation = weaponObj.GetComponent<Catapult_AI>().unitTargetPos.transform.localRotation;
+                            character.transform.Rotate(0, -210, 0);
+                            character.transform.SetParent(null);
                             Destroy(weaponObj.GetComponent<Unit>());
 
-                            weaponObj.GetComponent<Catapult_AI>().controlUnit = obj.GetComponent<Unit>();
+                            weaponObj.GetComponent<Catapult_AI>().controlUnit = character.GetComponent<Unit>();
                             weaponObj.GetComponent<Catapult_AI>().unitTargetPos.transform.Rotate(0, -25, 0);
                             weaponObj.GetComponent<Catapult_AI>().deactivated = true;
                         }
@@ -158,67 +158,67 @@ public class CustomBattleStartCanvas : MonoBehaviour {
                         if (weaponObj.GetComponent<Hwacha_AI>() != null) {
                             weaponObj.GetComponent<Hwacha_AI>().dontSpawnUnit = true;
 
-                            weaponObj.transform.position = obj.transform.position;
-                            weaponObj.transform.rotation = Quaternion.Euler(0, obj.transform.rotation.eulerAngles.y - 90, 0);
-                            obj.transform.SetParent(weaponObj.GetComponent<Hwacha_AI>().unitTargetPos.transform);
-                            obj.transform.localPosition = Vector3.zero;
-                            obj.transform.localRotation = weaponObj.GetComponent<Hwacha_AI>().unitTargetPos.transform.rotation;
-                            obj.transform.Rotate(0, -90, 0);
-                            obj.transform.SetParent(null);
+                            weaponObj.transform.position = character.transform.position;
+                            weaponObj.transform.rotation = Quaternion.Euler(0, character.transform.rotation.eulerAngles.y - 90, 0);
+                            character.transform.SetParent(weaponObj.GetComponent<Hwacha_AI>().unitTargetPos.transform);
+                            character.transform.localPosition = Vector3.zero;
+                            character.transform.localRotation = weaponObj.GetComponent<Hwacha_AI>().unitTargetPos.transform.rotation;
+                            character.transform.Rotate(0, -90, 0);
+                            character.transform.SetParent(null);
                             Destroy(weaponObj.GetComponent<Unit>());
 
-                            weaponObj.GetComponent<Hwacha_AI>().controlUnit = obj.GetComponent<Unit>();
+                            weaponObj.GetComponent<Hwacha_AI>().controlUnit = character.GetComponent<Unit>();
                             weaponObj.GetComponent<Hwacha_AI>().deactivated = true;
                         }
                         //Set Mortar Target
                         if (weaponObj.GetComponent<Mortar_AI>() != null) {
                             weaponObj.GetComponent<Mortar_AI>().dontSpawnUnit = true;
 
-                            weaponObj.transform.position = obj.transform.position;
+                            weaponObj.transform.position = character.transform.position;
                             // The mortar is the only siege weapon that also tilts its pitch by
                             // -90.
-                            weaponObj.transform.rotation = Quaternion.Euler(-90, obj.transform.rotation.eulerAngles.y - 90, 0);
-                            obj.transform.SetParent(weaponObj.GetComponent<Mortar_AI>().unitTargetPos.transform);
-                            obj.transform.localPosition = Vector3.zero;
-                            obj.transform.localRotation = weaponObj.GetComponent<Mortar_AI>().unitTargetPos.transform.rotation;
-                            obj.transform.Rotate(0, -90, 0);
-                            obj.transform.SetParent(null);
+                            weaponObj.transform.rotation = Quaternion.Euler(-90, character.transform.rotation.eulerAngles.y - 90, 0);
+                            character.transform.SetParent(weaponObj.GetComponent<Mortar_AI>().unitTargetPos.transform);
+                            character.transform.localPosition = Vector3.zero;
+                            character.transform.localRotation = weaponObj.GetComponent<Mortar_AI>().unitTargetPos.transform.rotation;
+                            character.transform.Rotate(0, -90, 0);
+                            character.transform.SetParent(null);
                             Destroy(weaponObj.GetComponent<Unit>());
 
-                            weaponObj.GetComponent<Mortar_AI>().controlUnit = obj.GetComponent<Unit>();
+                            weaponObj.GetComponent<Mortar_AI>().controlUnit = character.GetComponent<Unit>();
                             weaponObj.GetComponent<Mortar_AI>().deactivated = true;
                         }
                         //Set Cannon Target
                         if (weaponObj.GetComponent<Cannon_AI>() != null) {
                             weaponObj.GetComponent<Cannon_AI>().dontSpawnUnit = true;
 
-                            weaponObj.transform.position = obj.transform.position;
-                            weaponObj.transform.rotation = Quaternion.Euler(0, obj.transform.rotation.eulerAngles.y - 90, 0);
-                            obj.transform.SetParent(weaponObj.GetComponent<Cannon_AI>().unitTargetPos.transform);
-                            obj.transform.localPosition = Vector3.zero;
-                            obj.transform.localRotation = weaponObj.GetComponent<Cannon_AI>().unitTargetPos.transform.rotation;
-                            obj.transform.Rotate(0, -90, 0);
-                            obj.transform.SetParent(null);
+                            weaponObj.transform.position = character.transform.position;
+                            weaponObj.transform.rotation = Quaternion.Euler(0, character.transform.rotation.eulerAngles.y - 90, 0);
+                            character.transform.SetParent(weaponObj.GetComponent<Cannon_AI>().unitTargetPos.transform);
+                            character.transform.localPosition = Vector3.zero;
+                            character.transform.localRotation = weaponObj.GetComponent<Cannon_AI>().unitTargetPos.transform.rotation;
+                            character.transform.Rotate(0, -90, 0);
+                            character.transform.SetParent(null);
                             Destroy(weaponObj.GetComponent<Unit>());
 
-                            weaponObj.GetComponent<Cannon_AI>().controlUnit = obj.GetComponent<Unit>();
+                            weaponObj.GetComponent<Cannon_AI>().controlUnit = character.GetComponent<Unit>();
                             weaponObj.GetComponent<Cannon_AI>().deactivated = true;
                         }
 
                         //Let unit use siege-weapon
-                        obj.GetComponent<CharacterMovementController>().useSiegeWeapon = true;
-                        obj.GetComponent<CharacterMovementController>().siegeWeapon = weaponObj;
+                        character.GetComponent<CharacterMovementController>().useSiegeWeapon = true;
+                        character.GetComponent<CharacterMovementController>().siegeWeapon = weaponObj;
                     }
                     else {
                         GameObject weaponObj = Instantiate(weaponPrefab);
-                        obj.GetComponent<CharacterMovementController>().pickupWeapon(weaponObj.GetComponent<Weapon>());
+                        character.GetComponent<CharacterMovementController>().pickupWeapon(weaponObj.GetComponent<Weapon>());
                     }
                 }
 
                 //Equip default shield in hand
                 if (shieldPrefab != null) {
                     GameObject shieldObj = Instantiate(shieldPrefab);
-                    obj.GetComponent<CharacterMovementController>().pickupShield(shieldObj.GetComponent<Shield>());
+                    character.GetComponent<CharacterMovementController>().pickupShield(shieldObj.GetComponent<Shield>());
                 }
 
                 // The armour database has a fixed index order: 0 helmet, 1 light chest, 2 heavy
@@ -229,7 +229,7 @@ public class CustomBattleStartCanvas : MonoBehaviour {
                 //Helmet
                 if (data.useHelmet) {
                     GameObject armorObj = Instantiate(armorFiles[0]);
-                    armorObj.transform.SetParent(obj.GetComponent<CharacterArmorBones>().head_end.transform);
+                    armorObj.transform.SetParent(character.GetComponent<CharacterArmorBones>().head_end.transform);
                     armorObj.transform.localPosition = armorObj.GetComponent<Armor>().defaultPosition;
                     armorObj.transform.localRotation = Quaternion.Euler(armorObj.GetComponent<Armor>().defaultRotation);
                     // The scale is reset to 1 after parenting so the bone's scale does not carry
@@ -240,7 +240,7 @@ public class CustomBattleStartCanvas : MonoBehaviour {
                 //Chest (light)
                 if (data.useChestPlate) {
                     GameObject armorObj = Instantiate(armorFiles[1]);
-                    armorObj.transform.SetParent(obj.GetComponent<CharacterArmorBones>().middle.transform);
+                    armorObj.transform.SetParent(character.GetComponent<CharacterArmorBones>().middle.transform);
                     armorObj.transform.localPosition = armorObj.GetComponent<Armor>().defaultPosition;
                     armorObj.transform.localRotation = Quaternion.Euler(armorObj.GetComponent<Armor>().defaultRotation);
                     armorObj.transform.localScale = new Vector3(1, 1, 1);
@@ -249,7 +249,7 @@ public class CustomBattleStartCanvas : MonoBehaviour {
                 //Chest (heavy)
                 if (data.useHeavyChestPlate) {
                     GameObject armorObj = Instantiate(armorFiles[2]);
-                    armorObj.transform.SetParent(obj.GetComponent<CharacterArmorBones>().middle.transform);
+                    armorObj.transform.SetParent(character.GetComponent<CharacterArmorBones>().middle.transform);
                     armorObj.transform.localPosition = armorObj.GetComponent<Armor>().defaultPosition;
                     armorObj.transform.localRotation = Quaternion.Euler(armorObj.GetComponent<Armor>().defaultRotation);
                     armorObj.transform.localScale = new Vector3(1, 1, 1);
@@ -258,13 +258,13 @@ public class CustomBattleStartCanvas : MonoBehaviour {
                 //Arms
                 if (data.useArmPlate) {
                     GameObject rightObj = Instantiate(armorFiles[3]);
-                    rightObj.transform.SetParent(obj.GetComponent<CharacterArmorBones>().rightArm.transform);
+                    rightObj.transform.SetParent(character.GetComponent<CharacterArmorBones>().rightArm.transform);
                     rightObj.transform.localPosition = rightObj.GetComponent<Armor>().defaultPosition;
                     rightObj.transform.localRotation = Quaternion.Euler(rightObj.GetComponent<Armor>().defaultRotation);
                     rightObj.transform.localScale = new Vector3(1, 1, 1);
 
                     GameObject leftObj = Instantiate(armorFiles[4]);
-                    leftObj.transform.SetParent(obj.GetComponent<CharacterArmorBones>().leftArm.transform);
+                    leftObj.transform.SetParent(character.GetComponent<CharacterArmorBones>().leftArm.transform);
                     leftObj.transform.localPosition = leftObj.GetComponent<Armor>().defaultPosition;
                     leftObj.transform.localRotation = Quaternion.Euler(leftObj.GetComponent<Armor>().defaultRotation);
                     leftObj.transform.localScale = new Vector3(1, 1, 1);
@@ -273,13 +273,13 @@ public class CustomBattleStartCanvas : MonoBehaviour {
                 //Legs
                 if (data.useLegPlate) {
                     GameObject rightObj = Instantiate(armorFiles[5]);
-                    rightObj.transform.SetParent(obj.GetComponent<CharacterArmorBones>().rightLeg.transform);
+                    rightObj.transform.SetParent(character.GetComponent<CharacterArmorBones>().rightLeg.transform);
                     rightObj.transform.localPosition = rightObj.GetComponent<Armor>().defaultPosition;
                     rightObj.transform.localRotation = Quaternion.Euler(rightObj.GetComponent<Armor>().defaultRotation);
                     rightObj.transform.localScale = new Vector3(1, 1, 1);
 
                     GameObject leftObj = Instantiate(armorFiles[6]);
-                    leftObj.transform.SetParent(obj.GetComponent<CharacterArmorBones>().leftLeg.transform);
+                    leftObj.transform.SetParent(character.GetComponent<CharacterArmorBones>().leftLeg.transform);
                     leftObj.transform.localPosition = leftObj.GetComponent<Armor>().defaultPosition;
                     leftObj.transform.localRotation = Quaternion.Euler(leftObj.GetComponent<Armor>().defaultRotation);
                     leftObj.transform.localScale = new Vector3(1, 1, 1);
@@ -287,35 +287,35 @@ public class CustomBattleStartCanvas : MonoBehaviour {
 
                 //Horse
                 if (data.useHorse) {
-                    Vector3 horseRot = obj.transform.rotation.eulerAngles;
+                    Vector3 horseRot = character.transform.rotation.eulerAngles;
                     // Mounts face 90 degrees to the left of the character's yaw. For example, a
                     // character at yaw 180 gives a mount at yaw 90.
                     horseRot.y -= 90;
                     GameObject horseObj = null;
                     if (!data.armoredHorse)
                     {
-                        horseObj = Instantiate(Resources.Load<GameObject>("Prefabs/Horse"), obj.transform.position,
+                        horseObj = Instantiate(Resources.Load<GameObject>("Prefabs/Horse"), character.transform.position,
                         Quaternion.Euler(horseRot));
                     }
                     else
                     {
-                        horseObj = Instantiate(Resources.Load<GameObject>("Prefabs/Horse_Armored"), obj.transform.position,
+                        horseObj = Instantiate(Resources.Load<GameObject>("Prefabs/Horse_Armored"), character.transform.position,
                             Quaternion.Euler(horseRot));
                     }
-                    horseObj.GetComponent<Horse_AI>().rider = obj;
-                    obj.GetComponent<CharacterMovementController>().Animal = horseObj;
-                    obj.GetComponent<CharacterMovementController>().useAnimal = true;
+                    horseObj.GetComponent<Horse_AI>().rider = character;
+                    character.GetComponent<CharacterMovementController>().Animal = horseObj;
+                    character.GetComponent<CharacterMovementController>().useAnimal = true;
                 }
 
 				//Elephant
 				if (data.useElephant) {
-					Vector3 elephantRot = obj.transform.rotation.eulerAngles;
+					Vector3 elephantRot = character.transform.rotation.eulerAngles;
 					elephantRot.y -= 90;
-					GameObject elephantObj = Instantiate(Resources.Load<GameObject>("Prefabs/Elephant"), obj.transform.position,
+					GameObject elephantObj = Instantiate(Resources.Load<GameObject>("Prefabs/Elephant"), character.transform.position,
 						Quaternion.Euler(elephantRot));
-					elephantObj.GetComponent<Elephant_AI>().rider = obj;
-					obj.GetComponent<CharacterMovementController>().Animal = elephantObj;
-					obj.GetComponent<CharacterMovementController>().useAnimal = true;
+					elephantObj.GetComponent<Elephant_AI>().rider = character;
+					character.GetComponent<CharacterMovementController>().Animal = elephantObj;
+					character.GetComponent<CharacterMovementController>().useAnimal = true;
 				}
             }
             //Castle
