@@ -83,9 +83,7 @@ public class CustomBattleStartCanvas : MonoBehaviour {
         for (int i = 0; i < data.objects.Length; i++) {
             //Target
             if (data.objects[i].id == -1) {
-                GameObject obj = Instantiate(CustomBattleEditorRuntimeData.targetPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-
-				targetObject = obj;
+                targetObject = Instantiate(CustomBattleEditorRuntimeData.targetPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
             }
             //Character
             else if (data.objects[i].id == -2) {
@@ -324,23 +322,17 @@ public class CustomBattleStartCanvas : MonoBehaviour {
             }
             //King
             else if (data.objects[i].id == -4) {
-				GameObject kingObj = Instantiate(CustomBattleEditorRuntimeData.kingPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-
-				kingObject = kingObj;
+				kingObject = Instantiate(CustomBattleEditorRuntimeData.kingPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
             }
 			//BlueKing
 			else if (data.objects[i].id == -5) {
-				GameObject bKingObj = Instantiate(CustomBattleEditorRuntimeData.blueKingPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-
-				blueKingObject = bKingObj;
+				blueKingObject = Instantiate(CustomBattleEditorRuntimeData.blueKingPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
 			}
 			//Other Units
 			else {
                 GameObject prefab;
 
-                bool found = units.TryGetValue(data.objects[i].id, out prefab);
-
-                if (found) {
+                if (units.TryGetValue(data.objects[i].id, out prefab)) {
                     GameObject obj = Instantiate(prefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
 
                     //Set object scale, if its a castle
