@@ -318,7 +318,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             // the ground.
             Vector3 parentPosition = new Vector3(x, UnityEngine.Random.Range(150f, 155f), z);
 
-            for (int clouds = 0; clouds < count; clouds++)
+            for (int cube = 0; cube < count; cube++)
             {
                 GameObject go = GameObject.CreatePrimitive(PrimitiveType.Cube);
 
@@ -335,7 +335,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
                 else
                     go.GetComponent<MeshRenderer>().sharedMaterial = darkCloudMaterial;
 
-                if (clouds == 0)
+                if (cube == 0)
                 {
                     // The first cube of each group sits exactly on the group centre, and the
                     // others are scattered around it.
@@ -360,13 +360,13 @@ public class RandomEnvironmentGenerator : MonoBehaviour
     {
         UnityEngine.Random.seed = seed;
 
-        List<EnvironmentObject> colliders = new List<EnvironmentObject>();
+        List<EnvironmentObject> grassObjects = new List<EnvironmentObject>();
 
         for (int i = 0; i < environmentObjects.Length; i++)
         {
             if (environmentObjects[i].type == EnvironmentObject.EnvironmentObjectType.Grass)
             {
-                colliders.Add(environmentObjects[i]);
+                grassObjects.Add(environmentObjects[i]);
             }
         }
 
@@ -378,7 +378,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         {
             // Grass prefabs come only from EnvironmentObject entries of type Grass. If there are
             // none, the index draw has no valid element.
-            GameObject go = Instantiate(colliders[UnityEngine.Random.Range(0, colliders.Count)].prefab);
+            GameObject go = Instantiate(grassObjects[UnityEngine.Random.Range(0, grassObjects.Count)].prefab);
 
             float x = 0;
             float z = 0;
@@ -443,20 +443,20 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         // 500. Smaller chunks keep each combined mesh under the vertex count it can index.
         while (grasses.Count > combinedMeshSplitLimit)
         {
-            int tmpCounter = 0;
-            List<CombineInstance> tmpInstances = new List<CombineInstance>();
+            int chunkSize = 0;
+            List<CombineInstance> chunk = new List<CombineInstance>();
 
             for (int k = grasses.Count - 1; k >= 0; k--)
             {
-                tmpInstances.Add(grasses[k]);
+                chunk.Add(grasses[k]);
                 grasses.RemoveAt(k);
 
-                tmpCounter++;
+                chunkSize++;
 
-                if (tmpCounter == combinedMeshSplitLimit)
+                if (chunkSize == combinedMeshSplitLimit)
                     break;
             }
-            combineInstances.Add(tmpInstances);
+            combineInstances.Add(chunk);
         }
 
         // The leftover chunk is always added, even when it is empty. For example, it is empty when
@@ -505,7 +505,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
 
         int count = treeAmount;
 
-        List<EnvironmentObject> colliders = new List<EnvironmentObject>();
+        List<EnvironmentObject> treeObjects = new List<EnvironmentObject>();
 
         if (type != CustomBattleData.CustomTerrainData.TerrainType.Desert && type != CustomBattleData.CustomTerrainData.TerrainType.RedKingdom)
         {
@@ -513,7 +513,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             {
                 if (environmentObjects[i].type == EnvironmentObject.EnvironmentObjectType.Tree)
                 {
-                    colliders.Add(environmentObjects[i]);
+                    treeObjects.Add(environmentObjects[i]);
                 }
             }
         }
@@ -523,7 +523,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             {
                 if (redKingdomObjectReplacement[i].type == EnvironmentObject.EnvironmentObjectType.Tree)
                 {
-                    colliders.Add(redKingdomObjectReplacement[i]);
+                    treeObjects.Add(redKingdomObjectReplacement[i]);
                 }
             }
         }
@@ -532,7 +532,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             {
                 if (desertObjectReplacement[i].type == EnvironmentObject.EnvironmentObjectType.Tree)
                 {
-                    colliders.Add(desertObjectReplacement[i]);
+                    treeObjects.Add(desertObjectReplacement[i]);
                 }
             }
         }
@@ -543,13 +543,13 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         // with its own Tree objects, whatever the terrain type.
         if (set != null && !set.useDefaultTrees)
         {
-            colliders = new List<EnvironmentObject>();
+            treeObjects = new List<EnvironmentObject>();
 
             for (int i = 0; i < set.objects.Length; i++)
             {
                 if (set.objects[i].type == EnvironmentObject.EnvironmentObjectType.Tree)
                 {
-                    colliders.Add(set.objects[i]);
+                    treeObjects.Add(set.objects[i]);
                 }
             }
         }
@@ -563,7 +563,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
 
         for (int i = 0; i < count; i++)
         {
-            EnvironmentObject obj = colliders[UnityEngine.Random.Range(0, colliders.Count)];
+            EnvironmentObject obj = treeObjects[UnityEngine.Random.Range(0, treeObjects.Count)];
 
             GameObject go = Instantiate(obj.prefab);
 
@@ -655,30 +655,30 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         {
             // True means the tree is kept. It becomes false when the tree is within 75 units of a
             // castle or 20 units of a building part.
-            bool doNotSpawnObject = true;
+            bool keepTree = true;
 
             for (int k = 0; k < castles.Length; k++)
             {
                 if(Vector3.Distance(colliderFixedGameObjects[i].transform.position, castles[k].transform.position) < 75f)
                 {
-                    doNotSpawnObject = false;
+                    keepTree = false;
                     break;
                 }
             }
 
-            if(doNotSpawnObject)
+            if(keepTree)
             {
                 for (int k = 0; k < buildingParts.Length; k++)
                 {
                     if (Vector3.Distance(colliderFixedGameObjects[i].transform.position, buildingParts[k].transform.position) < 20f)
                     {
-                        doNotSpawnObject = false;
+                        keepTree = false;
                         break;
                     }
                 }
             }
 
-            if(doNotSpawnObject)
+            if(keepTree)
             {
                 filteredGameObjects.Add(colliderFixedGameObjects[i]);
 
@@ -729,11 +729,11 @@ public class RandomEnvironmentGenerator : MonoBehaviour
                         gameObjects.Add(colliderFixedGameObjects[i].transform.GetChild(k).gameObject);
                     }
 
-                    var tmpColliders =  DynamicMeshCombiner.combineObjects(gameObjects.ToArray(), plane, true, false, false, false, false);
+                    var combinedObjects =  DynamicMeshCombiner.combineObjects(gameObjects.ToArray(), plane, true, false, false, false, false);
 
-                    for (int k = 0; k < tmpColliders.Length; k++)
+                    for (int k = 0; k < combinedObjects.Length; k++)
                     {
-                        tmpColliders[k].transform.SetParent(colliderFixedGameObjects[i].transform);
+                        combinedObjects[k].transform.SetParent(colliderFixedGameObjects[i].transform);
                     }
                 }
             }
@@ -746,7 +746,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
 
         int count = smallStoneAmount;
 
-        List<EnvironmentObject> colliders = new List<EnvironmentObject>();
+        List<EnvironmentObject> stoneObjects = new List<EnvironmentObject>();
 
         if (type != CustomBattleData.CustomTerrainData.TerrainType.Desert && type != CustomBattleData.CustomTerrainData.TerrainType.RedKingdom)
         {
@@ -754,7 +754,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             {
                 if (environmentObjects[i].type == EnvironmentObject.EnvironmentObjectType.SmallStone)
                 {
-                    colliders.Add(environmentObjects[i]);
+                    stoneObjects.Add(environmentObjects[i]);
                 }
             }
         }
@@ -768,7 +768,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             {
                 if (redKingdomObjectReplacement[i].type == EnvironmentObject.EnvironmentObjectType.SmallStone)
                 {
-                    colliders.Add(redKingdomObjectReplacement[i]);
+                    stoneObjects.Add(redKingdomObjectReplacement[i]);
                 }
             }
         }
@@ -779,7 +779,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             {
                 if (desertObjectReplacement[i].type == EnvironmentObject.EnvironmentObjectType.SmallStone)
                 {
-                    colliders.Add(desertObjectReplacement[i]);
+                    stoneObjects.Add(desertObjectReplacement[i]);
                 }
             }
         }
@@ -791,13 +791,13 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         // to pick.
         if (set != null)
         {
-            colliders = new List<EnvironmentObject>();
+            stoneObjects = new List<EnvironmentObject>();
 
             for (int i = 0; i < set.objects.Length; i++)
             {
                 if (set.objects[i].type == EnvironmentObject.EnvironmentObjectType.SmallStone)
                 {
-                    colliders.Add(set.objects[i]);
+                    stoneObjects.Add(set.objects[i]);
                 }
             }
 
@@ -810,7 +810,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         List<GameObject> onlyWithCollider = new List<GameObject>();
         for (int i = 0; i < count; i++)
         {
-            EnvironmentObject obj = colliders[UnityEngine.Random.Range(0, colliders.Count)];
+            EnvironmentObject obj = stoneObjects[UnityEngine.Random.Range(0, stoneObjects.Count)];
             GameObject go = Instantiate(obj.prefab);
 
             float x = 0;
