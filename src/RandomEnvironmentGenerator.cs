@@ -569,8 +569,8 @@ public class RandomEnvironmentGenerator : MonoBehaviour
 
             // Trees always span the fixed 0 to 300 world range, matching the 100-vertex grid times
             // the plane scale, regardless of sizeX and sizeZ.
-            float x = UnityEngine.Random.Range(0, 100 * planeScale.x);
-            float z = UnityEngine.Random.Range(0, 100 * planeScale.z);
+            float x = UnityEngine.Random.Range(0, size * planeScale.x);
+            float z = UnityEngine.Random.Range(0, size * planeScale.z);
 
             Vector3 scale = new Vector3(0, 0, 0);
             // The prefab scale ranges are multiplied by 100. For example, a scale of 0.02 becomes
