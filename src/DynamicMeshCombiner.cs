@@ -21,9 +21,9 @@ public sealed class DynamicMeshCombiner
 			// removal leaves the indices still to be visited unchanged.
 			if (sourceObjects [j].GetComponent<MeshRenderer> ()) {
 				if (sourceObjects [j].GetComponent<MeshRenderer> ().sharedMaterials.Length > 1) {
-					List<GameObject> litsObjTmp = sourceObjects.ToList ();
-					litsObjTmp.RemoveAt (j);
-					sourceObjects = litsObjTmp.ToArray ();
+					List<GameObject> objectList = sourceObjects.ToList ();
+					objectList.RemoveAt (j);
+					sourceObjects = objectList.ToArray ();
 				}
 			}
 		}
@@ -200,7 +200,7 @@ public sealed class DynamicMeshCombiner
 		List<GameObject[]> sourceObjectsCollider = new List<GameObject[]>();
 
 		int totalVertexCount = 0;
-		List<GameObject> lits = new List<GameObject>();
+		List<GameObject> batch = new List<GameObject>();
 		for (int i=0; i<sourceObjects.Length; i++)
 		{
 			if (sourceObjects[i].GetComponent<MeshCollider>() != null)
@@ -210,17 +210,17 @@ public sealed class DynamicMeshCombiner
 				// Same order as in combineObjects: the batch is closed before the mesh that
 				// reaches 65000 is added to a new one, which is counted from that mesh.
 				if (totalVertexCount >= 65000) {
-					sourceObjectsCollider.Add(lits.ToArray ());
+					sourceObjectsCollider.Add(batch.ToArray ());
 					totalVertexCount = sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
-					lits = new List<GameObject> ();
+					batch = new List<GameObject> ();
 				}
-				lits.Add (sourceObjects[i]);
+				batch.Add (sourceObjects[i]);
 			}
 		}
 
 		// Adds the last batch; with no collider input this is one empty batch, so an empty
 		// collider object is still created.
-		sourceObjectsCollider.Add(lits.ToArray ());
+		sourceObjectsCollider.Add(batch.ToArray ());
 	
 		for (int j = 0; j < sourceObjectsCollider.Count; j++) {
 			CombineInstance[] combine = new CombineInstance[sourceObjectsCollider[j].Length];
@@ -254,20 +254,20 @@ public sealed class DynamicMeshCombiner
 	/// Objects with several materials are split into one object per submesh first, so that
 	/// combineObjects can take them all. Objects without a MeshRenderer are dropped.
 	/// </summary>
-	public static GameObject[] combineObjectsComplex(GameObject[] sourceObjects,GameObject parent, bool destroySource, bool deactivateSource, bool deactivateRenderer, bool deactivateFilter, bool addCollider)
+	public static GameObject[] combineObjectsComplex(GameObject[] sourceObjects,GameObject parent, bool destroySource, bool deactivateSource, bool deactivateRenderer, bool deactivateCollider, bool addCollider)
 	{
-		List<GameObject> tmpList = new List<GameObject> ();
+		List<GameObject> meshObjects = new List<GameObject> ();
 		for (int i = 0; i < sourceObjects.Length; i++) {
 			if (sourceObjects [i].GetComponent<MeshRenderer> ()) {
 				if (sourceObjects [i].GetComponent<MeshRenderer> ().sharedMaterials.Length > 1) {
-					tmpList.AddRange (DynamicMeshCombiner.splitSubmeshes (sourceObjects [i]));
+					meshObjects.AddRange (DynamicMeshCombiner.splitSubmeshes (sourceObjects [i]));
 				} else {
-					tmpList.Add(sourceObjects[i]);
+					meshObjects.Add(sourceObjects[i]);
 				}
 			}
 		}
 
-		return DynamicMeshCombiner.combineObjects (tmpList.ToArray (), parent, destroySource, deactivateSource, deactivateRenderer, deactivateFilter, addCollider);
+		return DynamicMeshCombiner.combineObjects (meshObjects.ToArray (), parent, destroySource, deactivateSource, deactivateRenderer, deactivateCollider, addCollider);
 	}
 
 	/// <summary>
@@ -275,29 +275,29 @@ public sealed class DynamicMeshCombiner
 	/// under the same parent, then destroys the source. Returns none when there is no MeshFilter.
 	/// </summary>
 	private static GameObject[] splitSubmeshes(GameObject source) {
-		List<GameObject> sourcelist = new List<GameObject>();
+		List<GameObject> submeshObjects = new List<GameObject>();
 		if (source.GetComponent<MeshFilter> ()) {
 			for (int i = 0; i < source.GetComponent<MeshFilter> ().sharedMesh.subMeshCount; i++) {
-				Mesh tmp = new Mesh ();
+				Mesh submesh = new Mesh ();
 				Mesh sourceMesh = source.GetComponent<MeshFilter> ().sharedMesh;
 				// A new mesh is built here, so the Mesh created on the previous line is never
 				// used.
-				tmp = DynamicMeshCombiner.extractMesh (sourceMesh, sourceMesh.GetTriangles (i), i);
+				submesh = DynamicMeshCombiner.extractMesh (sourceMesh, sourceMesh.GetTriangles (i), i);
 				GameObject g = new GameObject ("Submesh_" + i);
-				g.AddComponent<MeshFilter> ().sharedMesh = tmp;
+				g.AddComponent<MeshFilter> ().sharedMesh = submesh;
 				g.AddComponent<MeshRenderer> ().sharedMaterial = source.GetComponent<MeshRenderer> ().sharedMaterials [i];
 				g.transform.SetParent (source.transform.parent);
 				g.transform.localScale = source.transform.localScale;
 				g.transform.localPosition = source.transform.localPosition;
 				g.transform.localRotation = source.transform.localRotation;
 
-				sourcelist.Add (g);
+				submeshObjects.Add (g);
 			}
 			GameObject.Destroy (source.gameObject);
 		} else {
 			return new GameObject[0];
 		}
-		return sourcelist.ToArray ();
+		return submeshObjects.ToArray ();
 	}
 
 	/// <summary>
