@@ -474,31 +474,31 @@ public class EquipmentPanel : MonoBehaviour {
         if (index == -1)
             return null;
         WeaponDatabase.Weapon[] warriorWeapons = Resources.Load<WeaponDatabase>("CustomAssets/WeaponDatabase").weapons;
-        EquipmentObject[] someList = new EquipmentObject[warriorWeapons.Length + 1]; //Add None Weapon
-        for (int i = 0; i < someList.Length - 1; i++)
+        EquipmentObject[] weaponList = new EquipmentObject[warriorWeapons.Length + 1]; //Add None Weapon
+        for (int i = 0; i < weaponList.Length - 1; i++)
         {
-            someList[i] = new EquipmentObject(warriorWeapons[i].prefab, warriorWeapons[i].icon, warriorWeapons[i].name, warriorWeapons[i].type);
+            weaponList[i] = new EquipmentObject(warriorWeapons[i].prefab, warriorWeapons[i].icon, warriorWeapons[i].name, warriorWeapons[i].type);
         }
         //Add None
-        someList[someList.Length - 1] = new EquipmentObject(null, Resources.Load<Sprite>("UI/Equipment/Equipment_None"), "None", WeaponDatabase.Weapon.WType.All);
+        weaponList[weaponList.Length - 1] = new EquipmentObject(null, Resources.Load<Sprite>("UI/Equipment/Equipment_None"), "None", WeaponDatabase.Weapon.WType.All);
         // This must sort exactly like Awake so a saved w_Index resolves to the same weapon. Change
         // both places together, along with getWeaponTypeFromIndex.
-        someList = someList.OrderBy(n => n.type == WeaponDatabase.Weapon.WType.Melee).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Distance).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Siege).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.All).ToArray();
-        return someList[index].prefab;
+        weaponList = weaponList.OrderBy(n => n.type == WeaponDatabase.Weapon.WType.Melee).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Distance).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Siege).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.All).ToArray();
+        return weaponList[index].prefab;
     }
     public static GameObject getShieldFromIndex(int index)
     {
         if (index == -1)
             return null;
         WeaponDatabase.Shield[] warriorShields = Resources.Load<WeaponDatabase>("CustomAssets/WeaponDatabase").shields;
-        EquipmentObject[] someList = new EquipmentObject[warriorShields.Length + 1]; //Add None Shield
-        for (int i = 0; i < someList.Length - 1; i++)
+        EquipmentObject[] shieldList = new EquipmentObject[warriorShields.Length + 1]; //Add None Shield
+        for (int i = 0; i < shieldList.Length - 1; i++)
         {
-            someList[i] = new EquipmentObject(warriorShields[i].prefab, warriorShields[i].icon, warriorShields[i].name);
+            shieldList[i] = new EquipmentObject(warriorShields[i].prefab, warriorShields[i].icon, warriorShields[i].name);
         }
-        someList[someList.Length - 1] = new EquipmentObject(null, Resources.Load<Sprite>("UI/Equipment/Equipment_Shield_None"), "None");
+        shieldList[shieldList.Length - 1] = new EquipmentObject(null, Resources.Load<Sprite>("UI/Equipment/Equipment_Shield_None"), "None");
         // Shields are never sorted, here or in Awake, so None stays at the last index in both.
-        return someList[index].prefab;
+        return shieldList[index].prefab;
     }
     public static WeaponDatabase.Weapon.WType getWeaponTypeFromIndex(int index)
     {
@@ -506,15 +506,15 @@ public class EquipmentPanel : MonoBehaviour {
         if (index == -1)
             return WeaponDatabase.Weapon.WType.All;
         WeaponDatabase.Weapon[] warriorWeapons = Resources.Load<WeaponDatabase>("CustomAssets/WeaponDatabase").weapons;
-        EquipmentObject[] someList = new EquipmentObject[warriorWeapons.Length + 1]; //Add None Weapon
-        for (int i = 0; i < someList.Length - 1; i++)
+        EquipmentObject[] weaponList = new EquipmentObject[warriorWeapons.Length + 1]; //Add None Weapon
+        for (int i = 0; i < weaponList.Length - 1; i++)
         {
-            someList[i] = new EquipmentObject(warriorWeapons[i].prefab, warriorWeapons[i].icon, warriorWeapons[i].name, warriorWeapons[i].type);
+            weaponList[i] = new EquipmentObject(warriorWeapons[i].prefab, warriorWeapons[i].icon, warriorWeapons[i].name, warriorWeapons[i].type);
         }
         //Add None
-        someList[someList.Length - 1] = new EquipmentObject(null, Resources.Load<Sprite>("UI/Equipment/Equipment_None"), "None", WeaponDatabase.Weapon.WType.All);
+        weaponList[weaponList.Length - 1] = new EquipmentObject(null, Resources.Load<Sprite>("UI/Equipment/Equipment_None"), "None", WeaponDatabase.Weapon.WType.All);
         // Same sort as Awake and getWeaponFromIndex, so the index means the same entry here.
-        someList = someList.OrderBy(n => n.type == WeaponDatabase.Weapon.WType.Melee).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Distance).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Siege).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.All).ToArray();
-        return someList[index].type;
+        weaponList = weaponList.OrderBy(n => n.type == WeaponDatabase.Weapon.WType.Melee).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Distance).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Siege).ThenBy(n => n.type == WeaponDatabase.Weapon.WType.All).ToArray();
+        return weaponList[index].type;
     }
 }
