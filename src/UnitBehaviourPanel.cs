@@ -19,7 +19,7 @@ public class UnitBehaviourPanel : MonoBehaviour
     public Text errorText;
 
     public CustomBattleEditorUnit[] units;
-    private bool prepareStuff;
+    private bool applyingUnitValues;
 
     void Start()
     {
@@ -62,7 +62,7 @@ public class UnitBehaviourPanel : MonoBehaviour
         var battleManager = Object.FindObjectOfType<CustomBattleEditor>();
         // Set while Init copies unit values into the toggles, so those isOn changes don't write
         // back to the units.
-        if (prepareStuff)
+        if (applyingUnitValues)
         {
             return;
         }
@@ -182,7 +182,7 @@ public class UnitBehaviourPanel : MonoBehaviour
             return;
         }
 
-        prepareStuff = true;
+        applyingUnitValues = true;
 
         defaultBehaviourToggle.isOn = this.units[0].defaultBehaviour;
         guardModeToggle.isOn = this.units[0].guardMode;
@@ -192,7 +192,7 @@ public class UnitBehaviourPanel : MonoBehaviour
         halfRangeToggle.isOn = this.units[0].halfRange;
         quarterRangeToggle.isOn = this.units[0].quaterRange;
 
-        prepareStuff = false;
+        applyingUnitValues = false;
 
         if (defaultBehaviourToggle.isOn)
         {
