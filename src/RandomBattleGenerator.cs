@@ -65,7 +65,7 @@ public class RandomBattleGenerator : MonoBehaviour
 
         if(endGamePanel != null) 
         {
-            endGamePanel.gameModeIndex = 1; // same here
+            endGamePanel.gameModeIndex = EndGamePanel.GAMEMODE.KILLTARGET; // same here
         }
 
         // Range(0, 3) on ints excludes the upper bound, giving modes 0 to 2. Mode 0 has no allies;
