@@ -43,8 +43,7 @@ public class EnumDropdown : MonoBehaviour {
 	/// Gets the enum type as UnityEngine type of the string.
 	/// </summary>
 	private Type getEnumType(){
-		Type comparisonType = Type.GetType (targetEnum);
-		return comparisonType;
+		return Type.GetType (targetEnum);
 	}
 
 
