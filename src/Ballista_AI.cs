@@ -156,7 +156,7 @@ public class Ballista_AI : AI, ISiegeWeapon {
 
     public GameObject getControlUnit () {
         if (controlUnit != null)
-            return ((Unit) controlUnit).gameObject;
+            return controlUnit.gameObject;
 
         return null;
     }

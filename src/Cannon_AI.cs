@@ -109,10 +109,10 @@ public class Cannon_AI : AI, ISiegeWeapon {
 
         if (controlUnit != null) {
 			if (isMoving) {
-				((Unit)controlUnit).GetComponent<Animator> ().SetBool ("IsWalking", true);
+				controlUnit.GetComponent<Animator> ().SetBool ("IsWalking", true);
 				axis1.transform.Rotate (Vector3.right * Time.deltaTime * movementSpeed * 25);
 			} else {
-				((Unit)controlUnit).GetComponent<Animator> ().SetBool ("IsWalking", false);
+				controlUnit.GetComponent<Animator> ().SetBool ("IsWalking", false);
 			}
 		}
     }
@@ -181,7 +181,7 @@ public class Cannon_AI : AI, ISiegeWeapon {
 
     public GameObject getControlUnit () {
         if (controlUnit != null)
-            return ((Unit) controlUnit).gameObject;
+            return controlUnit.gameObject;
 
         return null;
     }

@@ -100,7 +100,7 @@ public class Catapult_AI : AI, ISiegeWeapon {
 
                     // The stone is frozen and parented to the arm so it rides the arm's swing
                     // until shoot releases it.
-                    GameObject go = Instantiate(stonePrefabs[Random.Range(0, stonePrefabs.Length)]) as GameObject;
+                    GameObject go = Instantiate(stonePrefabs[Random.Range(0, stonePrefabs.Length)]);
                     go.layer = LayerMask.NameToLayer("CatapultProjectile_Collider");
                     go.transform.SetParent(catapultMechanics.transform);
                     go.transform.localPosition = stonePosition.transform.localPosition;
@@ -180,7 +180,7 @@ public class Catapult_AI : AI, ISiegeWeapon {
 
                 catapultMechanics.transform.localRotation = targetRot;
 
-                GameObject go = Instantiate(stonePrefabs[Random.Range(0, stonePrefabs.Length)]) as GameObject;
+                GameObject go = Instantiate(stonePrefabs[Random.Range(0, stonePrefabs.Length)]);
                 go.layer = LayerMask.NameToLayer("CatapultProjectile_Collider");
                 go.transform.SetParent(catapultMechanics.transform);
                 go.transform.localPosition = stonePosition.transform.localPosition;

@@ -115,7 +115,7 @@ public class Distance_AI : AI {
         attackTimer = Random.Range(attackInterval - randomAttackInterval, attackInterval + randomAttackInterval);
 
 
-        GameObject projectile = (GameObject)Instantiate(weapon.bulletPrefab);
+        GameObject projectile = Instantiate(weapon.bulletPrefab);
 
         // The projectile ignores every collider on the shooter and the mount, or it would strike
         // them as it spawns.

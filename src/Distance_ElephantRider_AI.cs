@@ -49,7 +49,7 @@ public class Distance_ElephantRider_AI : ElephantRider_AI {
         attackTimer = attackInterval + Random.Range(-randomAttackInterval, randomAttackInterval);
 
 
-        GameObject projectile = (GameObject)Instantiate(weapon.bulletPrefab);
+        GameObject projectile = Instantiate(weapon.bulletPrefab);
 
         Collider[] cols = gameObject.GetComponentsInChildren<Collider>();
         for (int i = 0; i < cols.Length; i++) {
