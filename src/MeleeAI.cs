@@ -41,8 +41,8 @@ public class MeleeAI : AI
 
             // The int overload of Random.Range excludes its upper bound, so animations
             // 1..attackAmount-1 are picked; 0 means idle.
-            int curD = Random.Range(1, attackAmount);
-            an.SetInteger("IsAttacking", curD);
+            int attackAnimation = Random.Range(1, attackAmount);
+            an.SetInteger("IsAttacking", attackAnimation);
 
             Invoke("resetAttackAnimation", attackInterval - 0.05f);
             // Damage turns on 0.1 s after the swing starts.

@@ -42,8 +42,8 @@ public class SpearThrower_AI : AI
             {
                 attackTimer = Random.Range(attackInterval - randomIntervalVariation, attackInterval + randomIntervalVariation);
 
-                int curD = Random.Range(1, attackAmount);
-                an.SetInteger("IsAttacking", curD);
+                int attackAnimation = Random.Range(1, attackAmount);
+                an.SetInteger("IsAttacking", attackAnimation);
 
                 Invoke("resetAttackAnimation", attackInterval - 0.05f);
             }

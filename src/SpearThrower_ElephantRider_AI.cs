@@ -56,8 +56,8 @@ public class SpearThrower_ElephantRider_AI : ElephantRider_AI
 
     private void attack()
     {
-        int curD = 1;
-        an.SetInteger("IsThrowing", curD);
+        int throwAnimation = 1;
+        an.SetInteger("IsThrowing", throwAnimation);
     }
 
     //Wird durch das animation event aufgerufen

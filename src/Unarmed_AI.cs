@@ -34,8 +34,8 @@ public class Unarmed_AI : AI
         {
             attackTimer = Random.Range(attackInterval-randomIntervalVariation, attackInterval+randomIntervalVariation);
             // The upper bound is excluded, so animations 1..attackAmount-1 are picked.
-            int curD = Random.Range(1, attackAmount);
-            an.SetInteger("IsAttacking", curD);
+            int attackAnimation = Random.Range(1, attackAmount);
+            an.SetInteger("IsAttacking", attackAnimation);
 
             // The reset comes 0.05 s before attackInterval ends; the random cooldown itself can be
             // shorter or longer.
