@@ -95,9 +95,9 @@ public sealed class HighPerformanceUnitManager : UnitManager
                 }
             }
 
-            AI ns = addedUnits[n].GetComponent<AI>();
+            AI ai = addedUnits[n].GetComponent<AI>();
             // A unit with no AI is kept only when it is the player-controlled character.
-            if(ns == null)
+            if(ai == null)
             {
                 // If not siege weapon, discard
                 if(addedUnits[n].GetComponent<CharacterMovementController>() == null)
@@ -128,15 +128,15 @@ public sealed class HighPerformanceUnitManager : UnitManager
                 units.Add(new UnitData(addedUnits[n],
                 addedUnits[n].unitType,
                 siegeWeaponController,
-                ns.minAttackDistance,
-                ns.attackDistance,
-                ns.followDistance,
-                ns.followPlayer,
-                ns.moveSlowlyTowardsFarTargets,
+                ai.minAttackDistance,
+                ai.attackDistance,
+                ai.followDistance,
+                ai.followPlayer,
+                ai.moveSlowlyTowardsFarTargets,
                 siegeWeapon,
                 addedUnits[n].GetComponent<Distance_AI>() != null,
                 addedUnits[n].GetComponent<MeleeAI>() != null,
-                ns.isOnPlatform
+                ai.isOnPlatform
                 ));
                 units[units.Count - 1].index = units.Count - 1;
                 units[units.Count - 1].target = new UnitJob();
@@ -279,7 +279,7 @@ public sealed class HighPerformanceUnitManager : UnitManager
                     {
                         try
                         {
-                            var whatever = units.Where<UnitData>(u => u.type != units[n].type)
+                            var enemiesByDistance = units.Where<UnitData>(u => u.type != units[n].type)
                             .Where<UnitData>(u => u.source != null)
                             .OrderBy((item) =>
                             {
@@ -288,7 +288,7 @@ public sealed class HighPerformanceUnitManager : UnitManager
                             .ToArray();
                             // With no enemies left, the array is empty and this throws; the catch
                             // leaves the unit without a target.
-                            selectedUnit = whatever[0];
+                            selectedUnit = enemiesByDistance[0];
                             if (distanceMap[n, selectedUnit.index] < units[n].minAttackDistance)
                             {
                                 selectedUnit = null;
