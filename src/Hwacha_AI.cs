@@ -232,8 +232,7 @@ public class Hwacha_AI : AI, ISiegeWeapon
     {
         // Each axis moves by up to ±precision, e.g. precision 2 puts the shot anywhere in a 4×4×4
         // box around the target.
-        Vector3 vec = new Vector3(source.x + Random.Range(-precision, precision), source.y + Random.Range(-precision, precision), source.z + Random.Range(-precision, precision));
-        return vec;
+        return new Vector3(source.x + Random.Range(-precision, precision), source.y + Random.Range(-precision, precision), source.z + Random.Range(-precision, precision));
     }
 
     private IEnumerator delayedShootCall(float time, int index, Vector3 targetPos)
