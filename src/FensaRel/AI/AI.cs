@@ -106,10 +106,10 @@ public class AI : MonoBehaviour
                 if (hit.collider != null)
                 {
                     //get the gameobject the ai hits with his raycast
-                    GameObject temp = hit.transform.gameObject;
+                    GameObject hitObject = hit.transform.gameObject;
 
                     // Running is on only when the ray's first hit is tagged Player.
-                    if (temp.tag == "Player")
+                    if (hitObject.tag == "Player")
                     {
                         checkMovPossible = true;
 
@@ -152,9 +152,9 @@ public class AI : MonoBehaviour
             if (Physics.Raycast(this.transform.position + new Vector3(0, 1, 0), this.transform.TransformDirection(Vector3.forward), out hit,
                 attackDistance * 10, value_layermask.value) && hit.collider != null)
             {
-                GameObject temp = hit.transform.gameObject;
+                GameObject hitObject = hit.transform.gameObject;
 
-                if (temp.tag == "Player")
+                if (hitObject.tag == "Player")
                     Debug.LogWarning("Check if happens with catapults, if yes, then remove this warning");
             }
         }
@@ -167,14 +167,14 @@ public class AI : MonoBehaviour
         //to get rid of the error --> index out of range!
         if (enemies.Count != 0 && enemies != null)
         {
-            for (int num = 0; num < enemies.Count; num++)
+            for (int i = 0; i < enemies.Count; i++)
             {
                 // The loop does not stop at a match, so the last living enemy in the list becomes
                 // the target.
-                if ((enemies[num] != null) && enemies[num].GetComponent<Unit>() != null && enemies[num].GetComponent<Unit>().isDead == false)
+                if ((enemies[i] != null) && enemies[i].GetComponent<Unit>() != null && enemies[i].GetComponent<Unit>().isDead == false)
                 {
-                    target = enemies[num];
-                    enemy = enemies[num].transform;
+                    target = enemies[i];
+                    enemy = enemies[i].transform;
                 }
             }
 
@@ -246,13 +246,13 @@ public class AI : MonoBehaviour
         // This checks only that the first entry is not null; later nulls are skipped in the loop.
         if (enemies.Count != 0 && enemies[0] != null)
         {
-            for (int num = 0; num < enemies.Count; num++)
+            for (int i = 0; i < enemies.Count; i++)
             {
-                if ((enemies[num] != null) && enemies[num].GetComponent<Unit>() != null && enemies[num].GetComponent<Unit>().isDead == false)
+                if ((enemies[i] != null) && enemies[i].GetComponent<Unit>() != null && enemies[i].GetComponent<Unit>().isDead == false)
                 {
-                    target = enemies[num];
-                    enemy = enemies[num].transform;
-                    float lowestHealth = enemies[num].GetComponent<Unit>().hp;
+                    target = enemies[i];
+                    enemy = enemies[i].transform;
+                    float lowestHealth = enemies[i].GetComponent<Unit>().hp;
 
                     // Takes the lowest hp of the living units in the list.
                     foreach(var e in enemies)
