@@ -30,21 +30,21 @@ public class Grenade : MonoBehaviour
 			}
 
 			// This is a layer index, not a mask. It is compared directly with
-			// col2.gameObject.layer.
-			int armatureColliderMask = LayerMask.NameToLayer("Character_ArmatureCollider");
+			// nearbyCollider.gameObject.layer.
+			int armatureColliderLayer = LayerMask.NameToLayer("Character_ArmatureCollider");
 			// A siege weapon's control unit takes the blast once, however many of its colliders lie in it.
 			HashSet<Transform> siegeRoots = new HashSet<Transform>();
 
-			foreach(Collider col2 in Physics.OverlapSphere(gameObject.transform.position, impactDamageRange))
+			foreach(Collider nearbyCollider in Physics.OverlapSphere(gameObject.transform.position, impactDamageRange))
 			{
 				Rigidbody[] rbs;
 
-				if(col2.GetComponent<HealthComponent>() != null)
+				if(nearbyCollider.GetComponent<HealthComponent>() != null)
 				{
 					// Damage is impactDamage * (range - distance) / range. With range 4 and
 					// distance 2, that is impactDamage * 0.5; beyond the range it is 0.
-					col2.GetComponent<HealthComponent>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, col2.transform.position)) / impactDamageRange);
-					rbs = col2.GetComponentsInChildren<Rigidbody>();
+					nearbyCollider.GetComponent<HealthComponent>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, nearbyCollider.transform.position)) / impactDamageRange);
+					rbs = nearbyCollider.GetComponentsInChildren<Rigidbody>();
 					foreach(Rigidbody r in rbs)
 					{
 						r.AddExplosionForce(500.0f, explosion.transform.position, impactDamageRange, explosionUpForce * 0.5f);
@@ -52,15 +52,15 @@ public class Grenade : MonoBehaviour
 				}
 				else
 				{
-					if(col2.transform.root != null && col2.transform.root.GetComponent<ISiegeWeapon>() != null && siegeRoots.Add(col2.transform.root))
+					if(nearbyCollider.transform.root != null && nearbyCollider.transform.root.GetComponent<ISiegeWeapon>() != null && siegeRoots.Add(nearbyCollider.transform.root))
 					{
 						// Siege weapons pass the damage to their control unit and are pushed with
 						// twice the force. Without a control unit they take no damage.
-						GameObject controlUnit = col2.transform.root.GetComponent<ISiegeWeapon>().getControlUnit();
+						GameObject controlUnit = nearbyCollider.transform.root.GetComponent<ISiegeWeapon>().getControlUnit();
 						if(controlUnit != null)
 						{
-							controlUnit.GetComponent<HealthComponent>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, col2.transform.position)) / impactDamageRange);
-							rbs = col2.GetComponentsInChildren<Rigidbody>();
+							controlUnit.GetComponent<HealthComponent>().addDamage(impactDamage * Mathf.Max(0, impactDamageRange - Vector3.Distance(gameObject.transform.position, nearbyCollider.transform.position)) / impactDamageRange);
+							rbs = nearbyCollider.GetComponentsInChildren<Rigidbody>();
 							foreach(Rigidbody r in rbs)
 							{
 								r.AddExplosionForce(1000.0f, explosion.transform.position, impactDamageRange, explosionUpForce);
@@ -69,9 +69,9 @@ public class Grenade : MonoBehaviour
 					}
 
 					// Any other Rigidbody that is not on that layer only gets pushed.
-					if(col2.gameObject.layer != armatureColliderMask && col2.GetComponent<Rigidbody>() != null)
+					if(nearbyCollider.gameObject.layer != armatureColliderLayer && nearbyCollider.GetComponent<Rigidbody>() != null)
 					{
-						col2.GetComponent<Rigidbody>().AddExplosionForce(500.0f, explosion.transform.position, impactDamageRange, explosionUpForce * 0.25f);
+						nearbyCollider.GetComponent<Rigidbody>().AddExplosionForce(500.0f, explosion.transform.position, impactDamageRange, explosionUpForce * 0.25f);
 					}
 				}
 			}

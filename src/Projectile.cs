@@ -122,18 +122,18 @@ public class Projectile : MonoBehaviour {
         }
         // True means the hit object is not a weapon; hits on a weapon or its direct child count
         // like shield blocks.
-        bool weapon = true;
+        bool notWeapon = true;
         if (col.transform.GetComponent<Weapon>() != null)
         {
-            weapon = false;
+            notWeapon = false;
         }
         
         if (col.transform.parent != null && col.transform.parent.GetComponent<Weapon>() != null)
         {
-            weapon = false;
+            notWeapon = false;
         }
 
-        if (col.transform.GetComponent<Shield>() == null && weapon)
+        if (col.transform.GetComponent<Shield>() == null && notWeapon)
         {
             //play sound
             SoundEffectController.playSoundEffect(SoundEffectController.EffectType.ArrowImpact, col.contacts[0].point, 1f);
