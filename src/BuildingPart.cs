@@ -38,7 +38,7 @@ public class BuildingPart : MonoBehaviour
     {
         // Every part in the scene is a candidate neighbour, so each call costs parts times all
         // building parts.
-        BuildingPart[] priorityParts = FindObjectsOfType<BuildingPart>();
+        BuildingPart[] allParts = FindObjectsOfType<BuildingPart>();
 
         for (int i = 0; i < parts.Length; i++)
         {
@@ -57,12 +57,12 @@ public class BuildingPart : MonoBehaviour
                 // Probes are flattened to this part's height, so stacked parts at other levels
                 // never match by height.
                 colliderPosition.y = gameObject.transform.position.y;
-                for (int j = 0; j < priorityParts.Length; j++)
+                for (int j = 0; j < allParts.Length; j++)
                 {
                     // Self is excluded or a part's own centre could satisfy a probe.
-                    if (priorityParts[j].gameObject != gameObject && Vector3.Distance(colliderPosition, priorityParts[j].transform.position) < 1.0f)
+                    if (allParts[j].gameObject != gameObject && Vector3.Distance(colliderPosition, allParts[j].transform.position) < 1.0f)
                     {
-                        parts[i] = priorityParts[j].gameObject;
+                        parts[i] = allParts[j].gameObject;
                         break;
                     }
                 }
@@ -74,11 +74,11 @@ public class BuildingPart : MonoBehaviour
                 Vector3 otherPosition = colliders[i].transform.TransformPoint(Vector3.zero) + (colliders[i].transform.TransformPoint(Vector3.zero) - gameObject.transform.position) * 0.5f;
                 otherPosition.y = gameObject.transform.position.y;
 
-                for (int j = 0; j < priorityParts.Length; j++)
+                for (int j = 0; j < allParts.Length; j++)
                 {
-                    if (priorityParts[j].gameObject != gameObject && Vector3.Distance(otherPosition, priorityParts[j].transform.position) < 1.0f)
+                    if (allParts[j].gameObject != gameObject && Vector3.Distance(otherPosition, allParts[j].transform.position) < 1.0f)
                     {
-                        parts[i] = priorityParts[j].gameObject;
+                        parts[i] = allParts[j].gameObject;
                         break;
                     }
                 }
@@ -91,11 +91,11 @@ public class BuildingPart : MonoBehaviour
                 Vector3 otherPosition = colliders[i].transform.TransformPoint(Vector3.zero) + (colliders[i].transform.TransformPoint(Vector3.zero) - gameObject.transform.position) * 0.25f;
                 otherPosition.y = gameObject.transform.position.y;
 
-                for (int j = 0; j < priorityParts.Length; j++)
+                for (int j = 0; j < allParts.Length; j++)
                 {
-                    if (priorityParts[j].gameObject != gameObject && Vector3.Distance(otherPosition, priorityParts[j].transform.position) < 1.0f)
+                    if (allParts[j].gameObject != gameObject && Vector3.Distance(otherPosition, allParts[j].transform.position) < 1.0f)
                     {
-                        parts[i] = priorityParts[j].gameObject;
+                        parts[i] = allParts[j].gameObject;
                         break;
                     }
                 }

@@ -76,7 +76,7 @@ public class Castle : MonoBehaviour {
 
             if (woodMeshes.Count > 0)
             {
-                var combine = new CombineInstance[woodMeshes.Count];
+                var woodCombine = new CombineInstance[woodMeshes.Count];
 
                 for (int i = 0; i < woodMeshes.Count; i++)
                 {
@@ -85,53 +85,53 @@ public class Castle : MonoBehaviour {
                     // Mesh positions are stored relative to this castle, so the combined object is
                     // placed at the castle's local origin with identity rotation and unit scale.
                     ci.transform = this.gameObject.transform.worldToLocalMatrix * woodMeshes[i].transform.localToWorldMatrix;
-                    combine[i] = ci;
+                    woodCombine[i] = ci;
                     // The separate renderers are turned off while the combined mesh is drawn;
                     // destroyChunk turns them back on.
                     woodMeshes[i].enabled = false;
                 }
 
-                GameObject combinedObject1Name = new GameObject("CombinedObject");
-                combinedObject1Name.transform.SetParent(this.gameObject.transform);
-                combinedObject1Name.transform.localScale = new Vector3(1f,1f,1f);
-                combinedObject1Name.transform.localPosition = new Vector3(0, 0, 0);
-                combinedObject1Name.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
+                GameObject combinedWood = new GameObject("CombinedObject");
+                combinedWood.transform.SetParent(this.gameObject.transform);
+                combinedWood.transform.localScale = new Vector3(1f,1f,1f);
+                combinedWood.transform.localPosition = new Vector3(0, 0, 0);
+                combinedWood.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
 
 
-                combinedObject1Name.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-                combinedObject1Name.GetComponent<MeshFilter>().sharedMesh.CombineMeshes(combine);
+                combinedWood.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+                combinedWood.GetComponent<MeshFilter>().sharedMesh.CombineMeshes(woodCombine);
 
-                combinedObject1Name.AddComponent<MeshRenderer>().sharedMaterial = castleWoodMaterial;
+                combinedWood.AddComponent<MeshRenderer>().sharedMaterial = castleWoodMaterial;
 
-                chunk.combinedObject1 = combinedObject1Name;
+                chunk.combinedObject1 = combinedWood;
             }
 
 
             if (stoneMeshes.Count > 0)
             {
-                var combine2 = new CombineInstance[stoneMeshes.Count];
+                var stoneCombine = new CombineInstance[stoneMeshes.Count];
                 for (int i = 0; i < stoneMeshes.Count; i++)
                 {
                     var ci = new CombineInstance();
                     ci.mesh = stoneMeshes[i].GetComponent<MeshFilter>().sharedMesh;
                     ci.transform = this.gameObject.transform.worldToLocalMatrix * stoneMeshes[i].transform.localToWorldMatrix;
-                    combine2[i] = ci;
+                    stoneCombine[i] = ci;
                     stoneMeshes[i].enabled = false;
                 }
 
-                GameObject combinedObject2Name = new GameObject("CombinedObject");
-                combinedObject2Name.transform.SetParent(this.gameObject.transform);
-                combinedObject2Name.transform.localScale = new Vector3(1f, 1f, 1f);
-                combinedObject2Name.transform.localPosition = new Vector3(0, 0, 0);
-                combinedObject2Name.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
+                GameObject combinedStone = new GameObject("CombinedObject");
+                combinedStone.transform.SetParent(this.gameObject.transform);
+                combinedStone.transform.localScale = new Vector3(1f, 1f, 1f);
+                combinedStone.transform.localPosition = new Vector3(0, 0, 0);
+                combinedStone.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
 
 
-                combinedObject2Name.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-                combinedObject2Name.GetComponent<MeshFilter>().sharedMesh.CombineMeshes(combine2);
+                combinedStone.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+                combinedStone.GetComponent<MeshFilter>().sharedMesh.CombineMeshes(stoneCombine);
 
-                combinedObject2Name.AddComponent<MeshRenderer>().sharedMaterial = castleStoneMaterial;
+                combinedStone.AddComponent<MeshRenderer>().sharedMaterial = castleStoneMaterial;
 
-                chunk.combinedObject2 = combinedObject2Name;
+                chunk.combinedObject2 = combinedStone;
             }
 
         }

@@ -49,13 +49,13 @@ public class Tower : MonoBehaviour
 		// become visible combined geometry.
 		if (combineMeshes)
 		{
-			List<GameObject> parts = new List<GameObject>();
+			List<GameObject> renderedParts = new List<GameObject>();
 			foreach (Renderer r in gameObject.GetComponentsInChildren<Renderer>())
 			{
 				if(r.gameObject.layer!=LayerMask.NameToLayer("BuildingCollider"))
-				parts.Add(r.gameObject);
+				renderedParts.Add(r.gameObject);
 			}
-			combinedMeshes = DynamicMeshCombiner.combineObjects(parts.ToArray(), gameObject, false, false, true, false, false);
+			combinedMeshes = DynamicMeshCombiner.combineObjects(renderedParts.ToArray(), gameObject, false, false, true, false, false);
 		}
 
 		//we calculagte the distance
