@@ -76,9 +76,7 @@ public class CastleChunk : MonoBehaviour {
 	}
 
 	private bool flatDistanceCheck(Vector3 midPos, Vector3 pos){
-		Vector3 posObjPos = midPos;
-
-		if (Mathf.Abs(posObjPos.x - pos.x) <= distanceX && Mathf.Abs(posObjPos.z-pos.z) <= distanceZ)
+		if (Mathf.Abs(midPos.x - pos.x) <= distanceX && Mathf.Abs(midPos.z-pos.z) <= distanceZ)
 		{
 			return true;
 		}

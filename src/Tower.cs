@@ -139,8 +139,7 @@ public class Tower : MonoBehaviour
 	/// </summary>
 	bool flatDistanceCheck(Vector3 midPos, Vector3 pos, float distanceX, float distanceZ)
 	{
-		Vector3 a = midPos;
-		if (Mathf.Abs(a.x - pos.x) <= distanceX && Mathf.Abs(a.z - pos.z) <= distanceZ)
+		if (Mathf.Abs(midPos.x - pos.x) <= distanceX && Mathf.Abs(midPos.z - pos.z) <= distanceZ)
 		{
 			return true;
 		}
