@@ -223,7 +223,7 @@ public class CharacterMovementController : MonoBehaviour
                 if (targetPoint == null)
                 {
                     targetPoint =
-                        Instantiate(Resources.Load<GameObject>("Prefabs/TargetPoint")) as GameObject;
+                        Instantiate(Resources.Load<GameObject>("Prefabs/TargetPoint"));
                     currentAimDistance = siegeWeapon.GetComponent<Catapult_AI>().minAttackDistance;
                 }
 
@@ -299,7 +299,7 @@ public class CharacterMovementController : MonoBehaviour
                 if (targetPoint == null)
                 {
                     targetPoint =
-                        Instantiate(Resources.Load<GameObject>("Prefabs/TargetPoint")) as GameObject;
+                        Instantiate(Resources.Load<GameObject>("Prefabs/TargetPoint"));
                     targetPoint.transform.localScale = new Vector3(targetPoint.transform.localScale.x * 5,
                         targetPoint.transform.localScale.y,
                         targetPoint.transform.localScale.z * 5);
@@ -347,7 +347,7 @@ public class CharacterMovementController : MonoBehaviour
                 if (targetPoint == null)
                 {
                     targetPoint =
-                        Instantiate(Resources.Load<GameObject>("Prefabs/TargetPoint")) as GameObject;
+                        Instantiate(Resources.Load<GameObject>("Prefabs/TargetPoint"));
                     targetPoint.transform.localScale = new Vector3(targetPoint.transform.localScale.x * 5,
                         targetPoint.transform.localScale.y,
                         targetPoint.transform.localScale.z * 5);
@@ -1400,7 +1400,7 @@ public class CharacterMovementController : MonoBehaviour
 
         Vector3 camPos = (gameObject.transform.right * 30);
 
-        GameObject bulletGo = Instantiate(w.bulletPrefab) as GameObject;
+        GameObject bulletGo = Instantiate(w.bulletPrefab);
 
         // The projectile ignores every collider on this character and, when mounted, on the animal
         // too. Without this it would hit the shooter at the spawn point on its first physics step.
