@@ -91,7 +91,7 @@ public class EndGamePanel : MonoBehaviour
         {
             // Only the versus mode waits for the countdown, so early unit counts of zero do not
             // end the match at once.
-            if (gameModeIndex == 0 && startTimer <= 0)
+            if (gameModeIndex == GAMEMODE.SURVIVAL && startTimer <= 0)
             {
                 if (unitManager.blueUnitsAmount == 0)
                 {
@@ -102,7 +102,7 @@ public class EndGamePanel : MonoBehaviour
                     endGame("Blue guys won!", blueWinColor);
                 }
             }
-            else if (gameModeIndex == 1)
+            else if (gameModeIndex == GAMEMODE.KILLTARGET)
             {
                 if (player != null && targetObject != null)
                 {
@@ -112,14 +112,14 @@ public class EndGamePanel : MonoBehaviour
                     }
                 }
             }
-            else if (gameModeIndex == 2)
+            else if (gameModeIndex == GAMEMODE.KILLKING)
             {
                 if (king.GetComponent<Unit>() == null)
                 {
                     endGame("You won!", goodColor);
                 }
             }
-            else if (gameModeIndex == 3)
+            else if (gameModeIndex == GAMEMODE.KILLBOTH)
             {
                 // Both kings are checked in the same frame, so if both fall together the red
                 // result is applied last and is the one shown.
