@@ -16,11 +16,11 @@ public class CampaignEndGamePanel : EndGamePanel
 	{
 		nextLevelButton.onClick.AddListener(() =>
 		{                
-            string idxStr= SceneManager.GetActiveScene().name;
+            string sceneName= SceneManager.GetActiveScene().name;
 
             // Takes everything after the first underscore of the scene name, so "CampaignLevel_3"
             // gives 3; a name without an underscore parses the whole name and throws.
-            string result = idxStr.Substring(idxStr.IndexOf("_") + 1);
+            string result = sceneName.Substring(sceneName.IndexOf("_") + 1);
             lastPlayedLevelIndex = int.Parse(result);
 
             SceneManager.LoadScene("CampaignLevelSelection");

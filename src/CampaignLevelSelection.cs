@@ -65,15 +65,15 @@ public class CampaignLevelSelection : MonoBehaviour {
 	}
 
 	public static void LevelFinished(string levelName){
-		int cISI = -1;
+		int levelNumber = -1;
 		// Parses the number after "CampaignLevel_"; on failure TryParse sets 0, which never
 		// exceeds the stored value, so nothing changes.
-		int.TryParse(levelName.Substring(levelName.IndexOf("CampaignLevel_") + "CampaignLevel_".Length), out cISI);
+		int.TryParse(levelName.Substring(levelName.IndexOf("CampaignLevel_") + "CampaignLevel_".Length), out levelNumber);
 
 		// Progress only ever moves forward; replaying an earlier level keeps the higher stored
 		// value.
-		if (PlayerPrefs.GetInt ("CLI") < cISI && cISI!=-1) {
-			PlayerPrefs.SetInt ("CLI", cISI);
+		if (PlayerPrefs.GetInt ("CLI") < levelNumber && levelNumber!=-1) {
+			PlayerPrefs.SetInt ("CLI", levelNumber);
 		}
 	}
 

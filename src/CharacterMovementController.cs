@@ -1070,28 +1070,28 @@ public class CharacterMovementController : MonoBehaviour
             {
                 if (animals[i] != null)
                 {
-                    bool next = true;
+                    bool mountable = true;
 
                     if (animals[i].GetComponent<Horse_AI>() != null)
                     {
                         if (animals[i].GetComponent<Horse_AI>().rider != null)
                         {
-                            next = false;
+                            mountable = false;
                         }
                     }
                     else if (animals[i].GetComponent<Elephant_AI>() != null)
                     {
                         if (animals[i].GetComponent<Elephant_AI>().rider != null)
                         {
-                            next = false;
+                            mountable = false;
                         }
                     }
                     else
                     {
-                        next = false;
+                        mountable = false;
                     }
 
-                    if (next &&
+                    if (mountable &&
                         Vector3.Distance(gameObject.transform.position, animals[i].transform.position) < 6f)
                     {
                         if (selectedAnimal == null)
