@@ -3547,29 +3547,10 @@ public class CustomBattleEditor : MonoBehaviour
                             Destroy(d.troops[i].GetComponent<Elephant_AI>().rider);
                         }
 
-                        if (d.troops[i].GetComponent<Catapult_AI>() != null && d.troops[i].GetComponent<Catapult_AI>().controlUnit != null)
+                        // Every siege weapon hands out its control unit, or null when it has none.
+                        if (d.troops[i].GetComponent<ISiegeWeapon>() != null && d.troops[i].GetComponent<ISiegeWeapon>().getControlUnit() != null)
                         {
-                            Destroy(d.troops[i].GetComponent<Catapult_AI>().controlUnit.gameObject);
-                        }
-
-                        if (d.troops[i].GetComponent<Ballista_AI>() != null && d.troops[i].GetComponent<Ballista_AI>().controlUnit != null)
-                        {
-                            Destroy(d.troops[i].GetComponent<Ballista_AI>().controlUnit.gameObject);
-                        }
-
-                        if (d.troops[i].GetComponent<Hwacha_AI>() != null && d.troops[i].GetComponent<Hwacha_AI>().controlUnit != null)
-                        {
-                            Destroy(d.troops[i].GetComponent<Hwacha_AI>().controlUnit.gameObject);
-                        }
-
-                        if (d.troops[i].GetComponent<Mortar_AI>() != null && d.troops[i].GetComponent<Mortar_AI>().controlUnit != null)
-                        {
-                            Destroy(d.troops[i].GetComponent<Mortar_AI>().controlUnit.gameObject);
-                        }
-
-                        if (d.troops[i].GetComponent<Cannon_AI>() != null && d.troops[i].GetComponent<Cannon_AI>().controlUnit != null)
-                        {
-                            Destroy(d.troops[i].GetComponent<Cannon_AI>().controlUnit.gameObject);
+                            Destroy(d.troops[i].GetComponent<ISiegeWeapon>().getControlUnit());
                         }
                     }
 
